@@ -1,0 +1,48 @@
+namespace Ralronix.CLR.UI.ClrCtrls
+{
+    partial class VideoAccessForm
+    {
+        /// <summary>
+        /// Required designer variable.
+        /// </summary>
+        private System.ComponentModel.IContainer components;
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // VideoAccessForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(292, 273);
+            this.Name = "VideoAccessForm";
+            this.Text = "Video";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.VideoAccessForm_FormClosing);
+            this.Load += new System.EventHandler(this.VideoAccessForm_Load);
+            this.ResumeLayout(false);
+
+        }
+
+        #endregion
+    }
+}

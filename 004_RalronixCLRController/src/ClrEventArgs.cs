@@ -1,0 +1,52 @@
+using System;
+using Ralronix.CLR.Core;
+using Ralronix.CLR.Comm;
+
+namespace Ralronix.CLR.Controller
+{
+    public class ClrEventArgs : EventArgs
+    {
+        public int TransID;
+        public bool Success = true;
+        public ClrCode Code = ClrCode.ApiCommand;
+        /// <summary>
+        /// The error defaults to unknown and is replaced only when the transaction carries a
+        /// TxnError.
+        /// </summary>
+        public TxnError Error = new TxnError(ClrError.Gen_Unknown, ClrController.ErrorLookup(ClrError.Gen_Unknown));
+        public ClrEventArgs(ClrTransaction txn)
+            : base()
+        {
+            Success = txn.Success;
+            TransID = txn.TransID;
+            Code = txn.ClrCode;
+            // When the transaction is of another payload type, Error keeps its default even if
+            // Success is false.
+            if (txn is ClrTransaction<TxnError>)
+                Error = ((ClrTransaction<TxnError>)txn).Transaction;
+        }
+    }
+
+    public class ClrEventArgsTxn<T> : ClrEventArgs where T:Txn, new()
+    {
+        public T   Txn;
+        public ClrEventArgsTxn(ClrTransaction txn)
+            :base(txn)
+        {
+            // When the payload type does not match, Txn stays null. Handlers that read Txn assume
+            // the payload type matches.
+            if (txn is ClrTransaction<T>)
+                Txn = ((ClrTransaction<T>)txn).Transaction;
+        }
+    }
+
+    public class EventArgsClrTxn : EventArgs
+    {
+        public ClrTransaction Txn;
+        public EventArgsClrTxn(ClrTransaction txn)
+            : base()
+        {
+            Txn = txn;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.ComponentModel;
+
+namespace Obratec.Application.LaserEdge.ToolPerspective
+{
+	/// <summary>
+	/// Summary description for MinimumTargetConverter.
+	/// </summary>
+	public class MinimumTargetConverter : Int32Converter
+	{
+		static int minTargets = 4;
+	}
+}

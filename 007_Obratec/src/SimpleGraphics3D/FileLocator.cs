@@ -1,0 +1,9 @@
+namespace Obratec.SimpleGraphics3D
+{
+	/// <summary>
+	/// Locates files used by the viewer.
+	/// </summary>
+	public class FileLocator
+	{
+	}
+}

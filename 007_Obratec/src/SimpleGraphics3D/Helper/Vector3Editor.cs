@@ -1,0 +1,11 @@
+namespace Obratec.SimpleGraphics3D.Helper
+{
+	using System.Drawing.Design;
+
+	/// <summary>
+	/// Editor for 3D vectors in the property grid.
+	/// </summary>
+	public class Vector3Editor : UITypeEditor
+	{
+	}
+}
