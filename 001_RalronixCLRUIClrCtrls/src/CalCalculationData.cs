@@ -1,4 +1,4 @@
-using PrideVel.Gemini.MathLibCS;
+using ArcSecond.Gemini.MathLibCS;
 using Ralronix.CLR.Core;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 
 using Ralronix.CLR.Controller;
 using Ralronix.CLR.Comm;
-using Ralronix.MathLibCS;
+using ArcSecond.Gemini.MathLibCS;
 
 using System.Xml.Serialization;
 using System.Xml;

@@ -7,7 +7,7 @@ using Ralronix.CLR.Controller;
 using Ralronix.CLR.Comm;
 using Ralronix.CLR.Core;
 
-using MLMath = PrideVel.Gemini.MathLibCS;
+using MLMath = ArcSecond.Gemini.MathLibCS;
 
 namespace Ralronix.CLR.UI.ClrCtrls
 {

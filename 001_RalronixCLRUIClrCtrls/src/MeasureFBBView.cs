@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-using PrideVel.Gemini.MathLibCS;
+using ArcSecond.Gemini.MathLibCS;
 using Ralronix.CLR.Controller;
 using Ralronix.CLR.Core;
 

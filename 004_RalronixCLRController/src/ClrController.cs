@@ -3,7 +3,7 @@ using System.Resources;
 using System.Reflection;
 using Ralronix.CLR.Core;
 using Ralronix.CLR.Comm;
-using PrideVel.Gemini.MathLibCS;
+using ArcSecond.Gemini.MathLibCS;
 
 namespace Ralronix.CLR.Controller
 {

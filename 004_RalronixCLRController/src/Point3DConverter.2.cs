@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 
-using PrideVel.Gemini.MathLibCS;
+using ArcSecond.Gemini.MathLibCS;
 
 namespace Ralronix.CLR.Controller
 {

@@ -3,7 +3,7 @@ using System.Text;
 using System.Threading;
 using System.Resources;
 
-using PrideVel.Gemini.MathLibCS;
+using ArcSecond.Gemini.MathLibCS;
 using Ralronix.CLR.Core;
 using Ralronix.CLR.Comm;
 

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Globalization;
 using System.Collections.Generic;
 using System.Reflection;
-using MathLibCS.Constants;
 
 namespace Ralronix.CLR.Core
 {
