@@ -15,5 +15,9 @@ namespace Ralronix.CLR.Core
         /// Reset is a chart kind in its own right, not a plot layout.
         /// </summary>
         Reset = 5,
+        /// <summary>
+        /// All X values, then all Y values (TxnClrChart).
+        /// </summary>
+        YOutOfRange = 6,
     }
 }

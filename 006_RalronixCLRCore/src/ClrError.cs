@@ -3,8 +3,8 @@ namespace Ralronix.CLR.Core
     public enum ClrError
     {
         /// <summary>
-        /// Success is -10000, not 0. A zero or default ClrError is no defined member and must not
-        /// be taken as success.
+        /// NONE (-10000) is the instrument's "no error recorded"; success as returned by the
+        /// software is NoError (0), and every error is negative.
         /// </summary>
         NONE = -10000,
         NOCONNECTION = -10001,
@@ -82,5 +82,59 @@ namespace Ralronix.CLR.Core
         TB_ERROR_BAD_RANGE_STD = OFFSET_TB + 13,
         TB_ERROR_SPIRAL_TIMEOUT = OFFSET_TB + 14,
         TB_ERROR_WSCAN_TIMEOUT = OFFSET_TB + 15,
+
+        /// <summary>
+        /// Names the Comm, controller and UI parts use for the same errors. Success is 0 under
+        /// every name; callers test for errors with "less than zero".
+        /// </summary>
+        NoError = 0,
+        SUCCESS = NoError,
+        ZeroSuccess = NoError,
+        Success = NoError,
+        None = NONE,
+        Session_NotConnected = NOCONNECTION,
+        Disconnected = NOCONNECTION,
+        Session_Busy = DEVICEBUSY,
+        Busy = DEVICEBUSY,
+        GeneralSocketEerror = WRITESOCKET,
+        Timeout = TIMEOUT,
+        TimeOut = TIMEOUT,
+        ERR_SELF_TEST_NO_RESPONSE = TIMEOUT,
+        Gen_Unknown = UNKNOWN,
+        ERR_UKNOWN = UNKNOWN,
+        WrongTxnParm = INVALIDARG,
+        WrongTransaction = UNKNOWNEVENTTYPE,
+        TrackerHardware = DSPHARDWARE,
+        /// <summary>
+        /// An operation stopped or cancelled before it finished.
+        /// </summary>
+        STOP = STOPPED,
+        E_STOPPED = STOPPED,
+        Tracker_ManualStop = STOPPED,
+        ERROR_CONTROLLER_OP_STOPPED = STOPPED,
+        ErrorMetrologyInterruptedByUser = STOPPED,
+        CancelCommand = STOPPED,
+        clrTrackingCanceled = STOPPED,
+        Aborted = STOPPED,
+        ERR_SCAN_CANCEL_FAIL = STOPPED,
+        UserCancelled = STOPPED,
+        FunctionExecutionCanceled2 = STOPPED,
+        /// <summary>
+        /// ErrorBase + eMeasureCanceled is STOPPED.
+        /// </summary>
+        ErrorBase = NONE,
+        eMeasureCanceled = STOPPED - NONE,
+        /// <summary>
+        /// A tooling-ball result of quality q below 50 is reported as BadDataQuality + q.
+        /// </summary>
+        BadDataQuality = OFFSET_TB,
+        /// <summary>
+        /// The instrument reported that it stopped (exit ready).
+        /// </summary>
+        ExitScanner = -10024,
+        ERR_CALC_FAILED = -10025,
+        MeasurementFailed2 = -10026,
+        NotImplemented = -10027,
+        SmallConfidence = -10028,
     }
 }

@@ -35,5 +35,18 @@ namespace Ralronix.CLR.Core
         /// those must be set separately.
         /// </summary>
         COMPENSATION_ALL = COMPENSATION_ENVIRONMENT | COMPENSATION_SCANNERMODEL,
+
+        /// <summary>
+        /// Names the Comm, controller and UI parts use.
+        /// </summary>
+        None = COMPENSATION_NONE,
+        Ambient = COMPENSATION_ENVIRONMENT,
+        All = COMPENSATION_ALL,
+        Active = COMPENSATION_ALL,
+        ScannerFractionality = 0x00000800,
+        GravitationalDeflection = 0x00001000,
+        WHOLE_PATH = 0x00002000,
+        CorrectForBeamShape = 0x00004000,
+        CorrectForRange = 0x00008000,
     }
 }

@@ -803,9 +803,8 @@ namespace Ralronix.CLR.Core
         }
 
         /// <summary>
-        /// Writes a ClrTMapper start element with Version and one attribute per coefficient, named
-        /// exactly as the field. The element is left open, so the caller must write the end element
-        /// after this call. Loaded is not written.
+        /// Writes a ClrTMapper element with Version and one attribute per coefficient, named
+        /// exactly as the field, and closes it. Loaded is not written.
         /// </summary>
         public void XmlSerialize(XmlWriter xw)
         {
@@ -898,6 +897,7 @@ namespace Ralronix.CLR.Core
             xw.WriteAttributeString("dA1_b2_s", dA1_b2_s.ToString("R", CultureInfo.InvariantCulture));
             xw.WriteAttributeString("dA1_a2_s", dA1_a2_s.ToString("R", CultureInfo.InvariantCulture));
             xw.WriteAttributeString("dA1_s", dA1_s.ToString("R", CultureInfo.InvariantCulture));
+            xw.WriteEndElement();
         }
 
         /// <summary>
