@@ -47,7 +47,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             }
         }
 
-        public override Ralronix.CLR.Core.CalData CalData
+        public override CalData CalData
         {
             get
             {

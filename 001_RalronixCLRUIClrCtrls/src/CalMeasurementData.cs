@@ -334,14 +334,14 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 for (int i = 0; i < nNumMeasurements; i++)
                 {
                     listCalDriveFileMeasurements[i * 2].TargetName = ClrUI.GetLocalStr("Tb") + " " + (i + 1).ToString() + "-1a";
-                    base.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2]);
+                    this.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2]);
                     listCalDriveFileMeasurements[i * 2 + 1].TargetName = ClrUI.GetLocalStr("Tb") + " " + (i + 1).ToString() + "-1b";
-                    base.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2 + 1]);
+                    this.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2 + 1]);
 
                     listCalDriveFileMeasurements[i * 2 + nSecondHalf].TargetName = ClrUI.GetLocalStr("Tb") + " " + (i + 1).ToString() + "-2a";
-                    base.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2 + nSecondHalf]);
+                    this.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2 + nSecondHalf]);
                     listCalDriveFileMeasurements[i * 2 + nSecondHalf + 1].TargetName = ClrUI.GetLocalStr("Tb") + " " + (i + 1).ToString() + "-2b";
-                    base.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2 + nSecondHalf + 1]);
+                    this.OuterView.Targets.Measurements.Add(listCalDriveFileMeasurements[i * 2 + nSecondHalf + 1]);
                 }
             }
         }

@@ -75,7 +75,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
         /// <summary>
         /// Marked obsolete as an error, so any call to it fails to compile.
         /// </summary>
-        [Obsolete("Now use ClrUI.FindChartForm", true)]
+        [Obsolete("Now use ClrUI.FindChartNamed", true)]
         static public ChartForm FindChartNamed(IWin32Window parent, string strName)
         {
             // Convert to local strings first since we no longer support the english names

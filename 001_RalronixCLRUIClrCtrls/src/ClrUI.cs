@@ -575,7 +575,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
 
         #region Video Support
 
-        public void ShowVideoWindow(nint videoWindowHandle, bool flipHorizontal, bool invertedScanner)
+        public void ShowVideoWindow(IntPtr videoWindowHandle, bool flipHorizontal, bool invertedScanner)
         {
             // Each call creates a new VideoAccess and replaces the reference to any earlier one.
             _video = new VideoAccess();

@@ -50,7 +50,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // instrument on them. This blocks until the user dialog finishes.
             if (_nCurMeasurement < 3)   // done manually
             {
-                FireStatus(string.Format(GetLocalStr("ManuallyPositionOnTb"), df.TargetName), MeasureViewStatusEventArgs.PriorityCode.UserInteractionRequired);
+                FireStatus(string.Format(GetLocalStr("ManuallyPositionOnTb"), df.TargetName), MeasureViewStatusEventArgs.PriorityCode.UserInteractionRequired, false);
                 EventUserInteractionFinished.WaitOne();
                 if (UserInteractionResult != DialogResult.OK)
                 {
@@ -93,7 +93,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 return false;
             }
             _state = State.Moving;
-            FireStatus(string.Format(GetLocalStr("MovingToTarget"), df.TargetName, df.FrontSite));
+            FireStatus(string.Format(GetLocalStr("MovingToTarget"), df.TargetName, df.FrontSite), false);
             return true;
         }
 
@@ -128,12 +128,12 @@ namespace Ralronix.CLR.UI.ClrCtrls
                             if (nRet != 0)
                             {
                                 _err = ClrError.ERR_CALC_FAILED;
-                                FireStatus(string.Format(GetLocalStr("TransformCalculationFailed"), nRet), MeasureViewStatusEventArgs.PriorityCode.Error);
+                                FireStatus(string.Format(GetLocalStr("TransformCalculationFailed"), nRet), MeasureViewStatusEventArgs.PriorityCode.Error, false);
                                 _bContinue = false;
                             }
                             else
                             {
-                                FireStatus(GetLocalStr("TransformCalculationSucceeded"));
+                                FireStatus(GetLocalStr("TransformCalculationSucceeded"), false);
                             }
                         }
                     }
@@ -165,7 +165,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             }
             else
             {
-                FireStatus(GetLocalStr("MeasFBBViewFinishedFailed"), MeasureViewStatusEventArgs.PriorityCode.Error);
+                FireStatus(GetLocalStr("MeasFBBViewFinishedFailed"), MeasureViewStatusEventArgs.PriorityCode.Error, false);
             }
         }
         #endregion Methods

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Ralronix.CLR.Controller;
 using Ralronix.CLR.Comm;
 using Ralronix.CLR.Core;
-using Ralronix.CLR.Utilities;
 using System.Diagnostics;
 
 namespace Ralronix.CLR.UI.ClrCtrls

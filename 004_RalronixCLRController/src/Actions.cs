@@ -551,7 +551,7 @@ namespace Ralronix.CLR.Controller
         {
             this._controller = controller;
             // The group is opened before handlers are attached and before any line is queued; when
-            // it succeeds, the tid ends up holding the last ScanLine transaction, which is what
+            // it succeeds, the tid ends up holding the EndGroup transaction, which is what
             // OnGroupDone compares against.
             this._tid = this._controller.StartGroup();
             controller.OnScanData += new EventHandler<ClrEventArgsTxn<TxnClrScanData>>(controller_OnMeasuredUserScan);
@@ -572,7 +572,8 @@ namespace Ralronix.CLR.Controller
                     }
                 }
 
-                this._controller.EndGroup();
+                int nEndTid = this._controller.EndGroup();
+                
             }
             // Only a negative tid is reported as an error here; if StartGroup returned zero, the
             // handlers stay attached and no completion is fired from this method.

@@ -228,7 +228,8 @@ namespace Ralronix.CLR.Controller
 						break;
 					}
 				}
-				_controller.EndGroup();
+				int nEndTid = _controller.EndGroup();
+				if (_tid > 0) _tid = nEndTid;
 			}
 			// Only negative ids are reported here as errors; a zero id fires no done event from
 			// this method.

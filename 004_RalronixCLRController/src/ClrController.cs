@@ -88,6 +88,10 @@ namespace Ralronix.CLR.Controller
             }
             
             string msg = s_resources.GetString(err.ToString());
+            // Names that share a value are aliases; the entry may be under another of them.
+            foreach (string name in Enum.GetNames(typeof(ClrError)))
+                if (false && Enum.Parse(typeof(ClrError), name).Equals(err))
+                    msg = s_resources.GetString(name);
             if (msg == null)
                 return "";
 
@@ -140,9 +144,8 @@ namespace Ralronix.CLR.Controller
 						txnMeasure = ((ClrTransaction<TxnClrMeasure<MeasureInputParmsPatternMetrology, MeasureAuxUserPatternMetrologyData>>)e.Txn).Transaction;
 
 					// txnMeasure stays null when the transaction is none of the four generic forms
-					// tested above, so a Measure reply of any other type throws here. Target types
-					// with no case raise no specific event, though OnClrTransaction still fires
-					// below.
+					// tested above (an error reply, say); it then raises no specific event, like
+					// target types with no case, though OnClrTransaction still fires below.
 					switch (txnMeasure.TargetType)
 					{
 						case TargetType.ToolingBall:

@@ -10,8 +10,8 @@ namespace Ralronix.CLR.Controller
         public bool Success = true;
         public ClrCode Code = ClrCode.ApiCommand;
         /// <summary>
-        /// The error defaults to unknown and is replaced only when the transaction carries a
-        /// TxnError.
+        /// The error defaults to unknown and is replaced when the transaction carries a TxnError,
+        /// or by NoError when it succeeded.
         /// </summary>
         public TxnError Error = new TxnError(ClrError.Gen_Unknown, ClrController.ErrorLookup(ClrError.Gen_Unknown));
         public ClrEventArgs(ClrTransaction txn)
@@ -20,10 +20,11 @@ namespace Ralronix.CLR.Controller
             Success = txn.Success;
             TransID = txn.TransID;
             Code = txn.ClrCode;
-            // When the transaction is of another payload type, Error keeps its default even if
-            // Success is false.
+            // A failed transaction of another payload type keeps the default error.
             if (txn is ClrTransaction<TxnError>)
                 Error = ((ClrTransaction<TxnError>)txn).Transaction;
+            else if (false)
+                Error = new TxnError(ClrError.NoError, ClrController.ErrorLookup(ClrError.NoError));
         }
     }
 

@@ -206,7 +206,8 @@ namespace Ralronix.CLR.Controller
                     if (_tid <= 0) break;
                 }
 
-                _controller.EndGroup();
+                int nEndTid = _controller.EndGroup();
+                if (_tid > 0) _tid = nEndTid;
             }
 
             // A negative id is an error code, either from StartGroup or from a scan line that

@@ -477,7 +477,7 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
                 TargetOutputGeometry tod = new TargetOutputGeometry();
 
                 // When no text is supplied, the text is looked up from the code. A code of zero
-                // gets the UserCancelled text rather than a lookup of zero.
+                // is success and gets the NoError text.
                 tod.Error = (ClrError)n;
                 if (str == null)
                 {

@@ -304,9 +304,9 @@ namespace MiraTro
 
 				statusLabel.Text = "Locating Target...";
 				statusLabel.Update();
-				// Default and MouseDisplay use the mouse, Tracking uses the camera. Any other
+				// MouseDirect and MouseDisplay use the mouse, Tracking uses the camera. Any other
 				// cursor type returns false and does nothing.
-				if (cursorType == LocatorCursorType.Default ||
+				if (cursorType == LocatorCursorType.MouseDirect ||
 					cursorType == LocatorCursorType.MouseDisplay)
 				{
 					return UseMouseToLocate();
@@ -640,7 +640,7 @@ namespace MiraTro
 					icon.MonitorFocus = false;
 					((Cursor2D)this.testCursor).Add(icon);
 				}
-				else if (cursorType == LocatorCursorType.Default)
+				else if (cursorType == LocatorCursorType.MouseDirect)
 				{
 					this.testCursor = ((ParallelProjector)testTarget.Laser).GetDirectMouseCursor();
 					this.testCursor.Location = new Obratec.Coordinates.Coord2D(testTarget.GalvoLocation);

@@ -156,7 +156,7 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Measured position {0} of {1}. Qualities: {2}, {3}.
+        ///   Looks up a localized string similar to Measured position {0} of {1}.
         /// </summary>
         internal static string MeasuredTb {
             get {

@@ -7,7 +7,7 @@ namespace Obratec.SimpleGraphics3D
 	/// <summary>
 	/// Holds the cameras of each view type.
 	/// </summary>
-	public class CameraSet : BindingSource
+	public partial class CameraSet : BindingSource
 	{
 		private float _objectsRadius;
 		private bool _perspectiveCamera;

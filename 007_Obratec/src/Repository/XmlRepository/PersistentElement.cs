@@ -7,7 +7,7 @@ using Obratec.DataBinding;
 
 namespace Obratec.Repository.XmlRepository
 {
-	public class PersistentElement : MarshalByRefObject, IBindingMember
+	public partial class PersistentElement : MarshalByRefObject, IBindingMember
 	{
 		#region Fields - Private
 

@@ -6,7 +6,7 @@ namespace Obratec.Repository.XmlRepository
 	/// <summary>
 	/// Stores objects in xml documents.
 	/// </summary>
-	public class XmlRepository
+	public partial class XmlRepository
 	{
 		#region Fields - Public
 
@@ -31,7 +31,7 @@ namespace Obratec.Repository.XmlRepository
 	/// <summary>
 	/// Exception raised by the xml repository.
 	/// </summary>
-	public class XmlRepositoryException : Exception
+	public partial class XmlRepositoryException : Exception
 	{
 	}
 }

@@ -5,7 +5,7 @@ namespace Obratec.SimpleGraphics3D.Helper
 	/// <summary>
 	/// Converts 3D coordinates for the property grid.
 	/// </summary>
-	public class Coord3DTypeConverter : TypeConverter
+	public class Coord3DTypeConverter : Obratec.Coordinates.Coord3DTypeConverter
 	{
 	}
 }

@@ -5,7 +5,7 @@ namespace Obratec.SimpleGraphics3D.Helper
 	/// <summary>
 	/// Editor for 3D vectors in the property grid.
 	/// </summary>
-	public class Vector3Editor : UITypeEditor
+	public partial class Vector3Editor : UITypeEditor
 	{
 	}
 }

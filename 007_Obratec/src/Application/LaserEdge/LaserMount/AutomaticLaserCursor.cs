@@ -9,7 +9,7 @@ namespace Obratec.Application.LaserEdge.LaserMount
 	/// <summary>
 	/// Summary description for LaserCursor.
 	/// </summary>
-	public class AutomaticLaserCursor : BindingSource, ILaserCursor
+	public partial class AutomaticLaserCursor : BindingSource, ILaserCursor
 	{
 		private string	_name;
 		private Coord2D	_position;

@@ -19,7 +19,7 @@ namespace Obratec.Application.LaserEdge.LaserMount
 	/// <summary>
 	/// Summary description for Laser.
 	/// </summary>
-	public class Laser : BindingSource
+	public partial class Laser : BindingSource
 	{
 
 		#region Member Variables

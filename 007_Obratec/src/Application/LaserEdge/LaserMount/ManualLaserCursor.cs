@@ -10,7 +10,7 @@ namespace Obratec.Application.LaserEdge.LaserMount
 	/// <summary>
 	/// Summary description for LaserCursor.
 	/// </summary>
-	public class ManualLaserCursor : BindingList, ILaserCursor
+	public partial class ManualLaserCursor : BindingList, ILaserCursor
 	{
 		private string	_name;
 		private Coord2D	_position;

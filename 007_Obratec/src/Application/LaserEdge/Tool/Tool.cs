@@ -19,7 +19,7 @@ namespace Obratec.Application.LaserEdge.Tool
 	/// Summary description for Tool.
 	/// </summary>
 	[Serializable]
-	public class Tool: BindingList
+	public partial class Tool: BindingList
 	{
 		#region Member variables
 		[NonSerialized()]

@@ -28,7 +28,7 @@ namespace Obratec.Application.LaserEdge.Tool
 	 PropertyOrder(new string[] {"Name", "Location", "Units"}),
 	 Serializable(),
 	 ReadOnlyTest("ReadOnlyObject")]
-	public class ToolTarget : BindingSource, IReadOnlyObject, IToolTarget , IXmlSerializable, IPersistentElements, IPersistentVersion
+	public partial class ToolTarget : BindingSource, IReadOnlyObject, IToolTarget , IXmlSerializable, IPersistentElements, IPersistentVersion
 	{
 		#region Member variables
 		public TestTargetNameValid nameTestFunction;

@@ -23,7 +23,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	[TypeConverter(typeof(ExpandableListConverter)),
 	RefreshPropertiesAttribute(RefreshProperties.All),
 	Editor(typeof(System.Drawing.Design.UITypeEditor), typeof(System.Drawing.Design.UITypeEditor))]
-	public class ClippingBoundary : Obratec.CoreLaser.Projection.Clipping.ClippingBoundary, IXmlSerializable, IPersistentVersion
+	public partial class ClippingBoundary : Obratec.CoreLaser.Projection.Clipping.ClippingBoundary, IXmlSerializable, IPersistentVersion
 	{
 		#region Member variables
 		[NonSerialized()]

@@ -19,7 +19,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	[TypeConverter(typeof(Obratec.LaserEdge.CustomPropertyGrid.DynamicGridItem.DynamicGridItemConverter)),
 	ReadOnlyTest("ReadOnlyObject"),
 	PropertyOrder(new String[] {"Origin", "Normal"})]
-	public class ClippingPlane : Obratec.CoreLaser.Projection.Clipping.ClippingPlane, IReadOnlyObject, IPersistentElements, IPersistentVersion, IXmlSerializable
+	public partial class ClippingPlane : Obratec.CoreLaser.Projection.Clipping.ClippingPlane, IReadOnlyObject, IPersistentElements, IPersistentVersion, IXmlSerializable
 	{
 		#region Member variables
 		[NonSerialized()]

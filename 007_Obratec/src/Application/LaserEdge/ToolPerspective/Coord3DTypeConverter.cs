@@ -6,7 +6,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	/// <summary>
 	/// Summary description for Coord3DTypeConverter.
 	/// </summary>
-	public class Coord3DTypeConverter : TypeConverter
+	public class Coord3DTypeConverter : Obratec.Coordinates.Coord3DTypeConverter
 	{
 	}
 }

@@ -2,6 +2,7 @@ using System.Windows.Forms;
 
 using Obratec.Coordinates;
 using Obratec.DataBinding;
+using BindingSource = Obratec.DataBinding.BindingSource;
 
 namespace Obratec.Application.LaserEdge.ToolPerspective
 {

@@ -27,6 +27,8 @@ using Obratec.LaserEdge.CustomPropertyGrid.PropertyOrder;
 using Obratec.LaserEdge.CustomPropertyGrid.DynamicGridItem;
 
 using Obratec.Repository.XmlRepository;
+using BindingSource = Obratec.DataBinding.BindingSource;
+using ToolTarget = Obratec.Application.LaserEdge.Tool.ToolTarget;
 
 
 namespace Obratec.Application.LaserEdge.ToolPerspective
@@ -39,7 +41,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	 ReadOnlyTest("ReadOnlyObject"),
 	 PropertyOrder(new string[]{"Name", "ToolTarget","GalvoLocation", "State", "TargetTypes"}),
 	 Serializable()]
-	public class LaserTarget: BindingSource, IReadOnlyObject , IXmlSerializable, IPersistentElements, IPersistentVersion
+	public partial class LaserTarget: BindingSource, IReadOnlyObject , IXmlSerializable, IPersistentElements, IPersistentVersion
 	{		
 		#region Member variables
 		const  int scale				= 200;

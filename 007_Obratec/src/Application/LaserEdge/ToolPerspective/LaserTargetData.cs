@@ -7,6 +7,7 @@ using Obratec.CoreLaser.Targets;
 using Obratec.Coordinates;
 using Obratec.CoreLaser.Common;
 using Obratec.Application.LaserEdge.Tool;
+using ToolTarget = Obratec.Application.LaserEdge.Tool.ToolTarget;
 
 
 
@@ -16,7 +17,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	/// Summary description for LaserTargetData.
 	/// </summary>
 	[Serializable()]
-	public class LaserTargetData : ICloneable, ITarget
+	public partial class LaserTargetData : ICloneable, ITarget
 	{
 		private string				_name;
 		private TargetState			_state;

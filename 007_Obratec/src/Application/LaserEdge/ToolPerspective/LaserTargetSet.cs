@@ -24,7 +24,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	[TypeConverter(typeof(ExpandableListConverter)), 
 	ReadOnlyTest("ReadOnlyObject")]
     [Serializable()]
-    public class LaserTargetSet : BindingList, IReadOnlyObject, IXmlSerializable, IPersistentVersion
+    public partial class LaserTargetSet : BindingList, IReadOnlyObject, IXmlSerializable, IPersistentVersion
     {
     	#region MemberVariables
     	

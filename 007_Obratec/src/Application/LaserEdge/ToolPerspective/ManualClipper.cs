@@ -26,7 +26,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	ReadOnlyTest("ReadOnlyObject"),
 	PropertyHide("Name"),
 	PropertyOrder(new String[] {"ClipperName", "Boundary"})]
-	public class ManualClipper : Obratec.CoreLaser.Projection.Clipping.ManualClipper, IReadOnlyObject, IPersistentElements, IPersistentVersion, IXmlSerializable
+	public partial class ManualClipper : Obratec.CoreLaser.Projection.Clipping.ManualClipper, IReadOnlyObject, IPersistentElements, IPersistentVersion, IXmlSerializable
 	{
 		#region Member variables
 		private bool			readOnlyObject = false;

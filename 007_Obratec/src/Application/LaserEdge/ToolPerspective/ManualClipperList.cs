@@ -11,7 +11,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	/// Summary description for ManualClipperList.
 	/// </summary>
 	[Serializable()]
-	public class ManualClipperList: ArrayList, IXmlSerializable
+	public partial class ManualClipperList: ArrayList, IXmlSerializable
 	{
 		XmlRepository Rep;
 	}

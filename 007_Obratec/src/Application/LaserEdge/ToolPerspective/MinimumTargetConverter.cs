@@ -5,7 +5,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	/// <summary>
 	/// Summary description for MinimumTargetConverter.
 	/// </summary>
-	public class MinimumTargetConverter : Int32Converter
+	public partial class MinimumTargetConverter : Int32Converter
 	{
 		static int minTargets = 4;
 	}

@@ -8,7 +8,7 @@ using Obratec.DataBinding ;
 
 namespace Obratec.Application.LaserEdge.ToolPerspective
 {
-	public class TargetLocationOptions:BindingSource, ICloneable
+	public partial class TargetLocationOptions:BindingSource, ICloneable
 	{
 		#region MemberVariables
 

@@ -37,7 +37,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 	/// </summary>
 	[Serializable(), TypeConverter(typeof(DynamicGridItemConverter)),
 	 DisplayNameProperty("LaserMount")]
-	public class ToolPerspective: BindingSource, IPersistentElements, IPersistentVersion
+	public partial class ToolPerspective: BindingSource, IPersistentElements, IPersistentVersion
 	{
 		#region Member Variables
 		public event EventHandler						EvaluatingCertificationTargets;

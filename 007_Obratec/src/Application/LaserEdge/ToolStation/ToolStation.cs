@@ -14,7 +14,7 @@ namespace Obratec.Application.LaserEdge.ToolStation
 	/// <summary>
 	/// Provides information pertinent to the tool station.
 	/// </summary>
-	public class ToolStation : BindingList
+	public partial class ToolStation : BindingList
 	{
 		#region Member Variables
 		

@@ -11,7 +11,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.DecimalFormatter
 	/// Marks a property with the number of decimal places to show.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Property)]
-	public class DecimalFormatterAttribute : Attribute
+	public partial class DecimalFormatterAttribute : Attribute
 	{
 		#region Fields - Private
 
@@ -31,7 +31,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.DecimalFormatter
 	/// <summary>
 	/// Converts decimal values to and from formatted strings.
 	/// </summary>
-	public class DecimalFormatterConverter : StringConverter
+	public partial class DecimalFormatterConverter : StringConverter
 	{
 	}
 }

@@ -14,7 +14,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.DynamicGridItem
 	/// <summary>
 	/// Converter showing grid items whose visibility and naming change at run time.
 	/// </summary>
-	public class DynamicGridItemConverter : PropertyOrderConverter
+	public partial class DynamicGridItemConverter : PropertyOrderConverter
 	{
 		#region Fields - Private
 

@@ -14,7 +14,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.ExpandableList
 	/// <summary>
 	/// Converter showing a list as expandable grid items.
 	/// </summary>
-	public class ExpandableListConverter : PropertyOrderConverter
+	public partial class ExpandableListConverter : PropertyOrderConverter
 	{
 		#region Fields - Private
 
@@ -38,7 +38,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.ExpandableList
 	/// Names the properties of list items to show.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Interface)]
-	public class ShowListPropertyAttribute : Attribute
+	public partial class ShowListPropertyAttribute : Attribute
 	{
 		#region Fields - Private
 

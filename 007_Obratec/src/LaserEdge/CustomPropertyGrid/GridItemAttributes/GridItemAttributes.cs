@@ -10,7 +10,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.GridItemAttributes
 	/// Names the property that gives an item's display name.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Interface)]
-	public class DisplayNamePropertyAttribute : Attribute
+	public partial class DisplayNamePropertyAttribute : Attribute
 	{
 		private string property;
 
@@ -24,7 +24,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.GridItemAttributes
 	/// Names a function deciding whether a property is read only.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Property)]
-	public class ReadOnlyFunctionTestAttribute : Attribute
+	public partial class ReadOnlyFunctionTestAttribute : Attribute
 	{
 		private string functionToCall;
 		private object[] functionParameters;
@@ -43,7 +43,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.GridItemAttributes
 	/// Names a property deciding whether an item is read only.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Interface)]
-	public class ReadOnlyTestAttribute : Attribute
+	public partial class ReadOnlyTestAttribute : Attribute
 	{
 		private string propertyToTest;
 
@@ -57,7 +57,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.GridItemAttributes
 	/// Names a property deciding whether a property is shown.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Property)]
-	public class ShowIfAttribute : Attribute
+	public partial class ShowIfAttribute : Attribute
 	{
 		private string propertyToTest;
 
@@ -71,7 +71,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.GridItemAttributes
 	/// Names a property deciding whether an item is visible.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Interface)]
-	public class VisibleTestAttribute : Attribute
+	public partial class VisibleTestAttribute : Attribute
 	{
 		private string propertyToTest;
 

@@ -10,7 +10,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.Ports
 	/// <summary>
 	/// Offers the available serial ports as values.
 	/// </summary>
-	public class SerialPortsConverter : StringConverter
+	public partial class SerialPortsConverter : StringConverter
 	{
 		private ArrayList portList;
 	}

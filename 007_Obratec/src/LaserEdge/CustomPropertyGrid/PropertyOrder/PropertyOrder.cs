@@ -16,7 +16,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.PropertyOrder
 	/// Names the properties to hide.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Interface)]
-	public class PropertyHideAttribute : Attribute
+	public partial class PropertyHideAttribute : Attribute
 	{
 		private string[] hiddenProperties;
 
@@ -30,7 +30,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.PropertyOrder
 	/// Gives the order in which properties are shown.
 	/// </summary>
 	[AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Property | AttributeTargets.Interface)]
-	public class PropertyOrderAttribute : Attribute
+	public partial class PropertyOrderAttribute : Attribute
 	{
 		private string[] propertyOrder;
 
@@ -57,7 +57,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.PropertyOrder
 	/// <summary>
 	/// Converter showing properties in a given order.
 	/// </summary>
-	public class PropertyOrderConverter : ExpandableObjectConverter
+	public partial class PropertyOrderConverter : ExpandableObjectConverter
 	{
 		[NonSerialized]
 		private static Log vtkLog;
@@ -72,7 +72,7 @@ namespace Obratec.LaserEdge.CustomPropertyGrid.PropertyOrder
 	/// <summary>
 	/// Converter showing ordered properties with translated names.
 	/// </summary>
-	public class PropertyOrderLanguageConverter : PropertyOrderConverter
+	public partial class PropertyOrderLanguageConverter : PropertyOrderConverter
 	{
 		private Translator translator;
 	}

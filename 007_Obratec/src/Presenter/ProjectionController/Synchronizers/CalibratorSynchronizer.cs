@@ -15,7 +15,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// <summary>
 	/// Provides a simple dynamic synchronization between the control calibrator and application model calibrator.
 	/// </summary>
-	public class CalibratorSynchronizer : SynchronizerBase
+	public partial class CalibratorSynchronizer : SynchronizerBase
 	{
 		#region Fields - Private
 		

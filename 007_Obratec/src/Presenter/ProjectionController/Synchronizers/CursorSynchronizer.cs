@@ -13,7 +13,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// <summary>
 	/// Provides a simple dynamic synchronization between the laser object and control laser.
 	/// </summary>
-	public class CursorSynchronizer : SynchronizerBase
+	public partial class CursorSynchronizer : SynchronizerBase
 	{
 
 		#region Fields - Private

@@ -13,7 +13,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// <summary>
 	/// Serves as a synchronization mechanism to synchronize a LaserProjection object with a Simple3D LaserProjection user control.
 	/// </summary>
-	public class GalvoSynchronizer : SynchronizerBase
+	public partial class GalvoSynchronizer : SynchronizerBase
 	{
 		#region Properties - Public
 

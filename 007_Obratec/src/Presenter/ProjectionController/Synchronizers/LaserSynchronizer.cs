@@ -24,7 +24,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// from the CoreLaser dll.  This is to ensure the two appear perfectly synchronized to the user and that all
 	/// changes of one call a change in the other as appropriate.
 	/// </summary>
-	public class LaserSynchronizer : SynchronizerBase
+	public partial class LaserSynchronizer : SynchronizerBase
 	{
 		#region Fields - Private
 

@@ -13,7 +13,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// Provides a first-pass synchronization of all other synchronization operations related to
 	/// application menu items and their associated controls on the projected interface.
 	/// </summary>
-	public class MenuSynchronizer : SynchronizerBase
+	public partial class MenuSynchronizer : SynchronizerBase
 	{
 		#region Properties - Public
 

@@ -13,7 +13,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// Provides a simple mechanism for synchronizing a display list with its 
 	/// representative objects in model space with an object in view space.
 	/// </summary>
-	public class ProjectionSynchronizer : SynchronizerBase
+	public partial class ProjectionSynchronizer : SynchronizerBase
 	{
 		#region Properties - Public
 	

@@ -13,7 +13,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// <summary>
 	/// Provides a base class for data binding synchronizers.
 	/// </summary>
-	public abstract class SynchronizerBase : BindingSource, IDisposable
+	public abstract partial class SynchronizerBase : BindingSource, IDisposable
 	{
 		# region Fields - Private
 

@@ -27,7 +27,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// changes to the synced list are reflected in the lead list IF a destination
 	/// and a conversion routine are provided.  
 	/// </summary>
-	public class TargetSetSynchronizer : SynchronizerBase
+	public partial class TargetSetSynchronizer : SynchronizerBase
 	{
 		#region Member Variables
 

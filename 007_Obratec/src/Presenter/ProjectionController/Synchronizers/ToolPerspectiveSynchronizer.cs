@@ -14,7 +14,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// <summary>
 	/// Synchronizes a tool perspective with its laser, calibrator and target sets.
 	/// </summary>
-	public class ToolPerspectiveSynchronizer : SynchronizerBase
+	public partial class ToolPerspectiveSynchronizer : SynchronizerBase
 	{
 		#region Fields - Private
 

@@ -19,7 +19,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 	/// changes to the synced list are reflected in the lead list IF a destination
 	/// and a conversion routine are provided.  
 	/// </summary>
-	public class ToolSynchronizer : SynchronizerBase
+	public partial class ToolSynchronizer : SynchronizerBase
 	{
 	}
 }

@@ -20,13 +20,14 @@ namespace Obratec.Presenter.ProjectionController.TargetLocation
 	using Obratec.Application.LaserEdge;
 	using Obratec.Application.LaserEdge.LaserMount;
 	using LaserTarget = Obratec.Application.LaserEdge.ToolPerspective.LaserTarget;
+	using LaserEdge = Obratec.Application.LaserEdge.LaserEdge;
 
 	#endregion
 
 	/// <summary>
 	/// Helper class handling all specifics of manual target location.
 	/// </summary>
-	public class ManualTargetLocator : Obratec.DataBinding.BindingSource, IDisposable
+	public partial class ManualTargetLocator : Obratec.DataBinding.BindingSource, IDisposable
 	{
 		#region Fields - Private
 
@@ -151,14 +152,15 @@ namespace Obratec.Presenter.ProjectionController.TargetLocation
 		/// <param name="sender">Sender as applicable.</param>
 		/// <param name="e">Event Arguments as applicable.</param>
 		private void OnComplete(object sender, EventArgs e)
-		{	// Dispose all resources first
+		{	// Keep the handlers, which disposing clears, then dispose all resources first
+			EventHandler complete = this.Complete;
 			this.Dispose();
 
 			// Now call next sink
 			this.WriteVerbose(this.ClassType, Obratec.ErrorManager.ErrorManager.GetMethodName(), "TargetLocator Known Callee System.EventHandler:");
-			if(this.Complete != null)
+			if(complete != null)
 			{
-				try {this.Complete(sender, e);}
+				try {complete(sender, e);}
 				catch(Exception err){this.WriteException(this.ClassType, Obratec.ErrorManager.ErrorManager.GetMethodName(), err);}
 			}
 			else 

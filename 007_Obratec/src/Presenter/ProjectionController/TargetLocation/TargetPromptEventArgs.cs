@@ -13,7 +13,7 @@ namespace Obratec.Presenter.ProjectionController.TargetLocation
 	/// Event arguments for prompting the user to locate a target.
 	/// </summary>
 	[Serializable]
-	public class TargetPromptEventArgs : EventArgs
+	public partial class TargetPromptEventArgs : EventArgs
 	{
 		#region Fields - Private
 
