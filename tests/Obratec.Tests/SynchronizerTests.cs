@@ -1,0 +1,66 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using Obratec.Application.LaserEdge.LaserMount;
+using Obratec.Application.LaserEdge.Tool;
+using Obratec.Application.LaserEdge.ToolPerspective;
+using Obratec.Application.LaserEdge.ToolStation;
+using Obratec.Coordinates;
+using Obratec.CoreLaser.Lasers;
+using Obratec.CoreLaser.Projection.Projection2D.Controls;
+using Obratec.CoreLaser.Targets;
+using Obratec.Presenter.ProjectionController.Synchronizers;
+using Obratec.Presenter.ProjectionController.TargetLocation;
+using Obratec.Resources;
+using Xunit;
+using LaserTarget = Obratec.Application.LaserEdge.ToolPerspective.LaserTarget;
+using ToolTarget = Obratec.Application.LaserEdge.Tool.ToolTarget;
+
+public class SynchronizerTests
+{
+	[Fact]
+	public void SynchronizedStationFollowsGridEditsAndManualLocationRecordsTheDrop()
+	{
+		Tool tool = new Tool();
+		tool.Add(new ToolTarget("T1", 0, 0, 0));
+		tool.Add(new ToolTarget("T2", 10, 0, 0));
+		tool.LaserProjector = new LaserProjector("17");
+		Laser laser = new Laser();
+		laser.ProjectedCursor = new AutomaticLaserCursor();
+		LaserMount mount = new LaserMount();
+		mount.ActiveLaser = laser;
+		ToolPerspective perspective = new ToolPerspective();
+		perspective.PerspectiveName = "Left";
+		perspective.LaserMount = mount;
+		perspective.LaserProjector = tool.LaserProjector;
+		foreach(ToolTarget toolTarget in tool) perspective.Targets.Add(new LaserTarget(toolTarget));
+		ToolStation station = new ToolStation();
+		station.Tool = tool;
+		station.Add(perspective);
+
+		LaserProjector projector = new LaserProjector("17");
+		ResourceManager lasers = new ResourceManager();
+		lasers.Register(projector.FullName, projector);
+		ToolStationSynchronizer sync = new ToolStationSynchronizer(station, lasers);
+		sync.Initialize();
+		Assert.Equal(2, projector.Targets.Count);
+		TypeDescriptor.GetProperties(perspective.Calibrator)["MinimumTargetCount"].SetValue(perspective.Calibrator, 7);
+		Assert.Equal(7, projector.Calibrator.MinimumTargetCount);
+
+		LaserTarget target = perspective.Targets["T1"];
+		ManualTargetLocator locator = new ManualTargetLocator(laser, target);
+		TargetPromptEventArgs completed = null;
+		locator.TargetPrompt += delegate(object sender, TargetPromptEventArgs e) { e.Response = DialogResult.OK; };
+		locator.Complete += delegate(object sender, EventArgs e) { completed = (TargetPromptEventArgs) e; };
+		locator.Locate();
+		ICursor2D cursor = projector.GetCursor();
+		cursor.Location = new Coord2D(1000, 2000);
+		((ProjectorCursor2D) cursor).Drop();
+
+		Assert.NotNull(completed);
+		Assert.True(completed.Located);
+		Assert.Equal(new Coord2D(1000, 2000), target.GalvoLocation);
+		Assert.Equal(TargetState.Located, target.State);
+		sync.Dispose();
+	}
+}
