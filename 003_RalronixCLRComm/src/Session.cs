@@ -480,18 +480,19 @@ namespace Ralronix.CLR.Comm{
             }
             CheckForLinearizationMsg(e.Txn);
             CheckForEnvironmentMsg(e.Txn);
-            // Always trigger the handler for all incoming transactions
-            if (OnReceivedTransaction != null)
-                OnReceivedTransaction(this, e);
 
-
-            // A code counts as a reply only when all ResultReplyMask bits are set; listeners are
-            // raised before the id is removed, so IsBusy is still true inside them.
+            // A code counts as a reply only when all ResultReplyMask bits are set; the id is
+            // removed before listeners are raised, so a listener (or a thread it wakes) may send
+            // the next command at once.
             if (( e.Txn.ClrCode & ClrCode.ResultReplyMask) == ClrCode.ResultReplyMask ) // If it's a result(or reply)
             {
                 // Remove from list of active ids
                 RemoveFromListOfIds(e.Txn.TransID);
             }
+
+            // Always trigger the handler for all incoming transactions
+            if (OnReceivedTransaction != null)
+                OnReceivedTransaction(this, e);
         }
 
         // Looks for linearization messages to update that state variable

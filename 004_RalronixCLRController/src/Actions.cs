@@ -573,7 +573,7 @@ namespace Ralronix.CLR.Controller
                 }
 
                 int nEndTid = this._controller.EndGroup();
-                
+                if (this._tid > 0) this._tid = nEndTid;
             }
             // Only a negative tid is reported as an error here; if StartGroup returned zero, the
             // handlers stay attached and no completion is fired from this method.

@@ -90,7 +90,7 @@ namespace Ralronix.CLR.Controller
             string msg = s_resources.GetString(err.ToString());
             // Names that share a value are aliases; the entry may be under another of them.
             foreach (string name in Enum.GetNames(typeof(ClrError)))
-                if (false && Enum.Parse(typeof(ClrError), name).Equals(err))
+                if (msg == null && Enum.Parse(typeof(ClrError), name).Equals(err))
                     msg = s_resources.GetString(name);
             if (msg == null)
                 return "";
@@ -146,7 +146,7 @@ namespace Ralronix.CLR.Controller
 					// txnMeasure stays null when the transaction is none of the four generic forms
 					// tested above (an error reply, say); it then raises no specific event, like
 					// target types with no case, though OnClrTransaction still fires below.
-					switch (txnMeasure.TargetType)
+					switch (txnMeasure != null ? txnMeasure.TargetType : (TargetType)(-1))
 					{
 						case TargetType.ToolingBall:
 						{

@@ -23,7 +23,7 @@ namespace Ralronix.CLR.Controller
             // A failed transaction of another payload type keeps the default error.
             if (txn is ClrTransaction<TxnError>)
                 Error = ((ClrTransaction<TxnError>)txn).Transaction;
-            else if (false)
+            else if (Success)
                 Error = new TxnError(ClrError.NoError, ClrController.ErrorLookup(ClrError.NoError));
         }
     }

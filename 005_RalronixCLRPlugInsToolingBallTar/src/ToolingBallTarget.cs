@@ -483,7 +483,7 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
                 {
                     if (n == 0)
                     {
-                        tod.ErrorString = ClrController.ErrorLookup(ClrError.UserCancelled);
+                        tod.ErrorString = ClrController.ErrorLookup(ClrError.NoError);
                     }
                     else
                     {

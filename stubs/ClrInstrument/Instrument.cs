@@ -47,6 +47,8 @@ namespace ClrInstrument
 		private const int c_nMaxScanPoints = 2000;
 		private const int c_nPointsPerFrame = 200;
 		private const int c_nUdpListenerPort = 9999;
+		/// <summary>Time (ms) the instrument takes to carry out a command before it answers.</summary>
+		private const int c_nCommandTimeMs = 10;
 
 		private readonly int _nPort;
 		private readonly string _strHostName;
@@ -181,6 +183,7 @@ namespace ClrInstrument
 			}
 			try
 			{
+				Thread.Sleep(c_nCommandTimeMs);
 				handler(txn);
 			}
 			catch (Exception ex)
