@@ -2,14 +2,7 @@ using ArcSecond.Gemini.MathLibCS;
 
 namespace Ralronix.CLR.Controller
 {
-    /// <summary>
-    /// A point given in instrument units for unit conversion of a result.
-    /// </summary>
-    public interface IPointConverter
-    {
-        AsiPoint3D ConverterPoint { get; set; }
-    }
-
+    // IPointConverter stands in Point3DConverter.2.cs, beside MovePositionActionData.
     /// <summary>
     /// Carries a vector for conversion of a result.
     /// </summary>
