@@ -1,7 +1,3 @@
-using System;
-using System.ComponentModel;
-using System.Globalization;
-
 using Ralronix.CLR.Core;
 
 namespace Ralronix.CLR.Controller
@@ -10,44 +6,16 @@ namespace Ralronix.CLR.Controller
     /// Property-grid converter for an angle held in internal units; it shows and accepts the
     /// value in the user's angular units.
     /// </summary>
-    class AngleConverter : TypeConverter
+    class AngleConverter : UserUnitsConverter
     {
-        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        protected override string ToUserString(DisplayFormat df, double value)
         {
-            if (destinationType == typeof(System.String) && value is Double)
-            {
-                DisplayFormat df = DisplayFormat.TheInstance;
-                return df.FormatAngleToString(df.AngularUnitsToUserUnits((Double)value));
-            }
-            return base.ConvertTo(context, culture, value, destinationType);
+            return df.FormatAngleToString(df.AngularUnitsToUserUnits(value));
         }
 
-        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        protected override double FromUserUnits(DisplayFormat df, double value)
         {
-            if (sourceType == typeof(System.String))
-            {
-                return true;
-            }
-            return base.CanConvertFrom(context, sourceType);
-        }
-
-        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
-        {
-            if (value is System.String)
-            {
-                try
-                {
-                    double d = Double.Parse((string)value, culture.NumberFormat);
-                    return DisplayFormat.TheInstance.UserUnitsToAngularUnits(d);
-                }
-                catch
-                {
-                    throw new ArgumentException(
-                        "Can not convert '" + (string)value +
-                        "' to type double");
-                }
-            }
-            return base.ConvertFrom(context, culture, value);
+            return df.UserUnitsToAngularUnits(value);
         }
     }
 }
