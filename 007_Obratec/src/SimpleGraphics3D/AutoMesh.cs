@@ -10,7 +10,7 @@ namespace Obratec.SimpleGraphics3D
 	/// <summary>
 	/// Viewable object drawn from a mesh.
 	/// </summary>
-	public class AutoMesh : ViewableObject
+	public partial class AutoMesh : ViewableObject
 	{
 		[NonSerialized]
 		private static Log vtkLog;

@@ -11,7 +11,7 @@ namespace Obratec.SimpleGraphics3D
 	/// Viewable clip plane.
 	/// </summary>
 	[Serializable]
-	public class ClipPlane : ViewableObject, IColorable
+	public partial class ClipPlane : ViewableObject, IColorable
 	{
 		[NonSerialized]
 		private static Log vtkLog;

@@ -39,7 +39,10 @@ namespace Obratec.SimpleGraphics3D
 			foreach(ViewableObject viewable in this._objects)
 			{
 				object original = viewable.OriginalObject;
-				e.Graphics.DrawString(original != null ? original.ToString() : viewable.GetType().Name, this.Font, Brushes.Black, 2, y);
+				string text = original != null ? original.ToString() : viewable.GetType().Name;
+				if(original is IMeshObject) text = ((IMeshObject) original).Type + " " + ((IMeshObject) original).Name;
+				else if(original is IPlaneObject) text = "Plane " + ((IPlaneObject) original).Name;
+				e.Graphics.DrawString(text, this.Font, Brushes.Black, 2, y);
 				y += this.Font.Height;
 			}
 			base.OnPaint(e);
