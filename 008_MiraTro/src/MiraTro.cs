@@ -204,7 +204,6 @@ namespace MiraTro
 				Coord3D[] viewPossibility = transform.GetRotation2();
 				viewPossibility[0] = GetInDegrees(viewPossibility[0]);
 				viewPossibility[1] = GetInDegrees(viewPossibility[1]);
-				curRotation = viewPossibility;
 				// GetRotation2 yields two angle sets for the same rotation. The one nearer the
 				// last degrees value set through SetInRadian is reported, so the displayed angles
 				// do not jump between equivalent solutions. On a tie the second set wins.
