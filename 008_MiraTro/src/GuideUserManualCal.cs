@@ -707,14 +707,17 @@ namespace MiraTro
 			{
 				try
 				{
-					// The pointer is warped back to the stored point on every move, so e.X -
-					// mousePosition.X is the offset since the last event. The cursor moves by that
-					// offset times the speed setting: 5 pixels right at speed 4 moves it 20 units.
-					// The move raised by the warp itself has a zero offset and is skipped.
-					System.Windows.Forms.Cursor.Position = PointToScreen(mousePosition);
-					Obratec.Coordinates.Coord2D loc = new Obratec.Coordinates.Coord2D(e.X - mousePosition.X, e.Y - mousePosition.Y);
+					// The pointer is warped back to the stored point after every move, so its
+					// distance from that point is the offset since the last event. The cursor moves
+					// by that offset times the speed setting: 5 pixels right at speed 4 moves it 20
+					// units. The offset is read from the pointer itself, not from the event: Mono
+					// raises a move after each warp that repeats the event's old position. A move
+					// with a zero offset is skipped and warps nothing.
+					System.Drawing.Point pointer = PointToClient(System.Windows.Forms.Control.MousePosition);
+					Obratec.Coordinates.Coord2D loc = new Obratec.Coordinates.Coord2D(pointer.X - mousePosition.X, pointer.Y - mousePosition.Y);
 					if (loc.Magnitude > 0)
 					{
+						System.Windows.Forms.Cursor.Position = PointToScreen(mousePosition);
 						testCursor.IncrementLocation(loc*(trackBarCursorSpeed.Value));
 					}
 				}

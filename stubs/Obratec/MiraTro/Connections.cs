@@ -1,6 +1,7 @@
 // Stand-in for the Obratec framework's resources, connections, tracker frames and event shims as part 008 (MiraTro)
 // uses them. No port is opened and nothing is sent: the parallel port reports the projectors listed in its
-// AttachedSerials, the multicast connection only keeps its addresses (so it finds no network projector), and a
+// AttachedSerials, the multicast connection only keeps its addresses (so it finds no network projector; a host's
+// setting, MulticastConnection.GroupAddressSetting, points it at this machine instead of the group the caller names), and a
 // FrameResource reports the pose last given to SetLocation. NetworkConnectionInfo reads this machine's interfaces.
 namespace Obratec.Resources
 {
@@ -158,6 +159,9 @@ namespace Obratec.Connections.Multicast
 	/// <summary>Stand-in for the multicast link to network projectors: it keeps its addresses and sends nothing.</summary>
 	public class MulticastConnection : IDisposable
 	{
+		/// <summary>A host's setting (such as 127.0.0.1): when set, connections made after it use it as their group address.</summary>
+		public static string GroupAddressSetting;
+
 		private readonly string _localAddress;
 		private readonly string _groupAddress;
 		private readonly int _port;
@@ -166,7 +170,7 @@ namespace Obratec.Connections.Multicast
 		public MulticastConnection(string localAddress, string groupAddress, int port)
 		{
 			this._localAddress = localAddress;
-			this._groupAddress = groupAddress;
+			this._groupAddress = GroupAddressSetting != null ? GroupAddressSetting : groupAddress;
 			this._port = port;
 		}
 
