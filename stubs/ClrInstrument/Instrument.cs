@@ -4,7 +4,8 @@
 // and answers each transaction from its own state: the position the last move set, the focus
 // limits, the laser and camera settings, the configuration text and environment values it holds,
 // and measurements of the targets of its scene (the target nearest the beam, front or back
-// sight). It packs and parses with Comm's own classes. Not part of the product.
+// sight). While a client is connected it streams the IR power spectrum once a second. It packs
+// and parses with Comm's own classes. Not part of the product.
 //
 // To answer another command, add a handler to the dispatch table in RegisterHandlers (or call
 // Handle from outside); a command with no handler is refused with an error reply.
@@ -47,6 +48,12 @@ namespace ClrInstrument
 		private const int c_nMaxScanPoints = 2000;
 		private const int c_nPointsPerFrame = 200;
 		private const int c_nUdpListenerPort = 9999;
+		/// <summary>The IR power spectrum is sent this often (ms) while a client is connected.</summary>
+		private const int c_nChartPeriod = 1000;
+		private const int c_nChartBins = 256;
+		private const double c_rChartMaxRange = 60.0;
+		/// <summary>Beat frequency per metre of range (kHz/m) on the spectrum's x axis.</summary>
+		private const double c_rKHzPerMetre = 4.0;
 		/// <summary>Time (ms) the instrument takes to carry out a command before it answers.</summary>
 		private const int c_nCommandTimeMs = 10;
 
@@ -698,6 +705,37 @@ namespace ClrInstrument
 
 		#endregion
 
+		/// <summary>
+		/// The IR power spectrum the instrument streams: a noise floor near -90 dB over 0..60 m of
+		/// range (as beat frequency), with a 40 dB peak at the range of the target the beam sees.
+		/// The x label carries that range, "Frequency kHz (r m)".
+		/// </summary>
+		private TxnClrChart IrPowerChart()
+		{
+			double rMiss;
+			SceneTarget tgt = _scene.NearestToBeam(_rAz, _rEl, out rMiss);
+			bool bHit = tgt != null && rMiss <= c_rDefaultCapture;
+			double rRange = bHit ? new AzElRange(tgt.Position).Range : _rRange;
+			TxnClrChart chart = new TxnClrChart();
+			chart.Title = "IR Power (P-U)";
+			chart.XLabel = string.Format(CultureInfo.InvariantCulture, "Frequency kHz ({0:F3} m)", rRange);
+			chart.YLabel = "Power dB";
+			chart.AutoScale = true;
+			chart.ChartType = ChartType.XY;
+			chart.X = new float[c_nChartBins];
+			chart.Y = new float[c_nChartBins];
+			for (int i = 0; i < c_nChartBins; i++)
+			{
+				double r = c_rChartMaxRange * i / c_nChartBins;
+				double rPower = -90.0 + 2.0 * Math.Sin(0.7 * i);
+				if (bHit)
+					rPower += 40.0 * Math.Exp(-Math.Pow((r - rRange) / 0.3, 2));
+				chart.X[i] = (float)(r * c_rKHzPerMetre);
+				chart.Y[i] = (float)rPower;
+			}
+			return chart;
+		}
+
 		#region Connection
 
 		/// <summary>
@@ -756,8 +794,14 @@ namespace ClrInstrument
 			try
 			{
 				Event(ClrCode.UpdateConnected, new TxnUnknown());
+				DateTime tmChart = DateTime.MinValue;
 				while (!_bStop)
 				{
+					if ((DateTime.Now - tmChart).TotalMilliseconds >= c_nChartPeriod)
+					{
+						tmChart = DateTime.Now;
+						Event(ClrCode.ChartDataAvailable, IrPowerChart());
+					}
 					if (!sockCommand.Poll(200000, SelectMode.SelectRead))
 						continue;
 					if (sockCommand.Available == 0)

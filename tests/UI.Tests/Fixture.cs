@@ -1,0 +1,275 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Ralronix.CLR.Controller;
+using Ralronix.CLR.UI.ClrCtrls;
+
+namespace UI.Tests
+{
+    /// <summary>
+    /// The registry in a folder of the test output, the laser radar stand-in on a free port pair, and a
+    /// ClrController with its ClrUI, created the way the host creates them.
+    /// </summary>
+    public class Fixture : IDisposable
+    {
+        public const string HostName = "UITestsCLR";
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "UITests-" + Guid.NewGuid().ToString("N"));
+        public readonly int Port;
+        public ClrController Controller;
+        public ClrUI UI;
+        readonly Process _proc;
+
+        public Fixture()
+        {
+            Directory.CreateDirectory(Dir);
+            RedirectRegistry();
+
+            string strScene = Path.Combine(Dir, "scene.txt");
+            File.WriteAllText(strScene, "TB1 ToolingBall -1.2308 0.4992 4.8204\nTR1 Trihedral -0.5 0.2 3.0 0.1 -0.05 0.2\n");
+            Port = FreePortPair();
+            string strExe = Path.Combine(Path.GetDirectoryName(typeof(ClrInstrument.Instrument).Assembly.Location), "ClrInstrument.exe");
+            ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" {3}", strExe, Port, strScene, HostName));
+            psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
+            ManualResetEvent ready = new ManualResetEvent(false);
+            _proc = Process.Start(psi);
+            _proc.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("stand-in")) ready.Set(); };
+            _proc.BeginOutputReadLine();
+            try
+            {
+                if (!ready.WaitOne(20000))
+                    throw new Exception("The laser radar stand-in did not start");
+                Ui.Run(() =>
+                {
+                    Controller = new ClrController();
+                    UI = new ClrUI(Controller);
+                });
+            }
+            catch
+            {
+                _proc.Kill();
+                throw;
+            }
+            Controller.Session.Prefs.DoSelfTestOnConnect = false;
+            Controller.Session.Prefs.ShowIRPowerSpectrumOnConnect = false;
+        }
+
+        static string s_strRegistry;
+
+        /// <summary>
+        /// Once per process (every fixture shares it): Mono keeps HKCU under ~/.mono/registry,
+        /// read once, and HKLM under MONO_REGISTRY_PATH; both go to a folder of the test output.
+        /// </summary>
+        static void RedirectRegistry()
+        {
+            lock (typeof(Fixture))
+            {
+                if (s_strRegistry != null)
+                    return;
+                // A folder of the test output, emptied at the start of each run.
+                s_strRegistry = Path.Combine(Path.GetDirectoryName(typeof(Fixture).Assembly.Location), "registry");
+                if (Directory.Exists(s_strRegistry))
+                    Directory.Delete(s_strRegistry, true);
+                Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(s_strRegistry, "machine"));
+                Type keyHandler = typeof(Registry).Assembly.GetType("Microsoft.Win32.KeyHandler");
+                if (keyHandler != null)
+                    keyHandler.GetField("user_store", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Path.Combine(s_strRegistry, ".mono/registry"));
+            }
+        }
+
+        /// <summary>
+        /// Connects directly (for the dialogs that need an instrument) and waits for the
+        /// connect-time queries.
+        /// </summary>
+        public void Connect()
+        {
+            if (!Controller.Session.Connection.Connected)
+                Controller.Session.Connection.Connect(new IPEndPoint(IPAddress.Loopback, Port), HostName);
+            WaitReady();
+        }
+
+        public void WaitReady()
+        {
+            // The version comes back inside the connect-time query group, so the group has begun.
+            Wait.Until(() => Controller.Session.Connection.Initialized && Controller.Session.Version != null
+                && !Controller.Session.InGroup && !Controller.Session.IsBusy);
+        }
+
+        static int FreePortPair()
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                TcpListener l1 = new TcpListener(IPAddress.Loopback, 0);
+                l1.Start();
+                int nPort = ((IPEndPoint)l1.LocalEndpoint).Port;
+                try
+                {
+                    TcpListener l2 = new TcpListener(IPAddress.Loopback, nPort + 1);
+                    l2.Start();
+                    l2.Stop();
+                    return nPort;
+                }
+                catch (SocketException) { }
+                finally { l1.Stop(); }
+            }
+            throw new Exception("No free port pair");
+        }
+
+        public void Dispose()
+        {
+            Controller.Session.Connection.Disconnect();
+            if (!_proc.HasExited)
+                _proc.Kill();
+            _proc.WaitForExit(5000);
+            try { Directory.Delete(Dir, true); } catch (IOException) { }
+        }
+    }
+
+    static class Wait
+    {
+        public static void Until(Func<bool> cond, int nMs = 15000)
+        {
+            for (int i = 0; i < nMs / 10; i++)
+            {
+                if (cond())
+                    return;
+                Thread.Sleep(10);
+            }
+            throw new TimeoutException("Condition not met");
+        }
+    }
+
+    /// <summary>
+    /// One thread with a message loop for every form, and a driver that works a modal dialog
+    /// from a timer on that thread while the dialog's ShowDialog runs.
+    /// </summary>
+    static class Ui
+    {
+        static Control s_ctl;
+        static readonly object s_lock = new object();
+
+        /// <summary>
+        /// Starts the UI thread on first use (not in a static constructor: the thread sets s_ctl,
+        /// which would wait for that constructor).
+        /// </summary>
+        static Control Ctl
+        {
+            get
+            {
+                lock (s_lock)
+                {
+                    if (s_ctl == null)
+                    {
+                        Control ctl = null;
+                        ManualResetEvent ready = new ManualResetEvent(false);
+                        Thread t = new Thread(() =>
+                        {
+                            ctl = new Control();
+                            IntPtr h = ctl.Handle;
+                            ready.Set();
+                            Application.Run();
+                        });
+                        t.IsBackground = true;
+                        t.SetApartmentState(ApartmentState.STA);
+                        t.Start();
+                        ready.WaitOne();
+                        s_ctl = ctl;
+                    }
+                    return s_ctl;
+                }
+            }
+        }
+
+        public static void Run(System.Action a)
+        {
+            Exception err = null;
+            Ctl.Invoke(new MethodInvoker(() => { try { a(); } catch (Exception e) { err = e; } }));
+            if (err != null)
+                throw new Exception(err.Message, err);
+        }
+
+        /// <summary>
+        /// Calls show on the UI thread; each step runs on the open dialog of type T until it
+        /// returns true, then the next; after the last step the dialog is closed if still open.
+        /// </summary>
+        public static R Drive<T, R>(Func<R> show, params Func<T, bool>[] steps) where T : Form
+        {
+            R result = default(R);
+            Exception err = null;
+            Run(() =>
+            {
+                int nStep = 0;
+                DateTime tmEnd = DateTime.Now.AddSeconds(30);
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+                timer.Interval = 50;
+                timer.Tick += delegate
+                {
+                    T frm = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible);
+                    if (frm == null)
+                        return;
+                    try
+                    {
+                        while (nStep < steps.Length && steps[nStep](frm))
+                            nStep++;
+                        if (nStep < steps.Length && DateTime.Now > tmEnd)
+                            throw new TimeoutException(typeof(T).Name + ": step " + nStep + " not done");
+                    }
+                    catch (Exception e)
+                    {
+                        err = e;
+                        nStep = steps.Length;
+                    }
+                    if (nStep == steps.Length)
+                    {
+                        timer.Stop();
+                        frm.Close();
+                    }
+                };
+                timer.Start();
+                try { result = show(); }
+                finally { timer.Stop(); timer.Dispose(); }
+            });
+            if (err != null)
+                throw new Exception(err.Message, err);
+            return result;
+        }
+
+        public static void Drive<T>(System.Action show, params Func<T, bool>[] steps) where T : Form
+        {
+            Drive<T, bool>(() => { show(); return true; }, steps);
+        }
+
+        /// <summary>
+        /// A control (or other field) of a form, by its field name.
+        /// </summary>
+        public static F Get<F>(object obj, string strField)
+        {
+            for (Type t = obj.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo fi = t.GetField(strField, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (fi != null)
+                    return (F)fi.GetValue(obj);
+            }
+            throw new MissingFieldException(obj.GetType().Name, strField);
+        }
+
+        public static bool Click(Form frm, string strButton)
+        {
+            Get<Button>(frm, strButton).PerformClick();
+            return true;
+        }
+
+        public static bool Type(Form frm, string strTextBox, string strText)
+        {
+            Get<TextBox>(frm, strTextBox).Text = strText;
+            return true;
+        }
+    }
+}
