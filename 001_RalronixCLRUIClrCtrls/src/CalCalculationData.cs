@@ -93,8 +93,10 @@ namespace Ralronix.CLR.UI.ClrCtrls
         public void FillMapperWithAverageTemperature(List<CalDriveFileMeasurement> listDfm)
         {
             AsiStat stat = new AsiStat();
+            // Readings without a temperature (NaN, as trihedrals have) are left out.
             foreach (var dfm in listDfm)
-                stat.AddValue(dfm.Temperature);
+                if (!double.IsNaN(dfm.Temperature))
+                    stat.AddValue(dfm.Temperature);
             Mapper.dTc = stat.Mean;
         }
 

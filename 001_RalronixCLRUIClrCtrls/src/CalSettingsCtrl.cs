@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
+using Ralronix.CLR.Comm;
+using Ralronix.CLR.Controller;
 using Ralronix.CLR.Core;
 
 namespace Ralronix.CLR.UI.ClrCtrls
@@ -270,8 +273,9 @@ namespace Ralronix.CLR.UI.ClrCtrls
 
     /// <summary>
     /// Calculations page: once every earlier page is complete, fits the compensation parameters
-    /// (PerformCalcs writes the parameters file) and, when the measurements carry the
-    /// instrument's compensation configuration, copies the result into it and sends it.
+    /// (PerformCalcs writes the parameters file, shown on the page), copies the result into the
+    /// instrument's compensation configuration and sends it back. The measurements carry that
+    /// configuration; when they have none yet it is read from the instrument first.
     /// </summary>
     public class CalCalculationCtrl : CalCtrl
     {
@@ -290,49 +294,121 @@ namespace Ralronix.CLR.UI.ClrCtrls
             get { return GetLocalStr("CalCalculationsDesc"); }
         }
 
+        public override void OnControllerConnect()
+        {
+            base.OnControllerConnect();
+            Controller.OnConfiguration += new EventHandler<ClrEventArgsTxn<TxnClrConfiguration>>(OnConfiguration);
+        }
+
+        public override void OnControllerDisconnect()
+        {
+            base.OnControllerDisconnect();
+            Controller.OnConfiguration -= new EventHandler<ClrEventArgsTxn<TxnClrConfiguration>>(OnConfiguration);
+        }
+
         public override void OnActivating()
         {
             base.OnActivating();
             btnCalculate.Enabled = !CalData.IsReadOnly;
         }
 
+        void ShowResult(bool bSuccess, string strText)
+        {
+            lblResult.ForeColor = bSuccess ? Color.Green : Color.Red;
+            lblResult.Text = strText;
+        }
+
         private void btnCalculate_Click(object sender, EventArgs e)
         {
             CalCalculationData calc = Calculations;
+            txtReport.Text = "";
             if (!calc.ReadyForCalcs)
             {
-                lblResult.ForeColor = Color.Red;
-                lblResult.Text = GetLocalStr("CalNotReadyForCalcs");
+                ShowResult(false, GetLocalStr("CalNotReadyForCalcs"));
                 return;
             }
+            if (calc.ParentData.Measurements.CompensationCfg == null)
+            {
+                _nIDWaiting = Controller.GetConfig(ConfigType.CFG_COMPENSATION, false);
+                if (_nIDWaiting < 0)
+                {
+                    ShowResult(false, string.Format(GetLocalStr("CalCalcsFailed"), ClrController.ErrorLookup((ClrError)_nIDWaiting)));
+                    return;
+                }
+                btnCalculate.Enabled = false;
+                ShowResult(true, GetLocalStr("CalReadingCompensation"));
+                return;
+            }
+            Calculate();
+        }
+
+        void OnConfiguration(object sender, ClrEventArgsTxn<TxnClrConfiguration> e)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new EventHandler<ClrEventArgsTxn<TxnClrConfiguration>>(OnConfiguration), sender, e);
+                return;
+            }
+            if (e.TransID != _nIDWaiting)
+                return;
+            _nIDWaiting = -1;
+            btnCalculate.Enabled = true;
+            if (!e.Success || !(e.Txn.ConfigData is CfgCompensation))
+            {
+                ShowResult(false, string.Format(GetLocalStr("CalCalcsFailed"), e.Success ? "" : ClrController.ErrorLookup(e.Error.ErrorCode)));
+                return;
+            }
+            Calculations.ParentData.Measurements.CompensationCfg = (CfgCompensation)e.Txn.ConfigData;
+            Calculate();
+        }
+
+        void Calculate()
+        {
+            CalCalculationData calc = Calculations;
             int nRet = calc.PerformCalcs();
             if (nRet != 0)
             {
-                lblResult.ForeColor = Color.Red;
-                lblResult.Text = string.Format(GetLocalStr("CalCalcsFailed"), nRet);
+                string strText = string.Format(GetLocalStr("CalCalcsFailed"), nRet);
+                string strViews = ViewsNotMeasured(calc.ParentData.Measurements);
+                if (strViews.Length > 0)
+                    strText += " " + string.Format(GetLocalStr("CalViewsNotMeasured"), strViews);
+                ShowResult(false, strText);
                 return;
             }
-            CfgCompensation cfg = calc.ParentData.Measurements.CompensationCfg;
-            if (cfg != null)
-            {
-                calc.SetCfgValues();
-                if (Controller != null)
-                    Controller.SetConfig(cfg, false);
-            }
+            calc.SetCfgValues();
+            Controller.SetConfig(calc.ParentData.Measurements.CompensationCfg, false);
             calc.IsReadOnly = true;
             btnCalculate.Enabled = false;
-            lblResult.ForeColor = Color.Green;
-            lblResult.Text = string.Format(GetLocalStr("CalCalcsSucceeded"), calc.ParentData.Settings.ParametersFile);
+            ShowResult(true, string.Format(GetLocalStr("CalCalcsSucceeded"), calc.ParentData.Settings.ParametersFile));
+            if (System.IO.File.Exists(calc.ParentData.Settings.ParametersFile))
+                txtReport.Lines = System.IO.File.ReadAllLines(calc.ParentData.Settings.ParametersFile);
+        }
+
+        static string ViewsNotMeasured(CalMeasurementData meas)
+        {
+            List<string> listNames = new List<string>();
+            List<CalMeasView> listViews = new List<CalMeasView>(meas.InnerViews.ToArray());
+            if (meas.OuterView != null)
+                listViews.Add(meas.OuterView);
+            listViews.AddRange(meas.FBBViews.ToArray());
+            foreach (CalMeasView view in listViews)
+            {
+                if (!view.MeasurementComplete)
+                    listNames.Add(view.Name);
+            }
+            return string.Join(", ", listNames.ToArray());
         }
 
         #region Component Designer generated code
         private Button btnCalculate;
         private Label lblResult;
+        private TextBox txtReport;
 
         private void InitializeComponent()
         {
             this.btnCalculate = new Button();
             this.lblResult = new Label();
+            this.txtReport = new TextBox();
             this.SuspendLayout();
             this.btnCalculate.Location = new Point(8, 8);
             this.btnCalculate.Name = "btnCalculate";
@@ -342,11 +418,22 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.lblResult.Location = new Point(8, 40);
             this.lblResult.Name = "lblResult";
             this.lblResult.Size = new Size(560, 40);
+            this.txtReport.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.txtReport.Font = new Font(FontFamily.GenericMonospace, 8.25f);
+            this.txtReport.Location = new Point(8, 84);
+            this.txtReport.Multiline = true;
+            this.txtReport.Name = "txtReport";
+            this.txtReport.ReadOnly = true;
+            this.txtReport.ScrollBars = ScrollBars.Both;
+            this.txtReport.Size = new Size(560, 200);
+            this.txtReport.WordWrap = false;
             this.Controls.Add(this.btnCalculate);
             this.Controls.Add(this.lblResult);
+            this.Controls.Add(this.txtReport);
             this.Name = "CalCalculationCtrl";
-            this.Size = new Size(580, 90);
+            this.Size = new Size(580, 300);
             this.ResumeLayout(false);
+            this.PerformLayout();
         }
         #endregion
     }

@@ -7,10 +7,11 @@ namespace Ralronix.CLR.UI.ClrCtrls
 {
     /// <summary>
     /// Calibration wizard. The tree lists one node per page (settings, the checks before
-    /// measuring, measurements, calculations, the ending environment check); the page of the
-    /// selected node is shown on the right. Next asks the page (OnNextClicked), commits it and
-    /// moves to the following page. While a page is busy (SetControlsBusy) the tree and Close are
-    /// locked.
+    /// measuring, measurements, the ending environment check, calculations); the page of the
+    /// selected node is shown on the right. Next asks the page (OnNextClicked), then moves to the
+    /// next view node of the page, or commits the page and moves to the following one. While a
+    /// page is busy (SetControlsBusy) the tree and Close are locked. File > Import Raw Data loads
+    /// a raw data log into the measurement views.
     /// </summary>
     public class CalibrationForm : CLRFormBase
     {
@@ -30,8 +31,10 @@ namespace Ralronix.CLR.UI.ClrCtrls
             AddPage(GetLocalStr("CalEnvironment"), _data.Environment, new CalCheckCtrl(CalCheckCtrl.Check.Environment));
             _ctrlMeasurement = new CalMeasurementCtrl();
             AddPage(GetLocalStr("CalMeasurements"), _data.Measurements, _ctrlMeasurement);
-            AddPage(GetLocalStr("CalCalculations"), _data.Calculations, new CalCalculationCtrl());
+            // The calculations need the ending environment check (CalCalculationData.ReadyForCalcs),
+            // so that page comes before them.
             AddPage(GetLocalStr("CalEndingEnvironment"), _data.EndingEnvironment, new CalCheckCtrl(CalCheckCtrl.Check.EndingEnvironment));
+            AddPage(GetLocalStr("CalCalculations"), _data.Calculations, new CalCalculationCtrl());
         }
 
         /// <summary>
@@ -153,6 +156,12 @@ namespace Ralronix.CLR.UI.ClrCtrls
         {
             if (_ctnActive == null || !_ctnActive.CalCtrl.OnNextClicked())
                 return;
+            TreeNode nodeView = treeViewPages.SelectedNode;
+            if (nodeView != null && nodeView.Parent == _ctnActive && nodeView.NextNode != null)
+            {
+                treeViewPages.SelectedNode = nodeView.NextNode;
+                return;
+            }
             int nIndex = _listPages.IndexOf(_ctnActive);
             if (nIndex + 1 < _listPages.Count)
             {
@@ -164,6 +173,32 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 UpdateNodeStates();
                 lblDescription.Text = _ctnActive.CalCtrl.Description;
             }
+        }
+
+        /// <summary>
+        /// Replaces the measurement views by those of a raw data log (CalMeasurementData.LoadRawData)
+        /// and shows them on the measurements page.
+        /// </summary>
+        private void menuImportRawData_Click(object sender, EventArgs e)
+        {
+            using (OpenFileDialog dlg = new OpenFileDialog())
+            {
+                dlg.FileName = _data.Settings.DataLogFile;
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
+                using (System.IO.StreamReader sr = new System.IO.StreamReader(dlg.FileName))
+                {
+                    _data.Measurements.Reset();
+                    _data.Measurements.LoadRawData(sr);
+                }
+            }
+            // Removing the selected view nodes moves the selection; the active page stays.
+            _bInitialized = false;
+            _ctrlMeasurement.OnInitialized();
+            _bInitialized = true;
+            treeViewPages.ExpandAll();
+            treeViewPages.SelectedNode = _ctnActive;
+            UpdateNodeStates();
         }
 
         private void menuResetMeasurement_Click(object sender, EventArgs e)
@@ -188,6 +223,8 @@ namespace Ralronix.CLR.UI.ClrCtrls
         #region Windows Form Designer generated code
         private System.ComponentModel.IContainer components = null;
         private MenuStrip menuStrip1;
+        private ToolStripMenuItem menuFile;
+        private ToolStripMenuItem menuImportRawData;
         public ToolStripMenuItem menuMeasurement;
         private ToolStripMenuItem menuResetMeasurement;
         private ToolStripMenuItem menuResetAllMeasurements;
@@ -210,6 +247,8 @@ namespace Ralronix.CLR.UI.ClrCtrls
         private void InitializeComponent()
         {
             this.menuStrip1 = new MenuStrip();
+            this.menuFile = new ToolStripMenuItem();
+            this.menuImportRawData = new ToolStripMenuItem();
             this.menuMeasurement = new ToolStripMenuItem();
             this.menuResetMeasurement = new ToolStripMenuItem();
             this.menuResetAllMeasurements = new ToolStripMenuItem();
@@ -227,8 +266,14 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // 
             // menuStrip1
             // 
-            this.menuStrip1.Items.AddRange(new ToolStripItem[] { this.menuMeasurement });
+            this.menuStrip1.Items.AddRange(new ToolStripItem[] { this.menuFile, this.menuMeasurement });
             this.menuStrip1.Name = "menuStrip1";
+            this.menuFile.DropDownItems.AddRange(new ToolStripItem[] { this.menuImportRawData });
+            this.menuFile.Name = "menuFile";
+            this.menuFile.Text = "File";
+            this.menuImportRawData.Name = "menuImportRawData";
+            this.menuImportRawData.Text = "Import Raw Data...";
+            this.menuImportRawData.Click += new EventHandler(this.menuImportRawData_Click);
             this.menuMeasurement.DropDownItems.AddRange(new ToolStripItem[] { this.menuResetMeasurement, this.menuResetAllMeasurements });
             this.menuMeasurement.Name = "menuMeasurement";
             this.menuMeasurement.Text = "Measurement";

@@ -315,13 +315,14 @@ namespace Ralronix.CLR.UI.ClrCtrls
 
         /// <summary>
         /// A failed transform update ends the view, except in skip-trihedral mode before the fourth
-        /// measurement. The caller still sets _eventProceed, and the worker then stops on
-        /// _bContinue.
+        /// measurement. Code 3 (fewer than three points so far, as at the first ball after the
+        /// trihedral) leaves the transform as it is. The caller still sets _eventProceed, and the
+        /// worker then stops on _bContinue.
         /// </summary>
         protected void ApplyTransform()
         {
             int nRetVal = _measData.ParentData.Calculations.UpdateTransform(_df, _nCurMeasurement);
-            if (nRetVal != 0)
+            if (nRetVal != 0 && nRetVal != 3)
             {
                 if ((!_measData.ParentData.Settings.DataCollectionSkipTrihedral ||
                     _nCurMeasurement >= 3))

@@ -109,7 +109,10 @@ namespace ClrInstrument
 			CfgLinearization lin = new CfgLinearization();
 			lin.CurrentError = InitialLinearity;
 			_configs[ConfigType.Linearization] = lin;
-			_configs[ConfigType.CFG_COMPENSATION] = new CfgCompensation();
+			// An instrument not calibrated yet: every compensation coefficient 0.
+			CfgCompensation comp = new CfgCompensation();
+			new TMapper().ToCfgCompensation(comp);
+			_configs[ConfigType.CFG_COMPENSATION] = comp;
 			CfgGeneric sensor = new CfgGeneric(ConfigType.CfgGroup_SensorCal);
 			sensor["SensorCal", "CameraModel"] = "1";
 			_configs[ConfigType.CfgGroup_SensorCal] = sensor;
@@ -511,7 +514,7 @@ namespace ClrInstrument
 			AzElRange aer = new AzElRange(tgt.Position);
 			if (Math.Cos(rEl) < 0)
 				aer = aer.Flip();
-			SetResult(m, aer, 100 - 50 * rMiss / rCapture);
+			SetResult(m, _scene.Reading(aer), 100 - 50 * rMiss / rCapture);
 			TxnClrMeasureTrihedral tri = m as TxnClrMeasureTrihedral;
 			if (tri != null)
 			{

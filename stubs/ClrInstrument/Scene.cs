@@ -6,6 +6,10 @@
 // type is a TargetType name (ToolingBall, Trihedral, ...); x, y, z in metres in the instrument
 // frame (y up, azimuth 0 along +z, x = -R cos(El) sin(Az)); alpha, beta, gamma in radians (the
 // orientation a trihedral measurement reports, default 0).
+// Optional pointing errors of the instrument, one per line, named as in the calibration's
+// parameter file (a1, ax, x0, d2, El_ElS, ...; radians or metres):
+//   Error  name  value
+// Every reading then carries them, by the compensation model of CalDriveFileMeasurement.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -27,6 +31,8 @@ namespace ClrInstrument
 	public class Scene
 	{
 		private readonly List<SceneTarget> _targets = new List<SceneTarget>();
+		private readonly Dictionary<string, double> _errors = new Dictionary<string, double>();
+		private readonly TMapper _errorModel = new TMapper();
 
 		public List<SceneTarget> Targets
 		{
@@ -47,6 +53,11 @@ namespace ClrInstrument
 				string[] fields = strLine.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
 				if (fields.Length == 0)
 					continue;
+				if (fields.Length == 3 && fields[0] == "Error")
+				{
+					scene._errors[fields[1].ToLower()] = Num(fields[2]);
+					continue;
+				}
 				if (fields.Length != 5 && fields.Length != 8)
 					throw new FormatException(string.Format("{0} line {1}: expected name type x y z [alpha beta gamma]", strPath, nLine));
 
@@ -62,7 +73,22 @@ namespace ClrInstrument
 				}
 				scene._targets.Add(tgt);
 			}
+			scene._errorModel.FillFromRawDataDictionary(scene._errors);
 			return scene;
+		}
+
+		/// <summary>
+		/// What the instrument reads for a target at aer (front or back sight): aer with the
+		/// scene's pointing errors put in.
+		/// </summary>
+		public AzElRange Reading(AzElRange aer)
+		{
+			if (_errors.Count == 0)
+				return aer;
+			CalDriveFileMeasurement m = new CalDriveFileMeasurement();
+			m.AER = aer;
+			m.Calibrate(false, _errorModel);
+			return m.AER;
 		}
 
 		/// <summary>

@@ -27,12 +27,20 @@ namespace UI.Tests
         readonly Process _proc;
 
         public Fixture()
+            : this("TB1 ToolingBall -1.2308 0.4992 4.8204\nTR1 Trihedral -0.5 0.2 3.0 0.1 -0.05 0.2\n")
+        {
+        }
+
+        /// <summary>
+        /// The stand-in measures the targets of the given scene text.
+        /// </summary>
+        protected Fixture(string strSceneText)
         {
             Directory.CreateDirectory(Dir);
             RedirectRegistry();
 
             string strScene = Path.Combine(Dir, "scene.txt");
-            File.WriteAllText(strScene, "TB1 ToolingBall -1.2308 0.4992 4.8204\nTR1 Trihedral -0.5 0.2 3.0 0.1 -0.05 0.2\n");
+            File.WriteAllText(strScene, strSceneText);
             Port = FreePortPair();
             string strExe = Path.Combine(Path.GetDirectoryName(typeof(ClrInstrument.Instrument).Assembly.Location), "ClrInstrument.exe");
             ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" {3}", strExe, Port, strScene, HostName));
@@ -197,7 +205,8 @@ namespace UI.Tests
 
         /// <summary>
         /// Calls show on the UI thread; each step runs on the open dialog of type T until it
-        /// returns true, then the next; after the last step the dialog is closed if still open.
+        /// returns true (within 30 s), then the next; after the last step the dialog is closed if
+        /// still open.
         /// </summary>
         public static R Drive<T, R>(Func<R> show, params Func<T, bool>[] steps) where T : Form
         {
@@ -217,7 +226,10 @@ namespace UI.Tests
                     try
                     {
                         while (nStep < steps.Length && steps[nStep](frm))
+                        {
                             nStep++;
+                            tmEnd = DateTime.Now.AddSeconds(30);
+                        }
                         if (nStep < steps.Length && DateTime.Now > tmEnd)
                             throw new TimeoutException(typeof(T).Name + ": step " + nStep + " not done");
                     }
