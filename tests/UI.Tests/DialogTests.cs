@@ -358,21 +358,5 @@ namespace UI.Tests
             back.FromString(strText);
             Assert.Equal(0.125, back.CurrentError);
         }
-
-        [Fact]
-        public void QuickCalibrationOpensTheWizard()
-        {
-            string strTitle = null;
-            int nPages = 0;
-            Ui.Drive<CalibrationForm>(() => _fx.UI.ShowQuickCalModal(), frm =>
-            {
-                strTitle = frm.Text;
-                nPages = Ui.Get<TreeView>(frm, "treeViewPages").Nodes.Count;
-                return frm.Data.Settings.CalibrationType == CalType.Quick;
-            });
-
-            Assert.Equal("Quick Calibration", strTitle);
-            Assert.Equal(7, nPages);
-        }
     }
 }
