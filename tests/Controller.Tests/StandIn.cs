@@ -1,10 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using Ralronix.CLR.Controller;
+using Tests.Shared;
 
 namespace Controller.Tests
 {
@@ -20,7 +19,7 @@ namespace Controller.Tests
         public static readonly double[] TR1 = { -0.5, 0.2, 3.0, 0.1, -0.05, 0.2 };
 
         public readonly ClrController Controller;
-        private readonly Process _proc;
+        private readonly StandInProcess _standIn;
         private readonly string _strDir = Path.Combine(Path.GetTempPath(), "ControllerTests-" + Guid.NewGuid().ToString("N"));
 
         public StandIn()
@@ -32,23 +31,8 @@ namespace Controller.Tests
                 "TB1 ToolingBall {0} {1} {2}\nTB2 ToolingBall {3} {4} {5}\nTR1 Trihedral {6} {7} {8} {9} {10} {11}\n",
                 TB1[0], TB1[1], TB1[2], TB2[0], TB2[1], TB2[2], TR1[0], TR1[1], TR1[2], TR1[3], TR1[4], TR1[5]));
 
-            int nPort = FreePortPair();
-            string strExe = Path.Combine(Path.GetDirectoryName(typeof(ClrInstrument.Instrument).Assembly.Location), "ClrInstrument.exe");
-            bool bMono = Type.GetType("Mono.Runtime") != null;
-            ProcessStartInfo psi = new ProcessStartInfo(bMono ? "mono" : strExe,
-                (bMono ? "\"" + strExe + "\" " : "") + nPort + " \"" + strScene + "\" ControllerTestsCLR");
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            ManualResetEvent ready = new ManualResetEvent(false);
-            _proc = Process.Start(psi);
-            _proc.OutputDataReceived += delegate(object sender, DataReceivedEventArgs e)
-            {
-                if (e.Data != null && e.Data.Contains("stand-in"))
-                    ready.Set();
-            };
-            _proc.BeginOutputReadLine();
-            if (!ready.WaitOne(20000))
-                throw new Exception("The laser radar stand-in did not start");
+            _standIn = new StandInProcess(strScene, "ControllerTestsCLR");
+            int nPort = _standIn.Port;
 
             Controller = new ClrController();
             Controller.Session.Connection.Connect(new IPEndPoint(IPAddress.Loopback, nPort), "ControllerTestsCLR");
@@ -58,32 +42,10 @@ namespace Controller.Tests
                 throw new Exception("The connect-time queries did not complete");
         }
 
-        private static int FreePortPair()
-        {
-            for (int i = 0; i < 50; i++)
-            {
-                TcpListener l1 = new TcpListener(IPAddress.Loopback, 0);
-                l1.Start();
-                int nPort = ((IPEndPoint)l1.LocalEndpoint).Port;
-                try
-                {
-                    TcpListener l2 = new TcpListener(IPAddress.Loopback, nPort + 1);
-                    l2.Start();
-                    l2.Stop();
-                    return nPort;
-                }
-                catch (SocketException) { }
-                finally { l1.Stop(); }
-            }
-            throw new Exception("No free port pair");
-        }
-
         public void Dispose()
         {
             Controller.Session.Connection.Disconnect();
-            if (!_proc.HasExited)
-                _proc.Kill();
-            _proc.WaitForExit(5000);
+            _standIn.Dispose();
             try { Directory.Delete(_strDir, true); } catch (IOException) { }
         }
     }

@@ -42,10 +42,7 @@ namespace Controller.Tests
     {
         static TestRegistry()
         {
-            System.Type keyHandler = typeof(Microsoft.Win32.Registry).Assembly.GetType("Microsoft.Win32.KeyHandler");
-            if (keyHandler != null)
-                keyHandler.GetField("user_store", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)
-                    .SetValue(null, System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ControllerTests-registry-" + System.Guid.NewGuid().ToString("N")));
+            global::Tests.Shared.UserRegistry.PointAt(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ControllerTests-registry-" + System.Guid.NewGuid().ToString("N")));
         }
 
         public static void Use()

@@ -17,9 +17,7 @@ namespace Core.Tests
         /// </summary>
         static PreferencesTests()
         {
-            Type keyHandler = typeof(Registry).Assembly.GetType("Microsoft.Win32.KeyHandler");
-            FieldInfo fi = keyHandler.GetField("user_store", BindingFlags.Static | BindingFlags.NonPublic);
-            fi.SetValue(null, Path.Combine(s_strHome, ".mono/registry"));
+            global::Tests.Shared.UserRegistry.PointAt(s_strHome);
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 using Ralronix.CLR.Controller;
 using Ralronix.CLR.UI.ClrCtrls;
+using Tests.Shared;
 
 namespace UI.Tests
 {
@@ -24,7 +25,7 @@ namespace UI.Tests
         public readonly int Port;
         public ClrController Controller;
         public ClrUI UI;
-        readonly Process _proc;
+        readonly StandInProcess _standIn;
 
         public Fixture()
             : this("TB1 ToolingBall -1.2308 0.4992 4.8204\nTR1 Trihedral -0.5 0.2 3.0 0.1 -0.05 0.2\n")
@@ -41,19 +42,10 @@ namespace UI.Tests
 
             string strScene = Path.Combine(Dir, "scene.txt");
             File.WriteAllText(strScene, strSceneText);
-            Port = FreePortPair();
-            string strExe = Path.Combine(Path.GetDirectoryName(typeof(ClrInstrument.Instrument).Assembly.Location), "ClrInstrument.exe");
-            ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("\"{0}\" {1} \"{2}\" {3}", strExe, Port, strScene, HostName));
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            ManualResetEvent ready = new ManualResetEvent(false);
-            _proc = Process.Start(psi);
-            _proc.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.Contains("stand-in")) ready.Set(); };
-            _proc.BeginOutputReadLine();
+            _standIn = new StandInProcess(strScene, HostName);
+            Port = _standIn.Port;
             try
             {
-                if (!ready.WaitOne(20000))
-                    throw new Exception("The laser radar stand-in did not start");
                 Ui.Run(() =>
                 {
                     Controller = new ClrController();
@@ -62,7 +54,7 @@ namespace UI.Tests
             }
             catch
             {
-                _proc.Kill();
+                _standIn.Dispose();
                 throw;
             }
             Controller.Session.Prefs.DoSelfTestOnConnect = false;
@@ -86,9 +78,7 @@ namespace UI.Tests
                 if (Directory.Exists(s_strRegistry))
                     Directory.Delete(s_strRegistry, true);
                 Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(s_strRegistry, "machine"));
-                Type keyHandler = typeof(Registry).Assembly.GetType("Microsoft.Win32.KeyHandler");
-                if (keyHandler != null)
-                    keyHandler.GetField("user_store", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Path.Combine(s_strRegistry, ".mono/registry"));
+                UserRegistry.PointAt(s_strRegistry);
             }
         }
 
@@ -110,32 +100,10 @@ namespace UI.Tests
                 && !Controller.Session.InGroup && !Controller.Session.IsBusy);
         }
 
-        static int FreePortPair()
-        {
-            for (int i = 0; i < 50; i++)
-            {
-                TcpListener l1 = new TcpListener(IPAddress.Loopback, 0);
-                l1.Start();
-                int nPort = ((IPEndPoint)l1.LocalEndpoint).Port;
-                try
-                {
-                    TcpListener l2 = new TcpListener(IPAddress.Loopback, nPort + 1);
-                    l2.Start();
-                    l2.Stop();
-                    return nPort;
-                }
-                catch (SocketException) { }
-                finally { l1.Stop(); }
-            }
-            throw new Exception("No free port pair");
-        }
-
         public void Dispose()
         {
             Controller.Session.Connection.Disconnect();
-            if (!_proc.HasExited)
-                _proc.Kill();
-            _proc.WaitForExit(5000);
+            _standIn.Dispose();
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
