@@ -205,12 +205,12 @@ namespace UI.Tests
             yield return f => Ctrl<Label>(f, "lblState").Text == "Done" && Next(f);
         }
 
-        /// <summary>Linearization (run in its dialog) and environment done; the self test skipped.</summary>
+        /// <summary>Linearization (run in its dialog once its opening query is answered) and environment done; the self test skipped.</summary>
         public static IEnumerable<Step> Checks(Fixture fx)
         {
             bool bStarted = false;
             return Check<LinearizationForm>("Linearization", d => bStarted ? Ui.Get<Button>(d, "btnLinearize").Enabled && Ui.Get<ListBox>(d, "listLog").Items.Count > 1
-                    : !(bStarted = Ui.Click(d, "btnLinearize")))
+                    : !fx.Controller.Session.IsBusy && !(bStarted = Ui.Click(d, "btnLinearize")))
                 .Concat(new Step[] { f => On(f, "Self Test") && Next(f) })
                 .Concat(Check<EnvironmentForm>("Environment", d => fx.Controller.Session.MostRecentEnvironment != null));
         }

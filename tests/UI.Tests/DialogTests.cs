@@ -156,7 +156,7 @@ namespace UI.Tests
             string el = fmt.FormatAngleToString(fmt.AngularUnitsToUserUnits(-0.05));
             string strShown = null;
             Ui.Drive<BeamPositionForm>(() => _fx.UI.ShowBeamPositionFormModal(),
-                frm => Ui.Type(frm, "txtAz", az) && Ui.Type(frm, "txtEl", el) && Ui.Type(frm, "txtRange", "") && Ui.Click(frm, "btnMoveTo"),
+                frm => !_fx.Controller.Session.IsBusy && Ui.Type(frm, "txtAz", az) && Ui.Type(frm, "txtEl", el) && Ui.Type(frm, "txtRange", "") && Ui.Click(frm, "btnMoveTo"),
                 frm => (strShown = Text(frm, "lblAz")).StartsWith(az),
                 // Ctrl+Right while the dialog is open steps the azimuth.
                 frm => KeyboardHookClr.Instance.HandleKey(Keys.Control | Keys.Right),
@@ -320,7 +320,7 @@ namespace UI.Tests
         {
             _fx.Connect();
             Ui.Drive<LinearizationForm>(() => _fx.UI.ShowLinearizationFormModal(),
-                frm => Ui.Click(frm, "btnLinearize"),
+                frm => !_fx.Controller.Session.IsBusy && Ui.Click(frm, "btnLinearize"),
                 frm => Ui.Get<Button>(frm, "btnLinearize").Enabled && Ui.Get<ListBox>(frm, "listLog").Items.Count > 1);
 
             Assert.False(double.IsNaN(_fx.Controller.Session.MostRecentLinearity));

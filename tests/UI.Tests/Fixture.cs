@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -174,7 +175,8 @@ namespace UI.Tests
         /// <summary>
         /// Calls show on the UI thread; each step runs on the open dialog of type T until it
         /// returns true (within 30 s), then the next; after the last step the dialog is closed if
-        /// still open.
+        /// still open. When a step fails or times out (or the dialog never shows), every form opened
+        /// since show was called is closed, newest first, so that show returns and the test fails.
         /// </summary>
         public static R Drive<T, R>(Func<R> show, params Func<T, bool>[] steps) where T : Form
         {
@@ -184,29 +186,31 @@ namespace UI.Tests
             {
                 int nStep = 0;
                 DateTime tmEnd = DateTime.Now.AddSeconds(30);
+                List<Form> before = Application.OpenForms.Cast<Form>().ToList();
                 System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
                 timer.Interval = 50;
                 timer.Tick += delegate
                 {
                     T frm = Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible);
-                    if (frm == null)
-                        return;
                     try
                     {
-                        while (nStep < steps.Length && steps[nStep](frm))
+                        while (frm != null && nStep < steps.Length && steps[nStep](frm))
                         {
                             nStep++;
                             tmEnd = DateTime.Now.AddSeconds(30);
                         }
-                        if (nStep < steps.Length && DateTime.Now > tmEnd)
-                            throw new TimeoutException(typeof(T).Name + ": step " + nStep + " not done");
+                        if ((frm == null || nStep < steps.Length) && DateTime.Now > tmEnd)
+                            throw new TimeoutException(typeof(T).Name + (frm == null ? ": not shown" : ": step " + nStep + " not done"));
                     }
                     catch (Exception e)
                     {
                         err = e;
-                        nStep = steps.Length;
+                        timer.Stop();
+                        foreach (Form f in Application.OpenForms.Cast<Form>().Except(before).Reverse().ToList())
+                            f.Close();
+                        return;
                     }
-                    if (nStep == steps.Length)
+                    if (frm != null && nStep == steps.Length)
                     {
                         timer.Stop();
                         frm.Close();
