@@ -759,7 +759,7 @@ namespace MiraTro
         /// <summary>
         /// One drift check of one laser: when the drift exceeds the tolerance the laser is
         /// recalibrated on its calibration targets; if that fails and failures are not ignored,
-        /// the host is told.
+        /// FireProjectorDriftCalFailedEvent is called, which raises no event: the host is not told.
         /// </summary>
         internal void CheckDrift(string serial)
         {
@@ -1332,6 +1332,7 @@ namespace MiraTro
         private int frameInterval = 0;
         private bool paused = false;
         private bool busy = false;
+        private bool started = false;
         private Hashtable lastChecked = new Hashtable();
 
         public DriftChecker(ProjectorSet pSet)
@@ -1349,7 +1350,7 @@ namespace MiraTro
         {
             nonFrameInterval = nonFrame;
             frameInterval = frame;
-            if (timer != null)
+            if (started)
                 Start();
         }
 
@@ -1359,12 +1360,14 @@ namespace MiraTro
         public void Start()
         {
             Stop();
+            started = true;
             if (nonFrameInterval > 0 || frameInterval > 0)
                 timer = new System.Threading.Timer(new System.Threading.TimerCallback(Tick), null, 1000, 1000);
         }
 
         public void Stop()
         {
+            started = false;
             if (timer != null)
             {
                 timer.Dispose();

@@ -114,6 +114,28 @@ namespace MiraTro.Tests
         }
 
         [Fact]
+        public void DriftIntervalsSetAfterSetupRecalibrateAMovedProjector()
+        {
+            ParallelProjector projector = (ParallelProjector)ConnectAndSetUp().Laser2D;
+            projector.SimulatedPose = TruePose();
+            vtCalPt[] pts = CalPoints(6);
+            pts[5].driftPt = true;
+            Assert.True(pi.CalibrateProjectorsUsingPts(Serials, 1, pts, 6));
+            System.Threading.ManualResetEvent sent = new System.Threading.ManualResetEvent(false);
+            pi.OnCalPtsSent += delegate(double c, double p) { sent.Set(); };
+
+            // Moved 5 units; the checks start only with the intervals given now.
+            projector.SimulatedPose = new Transform(new Coord3D(155, -250, 3200), new Coord3D(Math.PI + 0.2, 0.15, 0.3));
+            Assert.True(pi.SetContextDriftIntervals(Serials, 1, 1, 1));
+            Assert.True(sent.WaitOne(5000));
+
+            Assert.True(pi.SetContextDriftIntervals(Serials, 1, 0, 0));
+            sent.Reset();
+            projector.SimulatedPose = TruePose();
+            Assert.False(sent.WaitOne(2500));
+        }
+
+        [Fact]
         public void CalibrationFailsWithTooFewTargetsFound()
         {
             Laser3D laser = ConnectAndSetUp();
