@@ -313,19 +313,17 @@ namespace Obratec.CoreLaser.Projection.Clipping
 		}
 	}
 
-	/// <summary>A closed region bounded by clipping planes.</summary>
+	/// <summary>A closed region bounded by clipping planes: the list of its planes.</summary>
 	[Serializable]
-	public class ClippingBoundary
+	public class ClippingBoundary : CollectionBase
 	{
-		private readonly ArrayList _planes = new ArrayList();
-
 		public ClippingBoundary() { }
 
 		/// <summary>Gets the planes of the boundary.</summary>
-		public Array ClippingPlanes { get { return this._planes.ToArray(typeof(ClippingPlane)); } }
+		public Array ClippingPlanes { get { return this.InnerList.ToArray(typeof(ClippingPlane)); } }
 
 		/// <summary>Adds a plane.</summary>
-		public void Add(ClippingPlane plane) { this._planes.Add(plane); }
+		public void Add(ClippingPlane plane) { this.List.Add(plane); }
 	}
 
 	/// <summary>A clipper whose boundary the user gives.</summary>

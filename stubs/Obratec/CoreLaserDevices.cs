@@ -390,7 +390,10 @@ namespace Obratec.CoreLaser.Projection.Projection2D.Controls
 		void IncrementLocation(Coord2D offset);
 	}
 
-	/// <summary>Stand-in for a projected cursor: keeps its place; Drop reports the user dropping it.</summary>
+	/// <summary>
+	/// Stand-in for a projected cursor: keeps its place; Drop reports the user dropping it. The stand-in's user drops
+	/// it where it stands each time it is shown.
+	/// </summary>
 	public class ProjectorCursor2D : BindingSource, ICursor2D
 	{
 		private string _name;
@@ -399,7 +402,7 @@ namespace Obratec.CoreLaser.Projection.Projection2D.Controls
 
 		public string Name { get { return this._name; } set { this._name = value; } }
 		public ICoord2D Location { get { return this._location; } set { this._location = new Coord2D(value); this.OnChanged("Location", EventArgs.Empty); } }
-		public bool Displaying { get { return this._displaying; } set { this._displaying = value; } }
+		public bool Displaying { get { return this._displaying; } set { this._displaying = value; if(value) this.Drop(); } }
 		public event EventHandler Dropped;
 
 		public void IncrementLocation(Coord2D offset)

@@ -88,6 +88,17 @@ public class LaserEdgeStartTests : IDisposable
 		Assert.Equal(4, perspective.Targets.Count);
 		Assert.Equal(2, ((ManualClipper) perspective.ManualClippers[0]).Boundary.ClippingPlanes.Length);
 		Assert.Same(this.form.ToolStation, this.form.PropertyGrid.SelectedObject);
+
+		File.WriteAllText(this.file, "<element type=");
+		string box = null;
+		using(Timer user = new Timer())
+		{	// the user closes the message box
+			user.Tick += delegate { foreach(Form shown in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray()) { box = shown.Text; shown.Close(); } };
+			user.Start();
+			this.form.OpenModel(this.file);
+		}
+		Assert.Equal("Open", box);
+		Assert.Same(perspective, this.form.ToolStation[0]);
 	}
 
 	[Fact]
@@ -103,6 +114,11 @@ public class LaserEdgeStartTests : IDisposable
 		Assert.Equal(new[] { "T1", "T2", "T3", "T4" }, projector.Targets.Cast<ILaserTarget>().Select(t => t.Name).ToArray());
 		Assert.Single(projector.ManualClippers);
 		Assert.Contains("Synchronized with " + perspective.LaserProjector.FullName, this.form.StatusText);
+
+		TypeIntoGrid(this.form.PropertyGrid, perspective.Targets[1].ToolTarget, "Name", "T2b");
+		Assert.Equal("T2b", this.form.ToolStation.Tool[1].Name);
+		Assert.Equal("T2b", perspective.Targets[1].Name);
+		Assert.Equal("T2b", projector.Targets[1].Name);
 
 		Assert.False(projector.GetCursor().Displaying);
 		TypeIntoGrid(this.form.PropertyGrid, perspective.LaserMount.ActiveLaser.ProjectedCursor, "Displaying", "True");

@@ -7,7 +7,6 @@ using Obratec.Application.LaserEdge.ToolPerspective;
 using Obratec.Application.LaserEdge.ToolStation;
 using Obratec.Coordinates;
 using Obratec.CoreLaser.Lasers;
-using Obratec.CoreLaser.Projection.Projection2D.Controls;
 using Obratec.CoreLaser.Targets;
 using Obratec.Presenter.ProjectionController.Synchronizers;
 using Obratec.Presenter.ProjectionController.TargetLocation;
@@ -52,10 +51,8 @@ public class SynchronizerTests
 		TargetPromptEventArgs completed = null;
 		locator.TargetPrompt += delegate(object sender, TargetPromptEventArgs e) { e.Response = DialogResult.OK; };
 		locator.Complete += delegate(object sender, EventArgs e) { completed = (TargetPromptEventArgs) e; };
-		locator.Locate();
-		ICursor2D cursor = projector.GetCursor();
-		cursor.Location = new Coord2D(1000, 2000);
-		((ProjectorCursor2D) cursor).Drop();
+		projector.GetCursor().Location = new Coord2D(1000, 2000);
+		locator.Locate();	// answered OK: the cursor is shown, and the stand-in's user drops it
 
 		Assert.NotNull(completed);
 		Assert.True(completed.Located);

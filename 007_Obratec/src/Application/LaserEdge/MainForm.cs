@@ -9,9 +9,7 @@ namespace Obratec.Application.LaserEdge
 	using System.Windows.Forms;
 
 	using Obratec.Coordinates;
-	using Obratec.CoreLaser;
 	using Obratec.CoreLaser.Lasers;
-	using Obratec.CoreLaser.Projection.Projection2D.Controls;
 	using Obratec.CoreLaser.Targets;
 	using Obratec.License;
 	using Obratec.Resources;
@@ -203,11 +201,26 @@ namespace Obratec.Application.LaserEdge
 		}
 
 		/// <summary>
-		/// Opens a tool station saved through the xml repository.
+		/// Opens a tool station saved through the xml repository; its perspectives' targets refer to the tool's
+		/// targets, as in a new one. A file that cannot be read is reported in a message box and the model open stays.
 		/// </summary>
 		public void OpenModel(string fileName)
 		{
-			this.ShowModel((ToolStation.ToolStation) new XmlRepository().Load(fileName));
+			ToolStation.ToolStation station;
+			try
+			{
+				station = (ToolStation.ToolStation) new XmlRepository().Load(fileName);
+			}
+			catch(Exception error)
+			{
+				MessageBox.Show(this, "Cannot open " + fileName + ": " + error.Message, "Open", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
+			foreach(ToolPerspective.ToolPerspective perspective in station)
+			{
+				foreach(ToolPerspective.LaserTarget target in perspective.Targets) target.LinkToolTarget(station.Tool);
+			}
+			this.ShowModel(station);
 			this._fileName = fileName;
 			this.Text = "LaserEdge - " + Path.GetFileName(fileName);
 			this._messageLabel.Text = "Opened " + fileName;
@@ -243,7 +256,8 @@ namespace Obratec.Application.LaserEdge
 
 		/// <summary>
 		/// Locates a target by hand with the laser of its perspective: the prompt handler answers the prompt; when it
-		/// answers OK, the laser cursor is dropped on the target. The result shows in the status bar.
+		/// answers OK, the laser projects its cursor for the user to drop on the target. The result shows in the
+		/// status bar.
 		/// </summary>
 		public ManualTargetLocator LocateTarget(ToolPerspective.LaserTarget target, TargetPromptHandler prompt)
 		{
@@ -253,13 +267,6 @@ namespace Obratec.Application.LaserEdge
 			locator.Complete += new EventHandler(this.OnLocateComplete);
 			this._locating = target;
 			locator.Locate();
-
-			if((locator.ProjectTargetOptions & ProjectTargetOptions.Press) == 0)
-			{	// Answered OK: the user now moves the laser cursor onto the target and drops it. Nobody stands at the
-				// stand-in projector, so its cursor is dropped where it is.
-				LaserProjector projector = (LaserProjector) this._laserManager.ResourceObject(perspective.LaserProjector.FullName);
-				((ProjectorCursor2D) projector.GetCursor()).Drop();
-			}
 			return locator;
 		}
 

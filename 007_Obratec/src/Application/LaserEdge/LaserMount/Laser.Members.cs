@@ -34,7 +34,7 @@ namespace Obratec.Application.LaserEdge.LaserMount
 		public event EventHandler Dropped;
 
 		/// <summary>
-		/// Waits for the next drop of the projected cursor: when it comes, Drop is set and Dropped raised once.
+		/// Projects the cursor and waits for its next drop: when it comes, Drop is set and Dropped raised once.
 		/// </summary>
 		public virtual void HookDroppedEvent()
 		{
@@ -45,6 +45,8 @@ namespace Obratec.Application.LaserEdge.LaserMount
 				_cursorDropped = new EventHandler(OnCursorDropped);
 			_projectedCursor.Dropped -= _cursorDropped;
 			_projectedCursor.Dropped += _cursorDropped;
+			// set by property path, so the projector follows
+			((Obratec.DataBinding.IBindingSource)_projectedCursor)["Displaying"] = true;
 		}
 
 		private void OnCursorDropped(object sender, EventArgs e)

@@ -117,6 +117,16 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 				handler(this, EventArgs.Empty);
 		}
 
+		/// <summary>
+		/// Makes the target refer to the tool's own target of its name again: read back, it holds a copy.
+		/// </summary>
+		public void LinkToolTarget(Obratec.Application.LaserEdge.Tool.Tool tool)
+		{
+			ToolTarget toolTarget = tool[Name];
+			if (toolTarget != null)
+				_toolTarget = toolTarget;
+		}
+
 		#region IXmlSerializable interface
 		public XmlSchema GetSchema()
 		{

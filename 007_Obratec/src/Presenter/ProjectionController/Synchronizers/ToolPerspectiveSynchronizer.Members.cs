@@ -123,6 +123,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 		protected override void OnModelChanged(string propertyPath, EventArgs arguments)
 		{
 			if(propertyPath == "ManualClippers" || propertyPath == "Clippers" || propertyPath == "IgnoreClipZones") this.PushClippers();
+			else if(propertyPath == "MinimumTargetsForAlignment") this.CopyValue(this.ToolPerspective, propertyPath, this._projector.Calibrator, "MinimumTargetCount");
 		}
 
 		protected override void DisposeResources()
