@@ -4,14 +4,16 @@
 // and answers each transaction from its own state: the position the last move set, the focus
 // limits, the laser and camera settings, the configuration text and environment values it holds,
 // and measurements of the targets of its scene (the target nearest the beam, front or back
-// sight). While a client is connected it streams the IR power spectrum once a second. It packs
-// and parses with Comm's own classes. Not part of the product.
+// sight). While a client is connected it streams its six charts once a second; a stare sends
+// the scan points around the beam before its result. It packs and parses with Comm's own
+// classes. Not part of the product.
 //
 // To answer another command, add a handler to the dispatch table in RegisterHandlers (or call
 // Handle from outside); a command with no handler is refused with an error reply.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -54,6 +56,13 @@ namespace ClrInstrument
 		private const double c_rChartMaxRange = 60.0;
 		/// <summary>Beat frequency per metre of range (kHz/m) on the spectrum's x axis.</summary>
 		private const double c_rKHzPerMetre = 4.0;
+		/// <summary>Beat frequency per metre of fibre or range (MHz/m) of the sweep: an arm mixes at this times its length.</summary>
+		private const double c_rMHzPerMetre = 0.05;
+		/// <summary>Sample rate (MHz) of the IF signal before decimation.</summary>
+		private const double c_rSampleMHz = 25.0;
+		/// <summary>Reference arm, then the six LOs (m), as the compensation configuration starts.</summary>
+		private static readonly double[] s_arrFiberLengths = { c_rRefArmLength, 3, 6, 10, 20, 24, 40 };
+		private const int c_nStarePoints = 16;
 		/// <summary>Time (ms) the instrument takes to carry out a command before it answers.</summary>
 		private const int c_nCommandTimeMs = 10;
 
@@ -111,6 +120,7 @@ namespace ClrInstrument
 			_configs[ConfigType.Linearization] = lin;
 			// An instrument not calibrated yet: every compensation coefficient 0.
 			CfgCompensation comp = new CfgCompensation();
+			comp.FiberLengths = s_arrFiberLengths;
 			new TMapper().ToCfgCompensation(comp);
 			_configs[ConfigType.CFG_COMPENSATION] = comp;
 			CfgGeneric sensor = new CfgGeneric(ConfigType.CfgGroup_SensorCal);
@@ -270,6 +280,7 @@ namespace ClrInstrument
 			if (req.Set)
 				_sigProc = req;
 			_sigProc.Set = req.Set;
+			SetMixingFreqs(BeamRange(out _));
 			Reply(txn, _sigProc);
 		}
 
@@ -432,6 +443,10 @@ namespace ClrInstrument
 					break;
 				case TargetType.PatternMetrology:
 					MeasurePattern(m, (TxnClrMeasure<MeasureInputParmsPatternMetrology, MeasureAuxUserPatternMetrologyData>)m);
+					break;
+				case TargetType.Stare:
+					StreamStare();
+					MeasureTarget(m);
 					break;
 				default:
 					MeasureTarget(m);
@@ -709,32 +724,102 @@ namespace ClrInstrument
 		#endregion
 
 		/// <summary>
-		/// The IR power spectrum the instrument streams: a noise floor near -90 dB over 0..60 m of
-		/// range (as beat frequency), with a 40 dB peak at the range of the target the beam sees.
-		/// The x label carries that range, "Frequency kHz (r m)".
+		/// Range of the target the beam sees (bHit), or the focus range when it sees none.
 		/// </summary>
-		private TxnClrChart IrPowerChart()
+		private double BeamRange(out bool bHit)
 		{
 			double rMiss;
 			SceneTarget tgt = _scene.NearestToBeam(_rAz, _rEl, out rMiss);
-			bool bHit = tgt != null && rMiss <= c_rDefaultCapture;
-			double rRange = bHit ? new AzElRange(tgt.Position).Range : _rRange;
+			bHit = tgt != null && rMiss <= c_rDefaultCapture;
+			return bHit ? new AzElRange(tgt.Position).Range : _rRange;
+		}
+
+		/// <summary>
+		/// Each arm mixes at the beat of its fibre length: the reference arm, signal 1 and 2 the two
+		/// LOs nearest the range (the LOs follow the reference arm in the compensation
+		/// configuration's FiberLengths, or the ones it started with).
+		/// </summary>
+		private void SetMixingFreqs(double rRange)
+		{
+			double[] arrFibers = s_arrFiberLengths;
+			CfgCompensation comp = _configs[ConfigType.CFG_COMPENSATION] as CfgCompensation;
+			if (comp != null && comp["Hardware", "FiberLengths"] != null && comp.FiberLengths.Length > 2)
+				arrFibers = comp.FiberLengths;
+			double[] arrLOs = arrFibers.Skip(1).OrderBy(l => Math.Abs(l - rRange)).ToArray();
+			_sigProc.RefMixingFreq = c_rMHzPerMetre * arrFibers[0];
+			_sigProc.Sig1MixingFreq = c_rMHzPerMetre * arrLOs[0];
+			_sigProc.Sig2MixingFreq = c_rMHzPerMetre * arrLOs[1];
+		}
+
+		/// <summary>
+		/// The stare's scan points: a ring around the beam, half the capture radius from it at the
+		/// range the beam sees, each at the range of the scene target nearest that direction with
+		/// the quality a measurement there would have (0 and the focus range when none is in reach).
+		/// </summary>
+		private void StreamStare()
+		{
+			double rRange = BeamRange(out _);
+			TxnClrStareScanData data = new TxnClrStareScanData();
+			data.ScanData = new AzElRangeQuality[c_nStarePoints];
+			for (int i = 0; i < c_nStarePoints; i++)
+			{
+				double theta = 2 * Math.PI * i / c_nStarePoints, rMiss;
+				double rAz = _rAz + 0.5 * c_rDefaultCapture * Math.Cos(theta) / (rRange * Math.Max(Math.Abs(Math.Cos(_rEl)), 1e-6));
+				double rEl = _rEl + 0.5 * c_rDefaultCapture * Math.Sin(theta) / rRange;
+				SceneTarget tgt = _scene.NearestToBeam(rAz, rEl, out rMiss);
+				bool bHit = tgt != null && rMiss <= c_rDefaultCapture;
+				data.ScanData[i] = new AzElRangeQuality(bHit ? new AzElRange(tgt.Position).Range : _rRange, rAz, rEl,
+					bHit ? 100 - 50 * rMiss / c_rDefaultCapture : 0);
+			}
+			Event(ClrCode.StareScanData, data);
+		}
+
+		/// <summary>
+		/// The charts the instrument streams, from the range the beam sees (a target, or the focus
+		/// range with no target and a low signal): the IR power spectrum, a noise floor near -90 dB
+		/// over 0..60 m of range (as beat frequency) with a 40 dB peak at that range, the x label
+		/// carrying it, "Frequency kHz (r m)"; the IF waveform at the beat against signal 1's LO,
+		/// sampled at 25 MHz over the decimation; the focus stage's step response from the near
+		/// focus limit to the range; and the IF's instantaneous frequency over the up and down
+		/// sweeps, rippling by the linearity error.
+		/// </summary>
+		private TxnClrChart[] Charts()
+		{
+			bool bHit;
+			double rRange = BeamRange(out bHit);
+			SetMixingFreqs(rRange);
+			double rBeat = Math.Abs(c_rMHzPerMetre * rRange - _sigProc.Sig1MixingFreq);
+			double rRate = c_rSampleMHz / Math.Max(1u, _sigProc.Decimation);
+			CfgLinearization lin = _configs[ConfigType.Linearization] as CfgLinearization;
+			double rLin = (lin != null && !double.IsNaN(lin.CurrentError)) ? lin.CurrentError : InitialLinearity;
+			return new TxnClrChart[] {
+				Chart("IR Power (P-U)", string.Format(CultureInfo.InvariantCulture, "Frequency kHz ({0:F3} m)", rRange), "Power dB",
+					i => c_rChartMaxRange * i / c_nChartBins * c_rKHzPerMetre,
+					i => -90.0 + 2.0 * Math.Sin(0.7 * i) + (bHit ? 40.0 * Math.Exp(-Math.Pow((c_rChartMaxRange * i / c_nChartBins - rRange) / 0.3, 2)) : 0)),
+				Chart("Waveform", "Time us", "Amplitude V", i => i / rRate,
+					i => (bHit ? 1.0 : 0.01) * Math.Cos(2 * Math.PI * rBeat * i / rRate)),
+				Chart("Step Response", "Time ms", "Focus m", i => 0.2 * i,
+					i => _rMinFocus + (rRange - _rMinFocus) * (1 - Math.Exp(-0.2 * i / 8) * Math.Cos(0.2 * i / 2))),
+				Chart("Up Sweep IFM", "Time us", "Frequency MHz", i => i / rRate,
+					i => rBeat * (1 + rLin * Math.Sin(6 * Math.PI * i / c_nChartBins))),
+				Chart("Down Sweep IFM", "Time us", "Frequency MHz", i => i / rRate,
+					i => rBeat * (1 - rLin * Math.Sin(6 * Math.PI * i / c_nChartBins))) };
+		}
+
+		private static TxnClrChart Chart(string strTitle, string strXLabel, string strYLabel, Func<int, double> x, Func<int, double> y)
+		{
 			TxnClrChart chart = new TxnClrChart();
-			chart.Title = "IR Power (P-U)";
-			chart.XLabel = string.Format(CultureInfo.InvariantCulture, "Frequency kHz ({0:F3} m)", rRange);
-			chart.YLabel = "Power dB";
+			chart.Title = strTitle;
+			chart.XLabel = strXLabel;
+			chart.YLabel = strYLabel;
 			chart.AutoScale = true;
 			chart.ChartType = ChartType.XY;
 			chart.X = new float[c_nChartBins];
 			chart.Y = new float[c_nChartBins];
 			for (int i = 0; i < c_nChartBins; i++)
 			{
-				double r = c_rChartMaxRange * i / c_nChartBins;
-				double rPower = -90.0 + 2.0 * Math.Sin(0.7 * i);
-				if (bHit)
-					rPower += 40.0 * Math.Exp(-Math.Pow((r - rRange) / 0.3, 2));
-				chart.X[i] = (float)(r * c_rKHzPerMetre);
-				chart.Y[i] = (float)rPower;
+				chart.X[i] = (float)x(i);
+				chart.Y[i] = (float)y(i);
 			}
 			return chart;
 		}
@@ -803,7 +888,8 @@ namespace ClrInstrument
 					if ((DateTime.Now - tmChart).TotalMilliseconds >= c_nChartPeriod)
 					{
 						tmChart = DateTime.Now;
-						Event(ClrCode.ChartDataAvailable, IrPowerChart());
+						foreach (TxnClrChart chart in Charts())
+							Event(ClrCode.ChartDataAvailable, chart);
 					}
 					if (!sockCommand.Poll(200000, SelectMode.SelectRead))
 						continue;

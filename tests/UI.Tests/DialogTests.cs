@@ -265,7 +265,7 @@ namespace UI.Tests
             string strResult = null;
             Ui.Drive<StareForm>(() => _fx.UI.ShowStareModal(),
                 frm => Ui.Click(frm, "btnMeasure"),
-                frm => (strResult = Text(frm, "lblResult")).Length > 0);
+                frm => (strResult = Text(frm, "lblResult")).Length > 0 && Ui.Get<ListBox>(frm, "listPoints").Items.Count > 0);
 
             Assert.StartsWith("Az ", strResult);
         }
@@ -309,7 +309,7 @@ namespace UI.Tests
             _fx.Connect();
             Ui.Drive<LOSeparationTestForm>(() => _fx.UI.ShowLOSeparationTestModal(),
                 frm => Ui.Click(frm, "btnRun"),
-                frm => Text(frm, "lblResult").StartsWith("LO separation"));
+                frm => Text(frm, "lblResult").StartsWith("LO separation") && !Text(frm, "lblResult").Contains(" 0.0000 MHz"));
 
             string strTip;
             Assert.Equal(AdviseStatusState.OK, _fx.UI.GetAdviseStatus(AdviseStatusTest.LOSeparationAdjustment, out strTip));
@@ -324,6 +324,27 @@ namespace UI.Tests
                 frm => Ui.Get<Button>(frm, "btnLinearize").Enabled && Ui.Get<ListBox>(frm, "listLog").Items.Count > 1);
 
             Assert.False(double.IsNaN(_fx.Controller.Session.MostRecentLinearity));
+        }
+
+        [Fact]
+        public void RegionsListsAFiniteRangeForEveryRegion()
+        {
+            _fx.Connect();
+            string[] arrRanges = null;
+            Ui.Drive<LinearizationForm>(() => _fx.UI.ShowLinearizationFormModal(),
+                frm => Ui.Click(frm, "btnRegions"),
+                frm =>
+                {
+                    RangeCalibrationRegionsForm regions = Application.OpenForms.OfType<RangeCalibrationRegionsForm>().FirstOrDefault();
+                    if (regions == null)
+                        return false;
+                    arrRanges = Ui.Get<ListView>(regions, "listViewRegions").Items.Cast<ListViewItem>().Select(li => li.SubItems[3].Text).ToArray();
+                    regions.Close();
+                    return true;
+                });
+
+            Assert.NotEmpty(arrRanges);
+            Assert.DoesNotContain(arrRanges, str => str.Contains("Infinity") || str.Contains("NaN"));
         }
 
         [Fact]
