@@ -332,7 +332,7 @@ namespace UI.Tests
             _fx.Connect();
             string[] arrRanges = null;
             Ui.Drive<LinearizationForm>(() => _fx.UI.ShowLinearizationFormModal(),
-                frm => Ui.Click(frm, "btnRegions"),
+                frm => !_fx.Controller.Session.IsBusy && Ui.Click(frm, "btnRegions"),
                 frm =>
                 {
                     RangeCalibrationRegionsForm regions = Application.OpenForms.OfType<RangeCalibrationRegionsForm>().FirstOrDefault();
