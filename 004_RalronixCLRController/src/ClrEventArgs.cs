@@ -34,10 +34,12 @@ namespace Ralronix.CLR.Controller
         public ClrEventArgsTxn(ClrTransaction txn)
             :base(txn)
         {
-            // When the payload type does not match, Txn stays null. Handlers that read Txn assume
-            // the payload type matches.
+            // An error reply gets an empty payload (no position, no data), so handlers that read
+            // Txn finish with the reply's error; another payload type leaves Txn null.
             if (txn is ClrTransaction<T>)
                 Txn = ((ClrTransaction<T>)txn).Transaction;
+            else if (txn is ClrTransaction<TxnError>)
+                Txn = new T();
         }
     }
 

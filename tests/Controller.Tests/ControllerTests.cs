@@ -199,6 +199,25 @@ namespace Controller.Tests
         }
 
         [Fact]
+        public void RefusedMoveActionEndsWithTheErrorAndTheConnectionStays()
+        {
+            MovePositionAction action = new MovePositionAction();
+            action.Range = 5.0;
+            action.Elevation = 120 * Math.PI / 180;
+            List<ActionDataEventArgs> done = new List<ActionDataEventArgs>();
+            action.OnActionComplete += delegate(object s, ActionDataEventArgs e) { lock (done) done.Add(e); };
+
+            action.Execute(_ctl);
+            MovePositionActionData r = (MovePositionActionData)Wait.For(done, e => true).Data;
+
+            Assert.Equal(ClrError.INVALIDARG, r.ErrorCode);
+            Assert.Contains("outside the scanner's travel", r.ErrorString);
+            Assert.Equal(0.0, r.ActionData.Range);
+            Assert.True(_ctl.Session.Connection.Connected);
+            Assert.Equal(ClrError.NoError, _ctl.SetPositionBlock(5.0, 0.1, 0.1));
+        }
+
+        [Fact]
         public void StopReachesOnStop()
         {
             List<ClrEventArgs> got = new List<ClrEventArgs>();
