@@ -120,9 +120,18 @@ namespace Ralronix.CLR.UI.ClrCtrls
             if (_cfgShown == null)
                 return;
             CfgObj cfg = TxnClrConfiguration.CreateCfgObj(_cfgShown.ConfigType);
-            if (!cfg.FromString(txtConfig.Text))
+            try
             {
-                lblStatus.Text = cfg.ParsingError;
+                if (!cfg.FromString(txtConfig.Text))
+                {
+                    lblStatus.Text = cfg.ParsingError;
+                    return;
+                }
+            }
+            catch (ArgumentOutOfRangeException exc)
+            {
+                // A line with a name and no value.
+                lblStatus.Text = exc.Message;
                 return;
             }
             // Apply stays off until the instrument has answered.

@@ -11,8 +11,9 @@ namespace Ralronix.CLR.UI.ClrCtrls
     /// <summary>
     /// Connects to the default system of the preferences ("IP:Port,HostName"), trying again until
     /// the connection is made, AutoConnectTimeout milliseconds have passed, or Cancel is pressed.
-    /// The form closes by itself: OK when connected, Cancel otherwise. With no valid default system
-    /// it closes at once and nothing is tried.
+    /// The form closes by itself: OK when connected, Cancel otherwise, after saying why the last
+    /// attempt failed when the time ran out. With no valid default system it closes at once and
+    /// nothing is tried.
     /// </summary>
     public class AutoconnectForm : CLRFormBase
     {
@@ -67,6 +68,8 @@ namespace Ralronix.CLR.UI.ClrCtrls
             {
                 BeginInvoke(new MethodInvoker(delegate
                 {
+                    if (!bConnected && !_bCancel)
+                        MessageBox.Show(string.Format("{0}\n{1}", GetLocalStr("ConnectFailed"), _strLastError));
                     DialogResult = bConnected ? DialogResult.OK : DialogResult.Cancel;
                     Close();
                 }));

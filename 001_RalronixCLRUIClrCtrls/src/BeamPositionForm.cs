@@ -270,16 +270,17 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // lblStatus, buttons
             // 
             this.lblStatus = NewLabel("lblStatus", "", 12, 338, 300);
+            this.lblStatus.Height = 48;
             this.lblStatus.ForeColor = Color.Red;
-            this.btnRefresh = NewButton("btnRefresh", "Refresh", 156, 360, 75, new EventHandler(this.btnRefresh_Click));
-            this.btnClose = NewButton("btnClose", "Close", 237, 360, 75, null);
+            this.btnRefresh = NewButton("btnRefresh", "Refresh", 156, 392, 75, new EventHandler(this.btnRefresh_Click));
+            this.btnClose = NewButton("btnClose", "Close", 237, 392, 75, null);
             this.btnClose.DialogResult = DialogResult.Cancel;
             // 
             // BeamPositionForm
             // 
             this.AcceptButton = this.btnMoveTo;
             this.CancelButton = this.btnClose;
-            this.ClientSize = new Size(324, 395);
+            this.ClientSize = new Size(324, 427);
             this.Controls.AddRange(new Control[] { groupBoxCurrent, groupBoxMove, groupBoxJog, lblStatus, btnRefresh, btnClose });
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;

@@ -33,6 +33,7 @@ namespace ClrHost
         readonly StatusStrip _status = new StatusStrip();
         readonly Timer _timerAdvise = new Timer();
         readonly Dictionary<AdviseStatusTest, ToolStripStatusLabel> _lights = new Dictionary<AdviseStatusTest, ToolStripStatusLabel>();
+        bool _bVideoShown = false;
 
         public MainForm()
         {
@@ -73,10 +74,18 @@ namespace ClrHost
             menu.Items.Add(Menu("Calibration",
                 Item("Calibration...", delegate { _ui.ShowCalModal(); }),
                 Item("Quick Calibration...", delegate { _ui.ShowQuickCalModal(); })));
-            menu.Items.Add(Menu("Video",
-                Item("Show Video", delegate { _ui.ShowVideoWindow(_panelVideo.Handle, false, false); }),
-                Item("Stop Video", delegate { _ui.StopVideo(); }),
-                Item("Configure Video...", delegate { _ui.ConfigureVideo(); })));
+            // ClrUI.StopVideo and ConfigureVideo need the video ShowVideoWindow starts: they are
+            // offered only while it is shown, and Show only while it is not.
+            ToolStripMenuItem video = Menu("Video",
+                Item("Show Video", delegate { _ui.ShowVideoWindow(_panelVideo.Handle, false, false); _bVideoShown = true; }),
+                Item("Stop Video", delegate { _ui.StopVideo(); _bVideoShown = false; }),
+                Item("Configure Video...", delegate { _ui.ConfigureVideo(); }));
+            video.DropDownOpening += delegate
+            {
+                video.DropDownItems[0].Enabled = !_bVideoShown;
+                video.DropDownItems[1].Enabled = video.DropDownItems[2].Enabled = _bVideoShown;
+            };
+            menu.Items.Add(video);
             ToolStripMenuItem targets = Menu("Targets");
             foreach (ITargetDescriptor desc in _controller.TargetCatalog.LoadedTargets)
             {
@@ -211,8 +220,8 @@ namespace ClrHost
         {
             List<string> parts = new List<string>();
             if (g is PointOutputGeometry) foreach (AzElRangeQuality p in ((PointOutputGeometry)g).Points) parts.Add(p.ToString());
-            if (g is VectorOutputGeometry) foreach (AzElRangeVectorQuality v in ((VectorOutputGeometry)g).Vectors) parts.Add(string.Format("{0} -> {1} q{2}", v.XYZ, v.IJK, v.Quality));
-            if (g is FrameOutputGeometry) foreach (FrameQuality f in ((FrameOutputGeometry)g).Frames) parts.Add(string.Format("origin {0} q{1}", f.Origin, f.Quality));
+            if (g is VectorOutputGeometry) foreach (AzElRangeVectorQuality v in ((VectorOutputGeometry)g).Vectors) parts.Add(string.Format(CultureInfo.InvariantCulture, "point {0:G6} {1:G6} {2:G6} direction {3:G6} {4:G6} {5:G6} q{6}", v.XYZ.X, v.XYZ.Y, v.XYZ.Z, v.IJK.I, v.IJK.J, v.IJK.K, v.Quality));
+            if (g is FrameOutputGeometry) foreach (FrameQuality f in ((FrameOutputGeometry)g).Frames) parts.Add(string.Format(CultureInfo.InvariantCulture, "origin {0:G6} {1:G6} {2:G6} alpha/beta/gamma {3:G6} {4:G6} {5:G6} q{6}", f.Origin.X, f.Origin.Y, f.Origin.Z, f.Matrix.Alpha, f.Matrix.Beta, f.Matrix.Gamma, f.Quality));
             return string.Format("{0} {1} {2}", g.Error, g.ErrorString, string.Join("; ", parts)).Trim();
         }
 
@@ -225,7 +234,7 @@ namespace ClrHost
             List<List<AzElRange>> groups = new List<List<AzElRange>> { new List<AzElRange>() };
             foreach (string strLine in _txtInput.Text.Split('\n'))
             {
-                string[] f = strLine.Split(new char[] { ' ', '\t', ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] f = strLine.Split(new char[] { ' ', '\t', ',', '\r' }, StringSplitOptions.RemoveEmptyEntries);
                 if (f.Length == 0) { if (groups[groups.Count - 1].Count > 0) groups.Add(new List<AzElRange>()); continue; }
                 if (f.Length != 3) throw new FormatException("az el range expected: " + strLine.Trim());
                 groups[groups.Count - 1].Add(new AzElRange(fmt.UserUnitsToAngularUnits(double.Parse(f[0])),

@@ -72,17 +72,21 @@ namespace UI.Tests
         }
 
         [Fact]
-        public void AutoConnectGivesUpAfterItsTimeout()
+        public void AutoConnectGivesUpAfterItsTimeoutAndSaysWhy()
         {
             _fx.Controller.Session.Connection.Disconnect();
             // Port 1 has no listener on this machine.
             _fx.Controller.Session.Prefs.DefaultCLRSystem = "127.0.0.1:1,Nobody";
             _fx.Controller.Session.Prefs.AutoConnectTimeout = 1000;
             DateTime tmStart = DateTime.Now;
-            Ui.Run(() => _fx.UI.TryAutoConnect());
+            string strBox = null;
+            Ui.Drive<Form>(() => _fx.UI.TryAutoConnect(),
+                frm => frm.GetType().Name == "MessageBoxForm" && (strBox = Ui.Get<string>(frm, "msgbox_text")) != null);
 
             Assert.False(_fx.Controller.Session.Connection.Connected);
             Assert.InRange((DateTime.Now - tmStart).TotalSeconds, 0.9, 10);
+            Assert.StartsWith(ClrUI.GetLocalStr("ConnectFailed") + "\n", strBox);
+            Assert.True(strBox.Length > ClrUI.GetLocalStr("ConnectFailed").Length + 1);
         }
 
         [Fact]
