@@ -1013,12 +1013,14 @@ namespace Ralronix.CLR.Core
                         // The search starts at k, the index after the last matched back reading.
                         // Each back reading is therefore used at most once, and pairs keep the
                         // input order. A match needs range within 0.01 and azimuth and elevation
-                        // within 1 degree.
+                        // within 1 degree; a back reading held as the instrument gives it (the
+                        // flying-ball views keep them so) is compared in its front form.
                         for (l = k; l < items; l++)
                         {
-                            if ((Math.Abs(pVec[i].Range - pVec[l].Range) < dFlip) &&
-                                (Math.Abs(pVec[i].Az - pVec[l].Az) < dDdal) &&
-                                (Math.Abs(pVec[i].El - pVec[l].El) < dDdal) &&
+                            AzElRange aerL = (Math.Abs(pVec[l].El) > Math.PI / 2) ? pVec[l].AER.Flip() : pVec[l].AER;
+                            if ((Math.Abs(pVec[i].Range - aerL.Range) < dFlip) &&
+                                (Math.Abs(pVec[i].Az - aerL.Az) < dDdal) &&
+                                (Math.Abs(pVec[i].El - aerL.El) < dDdal) &&
                                 (pVec[l].TargetType == TargetType.TGT_TOOLING_BALL_SHINY) &&
                                 (pVec[l].FrontSite == false))
                             {

@@ -131,6 +131,61 @@ namespace Core.Tests
             Assert.InRange(map.dD2 - truth.dD2, -DRTH, DRTH);
         }
 
+        /// <summary>
+        /// A bar of five balls (along u, off it along w) in the three flying-ball views: across
+        /// the beam from -48 to 34 deg elevation, across from -7 to 45 deg, and end-on. Per view
+        /// the balls front sight, then back sight held as the instrument gives them.
+        /// </summary>
+        private static CalDriveFileMeasurement[] FbbViews(TMapper truth)
+        {
+            double[,] bar = { { 0, 0 }, { 0.6, 0.12 }, { 1.2, 0 }, { 1.8, -0.12 }, { 2.4, 0 } };
+            double[][] views = { // origin, u, w
+                new[] { 1.0, -1.5, 0.9, 0, 1, 0, 1, 0, 0 },
+                new[] { -1.0, -0.2, 1.2, 0.3, 0.9, 0.3, 1, 0, -1 },
+                new[] { -0.35, 0.25, -1.2, -0.25, 0.2, -1, 0.2, 0.25, 0 } };
+            List<CalDriveFileMeasurement> list = new List<CalDriveFileMeasurement>();
+            foreach (double[] v in views)
+            {
+                double nu = Math.Sqrt(v[3] * v[3] + v[4] * v[4] + v[5] * v[5]), nw = Math.Sqrt(v[6] * v[6] + v[7] * v[7] + v[8] * v[8]);
+                foreach (bool bFront in new[] { true, false })
+                {
+                    for (int k = 0; k < 5; k++)
+                    {
+                        double a = bar[k, 0] / nu, b = bar[k, 1] / nw;
+                        AzElRange aer = new AzElRange(new AsiPoint3D(v[0] + a * v[3] + b * v[6], v[1] + a * v[4] + b * v[7], v[2] + a * v[5] + b * v[8]));
+                        CalDriveFileMeasurement m = Reading(aer.Az, aer.El, aer.Range, bFront, truth);
+                        m.AER = bFront ? m.AER : m.AER.Flip();
+                        list.Add(m);
+                    }
+                }
+            }
+            return list.ToArray();
+        }
+
+        [Fact]
+        public void FactoryAngleFitRecoversTheFlyingBallTermsFromInstrumentBackSights()
+        {
+            TMapper truth = new TMapper();
+            truth.dA1 = 1.5e-4; truth.dA2 = -1.0e-4; truth.dA3 = 0.8e-4; truth.dAx = 1.2e-4; truth.dAy = -0.9e-4;
+            truth.dX0 = 2.0e-4; truth.dY0 = -1.5e-4; truth.dD2 = 1.0e-4; truth.dEl_ElS = 0.7e-4;
+            truth.dD1 = 1.0e-4; truth.dC_minus = 0.6e-4; truth.dA3_a2 = 0.5e-4; truth.dA3_b2 = -0.4e-4;
+            CompOut co = new CompOut();
+            co.m_n1_x0y0 = 1; co.m_n2_x0y0 = 5; co.m_n1_d2 = 1; co.m_n2_d2 = 2; co.m_n1_cm = 3; co.m_n2_cm = 4;
+            TMapper map = new TMapper();
+            CalDriveFileMeasurement[] fbb = FbbViews(truth);
+
+            // As the calculation page runs it for FactoryAngle: ALIGN = balls per view, mode 1
+            int nRet = new CalCalc().FullFullComp(InnerViews(truth), Outer(1, 2, truth), Outer(3, 4, truth), fbb, fbb.Length / 3 / 2, map, co, 1);
+
+            Assert.Equal(0, nRet);
+            Assert.Equal(2, co.m_nEndOnView);
+            foreach (string strCoef in new[] { "dA1", "dA2", "dA3", "dAx", "dAy", "dEl_ElS", "dA3_a2", "dA3_b2", "dC_minus", "dX0", "dY0", "dD1", "dD2" })
+            {
+                System.Reflection.FieldInfo fi = typeof(TMapper).GetField(strCoef);
+                Assert.InRange((double)fi.GetValue(map) - (double)fi.GetValue(truth), -1e-6, 1e-6);
+            }
+        }
+
         [Fact]
         public void AViewWithoutItsTrihedralGivesTheMissingViewCode()
         {
