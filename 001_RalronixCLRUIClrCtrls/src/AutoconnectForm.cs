@@ -151,7 +151,8 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // 
             // AutoconnectForm
             // 
-            this.ClientSize = new Size(354, 106);
+            // The whole size, not ClientSize: with ControlBox off Mono takes ClientSize as the size less the borders only.
+            this.Size = new Size(360, 131);
             this.ControlBox = false;
             this.Controls.Add(this.lblStatus);
             this.Controls.Add(this.progressBar1);

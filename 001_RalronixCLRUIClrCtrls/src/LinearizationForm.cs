@@ -180,11 +180,11 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.SuspendLayout();
 
             this.label1.Location = new Point(12, 12);
-            this.label1.Size = new Size(110, 16);
+            this.label1.Size = new Size(130, 16);
             this.label1.Text = "Most recent linearity:";
-            this.lblLinearity.Location = new Point(128, 12);
+            this.lblLinearity.Location = new Point(148, 12);
             this.lblLinearity.Name = "lblLinearity";
-            this.lblLinearity.Size = new Size(280, 16);
+            this.lblLinearity.Size = new Size(260, 16);
 
             this.listLog.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.listLog.IntegralHeight = false;

@@ -200,15 +200,15 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.label2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             this.label2.Location = new Point(12, 188);
             this.label2.Name = "label2";
-            this.label2.Size = new Size(150, 16);
+            this.label2.Size = new Size(175, 16);
             this.label2.Text = "System (IP:Port,HostName):";
             // 
             // txtHost
             // 
             this.txtHost.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            this.txtHost.Location = new Point(165, 185);
+            this.txtHost.Location = new Point(190, 185);
             this.txtHost.Name = "txtHost";
-            this.txtHost.Size = new Size(247, 20);
+            this.txtHost.Size = new Size(222, 20);
             this.txtHost.TextChanged += new EventHandler(this.txtHost_TextChanged);
             // 
             // btnConnect

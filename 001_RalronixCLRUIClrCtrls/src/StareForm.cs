@@ -149,7 +149,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.listPoints.IntegralHeight = false;
             this.listPoints.Location = new Point(12, 28);
             this.listPoints.Name = "listPoints";
-            this.listPoints.Size = new Size(456, 150);
+            this.listPoints.Size = new Size(516, 150);
 
             this.label2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             this.label2.Location = new Point(12, 186);
@@ -158,7 +158,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.lblResult.Anchor = AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.lblResult.Location = new Point(64, 186);
             this.lblResult.Name = "lblResult";
-            this.lblResult.Size = new Size(404, 16);
+            this.lblResult.Size = new Size(464, 16);
 
             this.btnMeasure.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             this.btnMeasure.Location = new Point(12, 210);
@@ -175,14 +175,14 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.btnStop.Click += new EventHandler(this.btnStop_Click);
             this.btnClose.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.btnClose.DialogResult = DialogResult.Cancel;
-            this.btnClose.Location = new Point(393, 210);
+            this.btnClose.Location = new Point(453, 210);
             this.btnClose.Name = "btnClose";
             this.btnClose.Size = new Size(75, 23);
             this.btnClose.Text = "Close";
 
             this.AcceptButton = this.btnMeasure;
             this.CancelButton = this.btnClose;
-            this.ClientSize = new Size(480, 244);
+            this.ClientSize = new Size(540, 244);
             this.Controls.AddRange(new Control[] { label1, listPoints, label2, lblResult, btnMeasure, btnStop, btnClose });
             this.MinimizeBox = false;
             this.Name = "StareForm";

@@ -82,6 +82,7 @@ namespace Controller.Tests
 
             // The stand-in finds nothing within the radius and reports quality 0.
             Assert.Equal(ClrError.BadDataQuality, result.Error);
+            Assert.NotEmpty(result.ErrorString);
             Assert.Empty(progress);
         }
 
