@@ -151,8 +151,9 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // 
             // AutoconnectForm
             // 
-            // The whole size, not ClientSize: with ControlBox off Mono takes ClientSize as the size less the borders only.
-            this.Size = new Size(360, 131);
+            // Text before ClientSize: with ControlBox off, Mono takes a caption that comes later out of the client area.
+            this.Text = "Auto Connect";
+            this.ClientSize = new Size(354, 106);
             this.ControlBox = false;
             this.Controls.Add(this.lblStatus);
             this.Controls.Add(this.progressBar1);
@@ -160,7 +161,6 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.Name = "AutoconnectForm";
             this.StartPosition = FormStartPosition.CenterParent;
-            this.Text = "Auto Connect";
             this.Shown += new EventHandler(this.AutoconnectForm_Shown);
             this.FormClosing += new FormClosingEventHandler(this.AutoconnectForm_FormClosing);
             this.ResumeLayout(false);

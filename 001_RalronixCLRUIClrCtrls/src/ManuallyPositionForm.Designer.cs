@@ -114,6 +114,8 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            // Text before ClientSize: with ControlBox off, Mono takes a caption that comes later out of the client area.
+            this.Text = "ManuallyPositionForm";
             this.ClientSize = new System.Drawing.Size(518, 162);
             this.ControlBox = false;
             this.Controls.Add(this.statusStrip1);
@@ -126,7 +128,6 @@ namespace Ralronix.CLR.UI.ClrCtrls
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "ManuallyPositionForm";
-            this.Text = "ManuallyPositionForm";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ManuallyPositionForm_FormClosing);
             this.Load += new System.EventHandler(this.ManuallyPositionForm_Load);
             this.menuStrip1.ResumeLayout(false);
