@@ -638,7 +638,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 {
                     dB = 0; dD = 1;
                 }
-                dF = dDx * dD;
+                dF = dDy * dD;
                 dG = dDz * dB - dDx * dD;
                 dH = -dDy * dB;
                 dI = Math.Sqrt(Math.Abs(dF * dF + dG * dG + dH * dH));
@@ -930,7 +930,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                         dR = calibratedMeas[j].Range * (dF * dG * dG - dH * dH);
 
                         dS = calibratedMeas[i].Range * dA * dC;
-                        dT = calibratedMeas[i].Range * dE * dG;
+                        dT = calibratedMeas[j].Range * dE * dG;
 
                         // Discrepancy
                         dU = 2.0 * (calibratedMeas[i].X - calibratedMeas[j].X) * (dK - dL) + 2.0 * (calibratedMeas[i].Y - calibratedMeas[j].Y) * (dM - dN) + 2.0 * (calibratedMeas[i].Z - calibratedMeas[j].Z) * (dO - dP);
