@@ -425,7 +425,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                         CalibrationForm frmCal = new CalibrationForm();
                         frmCal.UI = this;
                         frmCal.Controller = _controller;
-                        frmCal.Show(ParentWindow);
+                        frmCal.ShowDialog(ParentWindow);
                     }
                     finally
                     {
@@ -446,8 +446,8 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 if(((comp & Compensation.CorrectForBeamShape) ==0 ) 
                     || ((comp & Compensation.CorrectForRange) != 0))
                 {
-                    // Same override as ShowCalModal. Here ShowDialog blocks, so the override lasts
-                    // until the dialog closes.
+                    // Same override as ShowCalModal. ShowDialog blocks, so the override lasts until
+                    // the dialog closes.
                     newComp = (comp & ~Compensation.CorrectForRange) | Compensation.CorrectForBeamShape;
                     _controller.Session.Prefs.Compensations = newComp;
                 }

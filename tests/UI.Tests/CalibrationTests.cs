@@ -312,12 +312,7 @@ namespace UI.Tests
             steps.Add(f => W.Select(f, "Inner View 12") && W.Next(f));
             steps.AddRange(W.Calculate(_fx));
             steps.Add(f => (data = f.Data) != null);
-            Ui.Drive<CalibrationForm>(() =>
-            {
-                _fx.UI.ShowCalModal(); // modeless
-                for (Form frm = Application.OpenForms.OfType<CalibrationForm>().Last(); frm.Visible; System.Threading.Thread.Sleep(5))
-                    Application.DoEvents();
-            }, steps.ToArray());
+            Ui.Drive<CalibrationForm>(() => _fx.UI.ShowCalModal(), steps.ToArray());
 
             Assert.StartsWith("The calculations succeeded", W.Result);
             CalMeasViewOuter outer = data.Measurements.OuterView;
