@@ -127,7 +127,11 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 //------------------------------------------
                 // Connection prefs
                 prefs.AutoConnect = chkAutoConnect.Checked;
-                prefs.AutoConnectTimeout = int.Parse(txtAutoConnectTimeout.Text) * 1000;
+                int autoConnectTimeout;
+                if (int.TryParse(txtAutoConnectTimeout.Text, out autoConnectTimeout))
+                {
+                    prefs.AutoConnectTimeout = autoConnectTimeout * 1000;
+                }
 
                 //------------------------------------------
                 // Video Prefs
