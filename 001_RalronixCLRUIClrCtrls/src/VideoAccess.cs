@@ -148,6 +148,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 _controller.OnCameraZoom += new EventHandler<ClrEventArgsTxn<Comm.TxnClrCameraZoom>>(OnCameraZoom);
                 TaskComplete += new TaskCompleteHandler(OnTaskComplete);
 
+                KillTimer();
                 _timer = new System.Timers.Timer();
                 _timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTaskTimeout);
                 // If the reply to a step does not arrive within 7000 ms, OnTaskTimeout reissues
@@ -192,6 +193,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             _controller.OnCameraFocus -= new EventHandler<ClrEventArgsTxn<Comm.TxnClrCameraFocus>>(OnCameraFocus);
             _controller.OnCameraZoom -= new EventHandler<ClrEventArgsTxn<Comm.TxnClrCameraZoom>>(OnCameraZoom);
             TaskComplete -= new TaskCompleteHandler(OnTaskComplete);
+            KillTimer();
         }
 
         /// <summary>
@@ -509,6 +511,12 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // The chain always starts at the sensor configuration. The first request is sent on a
             // background thread, so StartVideoSteam returns without waiting for replies.
             _currentTask = _getCameraConfig;
+            if (_timer == null)
+            {
+                _timer = new System.Timers.Timer();
+                _timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTaskTimeout);
+                _timer.Interval = 7000;
+            }
             _threadInitializationTasks = new Thread(PerformTasks);
             _threadInitializationTasks.IsBackground = true;
             _threadInitializationTasks.Start();
