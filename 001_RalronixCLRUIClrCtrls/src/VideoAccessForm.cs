@@ -33,7 +33,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             InitializeComponent();
             _controller = controller;
             // Both handlers keep this form referenced from the controller and from the shared
-            // keyboard hook until the finalizer removes them.
+            // keyboard hook until the form closes and removes them.
             _controller.OnConfiguration += new EventHandler<ClrEventArgsTxn<TxnClrConfiguration>>(OnConfiguration);
             KeyboardHookClr.Instance.OnKeyboardEvent += new EventHandler<KeyboardClrEventArgs>(OnKeyboardEvent);
             // Holds the id returned for the UISettings request. It is -1 until then.
@@ -90,6 +90,9 @@ namespace Ralronix.CLR.UI.ClrCtrls
             MessageBox.Show("Unloading form...");
             // Pairs with StartVideo. It runs while the window handle is still valid.
             CloseVideo();
+            KeyboardHookClr.Instance.OnKeyboardEvent -= OnKeyboardEvent;
+            if (_controller != null)
+                _controller.OnConfiguration -= OnConfiguration;
         }
 
         private bool IsDirectX9cOrAbove()
