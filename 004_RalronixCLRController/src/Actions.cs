@@ -575,9 +575,9 @@ namespace Ralronix.CLR.Controller
                 int nEndTid = this._controller.EndGroup();
                 if (this._tid > 0) this._tid = nEndTid;
             }
-            // Only a negative tid is reported as an error here; if StartGroup returned zero, the
-            // handlers stay attached and no completion is fired from this method.
-            if (this._tid < 0)
+            // A zero or negative tid is reported as the completion here, after the handlers are
+            // detached.
+            if (this._tid <= 0)
             {
                 controller.OnScanData -= new EventHandler<ClrEventArgsTxn<TxnClrScanData>>(controller_OnMeasuredUserScan);
                 controller.OnGroupDone -= new EventHandler<ClrEventArgs>(controller_OnGroupDone);
