@@ -138,14 +138,32 @@ namespace Ralronix.CLR.Controller
         // METHODS
         public override void Execute(ClrController controller)
         {
-            // Unlike the other actions, a negative result from MeasureEdgeSearch is not checked
-            // here. An error then surfaces only through a stop or a reply.
+            // A negative result from MeasureEdgeSearch unhooks the handlers and completes the
+            // action with that error. Other errors surface through a stop or a reply.
             _controller = controller;
             controller.OnMeasuredEdgeSearch += new EventHandler<ClrEventArgsTxn<TxnClrMeasure>>(controller_OnMeasuredEdgeSearch);
             controller.OnStop += new EventHandler<ClrEventArgs>(controller_OnStop);
             // For a rod measurement the iteration count is sent as 0 and MaxIter is ignored.
             // Otherwise MaxIter is sent. Range comes before azimuth and elevation in this call.
             _tid = controller.MeasureEdgeSearch(_rRange1, _rAzimuth1, _rElevation1, _rRange2, _rAzimuth2, _rElevation2, _rTolerance, _rClearanceZone, _nStacking, (_bRodMeasurement ? 0 : _nMaxIter));
+            if (_tid < 0)
+            {
+                controller.OnMeasuredEdgeSearch -= new EventHandler<ClrEventArgsTxn<TxnClrMeasure>>(controller_OnMeasuredEdgeSearch);
+                controller.OnStop -= new EventHandler<ClrEventArgs>(controller_OnStop);
+                ClrError err = ((ClrError)_tid);
+                _tid = 0;
+                AzElRangeQuality pt = new AzElRangeQuality();
+                ActionData data = null;
+                if (_bRodMeasurement)
+                {
+                    data = new LineActionData(Label, pt, new AzElRange(), err, ClrController.ErrorLookup(err));
+                }
+                else
+                {
+                    data = new PointActionData(Label, pt, err, ClrController.ErrorLookup(err));
+                }
+                this.FireEventDone(data);
+            }
         }
 
         /// <summary>
