@@ -200,7 +200,7 @@ namespace Ralronix.CLR.Controller
                     // The scan list is cleared before parsing, so a failed parse leaves it partly
                     // filled.
                     _scanPoints.Clear();
-                    for (int i = substrs.Length - 1; i > 2; i--)
+                    for (int i = 5; i < substrs.Length; i++)
                     {
                         // An empty field ends the list of scan points.
                         if (substrs[i] == "") break;
