@@ -73,32 +73,32 @@ namespace Ralronix.CLR.Controller
                     AsiRotationMatrix rotMat = ck.ConverterMatrix;
 
                     DisplayFormat df = DisplayFormat.TheInstance;
-                    // The stored matrix is written back in the display-frame form computed here,
-                    // not multiplied back by the display coordinate system's matrix.
+                    // The angle is set in the display-frame form computed here, which is then
+                    // multiplied back by the display coordinate system's matrix before storing.
                     rotMat = df.CoordinateSystem.Matrix.Transpose().Multiply(rotMat);
 
                     if (context.PropertyDescriptor.Name == "Rx")
                     {
-                        // The typed value is passed through AngularUnitsToUserUnits before being
-                        // stored as the angle.
-                        double val = df.AngularUnitsToUserUnits(d);
+                        // The typed value is converted from display units back to internal units
+                        // before being stored as the angle.
+                        double val = df.UserUnitsToAngularUnits(d);
                         rotMat.Rx = val;
-                        ck.ConverterMatrix = rotMat;
+                        ck.ConverterMatrix = df.CoordinateSystem.Matrix.Multiply(rotMat);
                         return ((AsiRotationMatrix)rotMat).Rx;
                     }
                     else if (context.PropertyDescriptor.Name == "Ry")
                     {
-                        double val = df.AngularUnitsToUserUnits(d);
+                        double val = df.UserUnitsToAngularUnits(d);
                         rotMat.Ry = val;
-                        ck.ConverterMatrix = rotMat;
+                        ck.ConverterMatrix = df.CoordinateSystem.Matrix.Multiply(rotMat);
                         return ((AsiRotationMatrix)rotMat).Ry;
                         
                     }
                     else if (context.PropertyDescriptor.Name == "Rz")
                     {
-                        double val = df.AngularUnitsToUserUnits(d);
+                        double val = df.UserUnitsToAngularUnits(d);
                         rotMat.Rz = val;
-                        ck.ConverterMatrix = rotMat;
+                        ck.ConverterMatrix = df.CoordinateSystem.Matrix.Multiply(rotMat);
                         return ((AsiRotationMatrix)rotMat).Rz;
                        
                     }
