@@ -130,6 +130,16 @@ namespace Ralronix.CLR.Controller
                     _bTimedOut = !_eventProceed.WaitOne(_controller.Session.Prefs.GeneralTimeout, true);
             } while (_bContinue && !_bTimedOut && !_bUserCancel && _state != State.Finished);
 
+            // An early exit still puts back the user's compensations and the original position.
+            if (_state < State.ResettingCompensations)
+            {
+                _state = State.ResettingCompensations;
+                ResetCompensations();
+                _eventProceed.Reset();
+                if (SetPosition() && _aer != null)
+                    _eventProceed.WaitOne(_controller.Session.Prefs.GeneralTimeout, true);
+            }
+
             // EndSelfTest runs on every exit path, including cancel, timeout and failed requests,
             // so a final status is always reported.
             EndSelfTest();
