@@ -84,10 +84,20 @@ namespace Ralronix.CLR.Controller
             // reported below as an error.
             if (_tid > 0)
             {
+                int lineError = 0;
                 foreach (UserScanLine scanLine in _scanLines)
-                    _tid = _controller.ScanLine(scanLine.ConvertTo(_metrology));
+                {
+                    int rc = _controller.ScanLine(scanLine.ConvertTo(_metrology));
+                    if (rc < 0)
+                    {
+                        lineError = rc;
+                        break;
+                    }
+                }
 
                 _tid = _controller.EndGroup();
+                if (lineError < 0)
+                    _tid = lineError;
             }
 
             // On failure no group-done arrives, so handlers are removed here and the result is
@@ -221,9 +231,9 @@ namespace Ralronix.CLR.Controller
                     _metrology = Convert.ToBoolean(substrs[3]);
 
                     _scanLines.Clear();
-                    // Walks from the end down to index 3; an empty entry stops early, so trailing
+                    // Walks from the end down to index 4; an empty entry stops early, so trailing
                     // entries are read first and lines are added in reverse order.
-                    for (int i = substrs.Length - 1; i > 2; --i)
+                    for (int i = substrs.Length - 1; i > 3; --i)
                     {
                         if (substrs[i] == "")
                             break;
