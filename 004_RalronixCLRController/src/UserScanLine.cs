@@ -58,8 +58,8 @@ namespace Ralronix.CLR.Controller
 			// back from xscan, not from the fields.
 			CalcScanRate(_rPointSpacing,xscan);
 			xscan.ScanType = ScanDataModel.DATA_PLUS_Q;
-			// Freq is sent as the point spacing; the Freq property's own field is not used here.
-			xscan.Freq =_rPointSpacing;
+			// Freq is sent from the Freq property's own field.
+			xscan.Freq =_rFreq;
 			xscan.Tracking =_nTracking;
 			xscan.TrackingValue =_rTrackingValue;
 			xscan.TargetType =_targetType;
