@@ -81,6 +81,7 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
 			//	like the VG or P2P ITargets.  In this implementation, the ExampleTargetGPG 
 			//	just performs a LSQ on the grouped geometry and returns a vector
 			//	as a single vector output geometry. 
+			TargetOutputGeometry tod = new TargetOutputGeometry();
 			try
 			{
 				// Set inside the try, so the finally clears it even when the input check throws.
@@ -127,12 +128,25 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
 					i++;					
 				}
         		
-				// send status that we're finished
-				SendFinished();
+			}
+			catch (Exception ex)
+			{
+				// The finished event reports the failure as well as the caller.
+				tod.Error = ClrError.FunctionExecutionCanceled2;
+				tod.ErrorString = ex.Message;
+				throw;
 			}
 			finally
 			{
-				_bExecuting = false;
+				try
+				{
+					// send status that we're finished
+					SendFinished(tod);
+				}
+				finally
+				{
+					_bExecuting = false;
+				}
 			}		
 		}
 
@@ -269,12 +283,12 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
 			}
 		}
 
-		private void SendFinished()
+		private void SendFinished(TargetOutputGeometry tod)
 		{
 			if (OnTargetFinished != null)
 			{
-				// Finishes with a default TargetOutputGeometry; no error code or text is set.
-				OnTargetFinished(this, new TargetOutputGeometry());
+				// After a successful run no error code or text is set.
+				OnTargetFinished(this, tod);
 			}
 		}
 	}
