@@ -396,7 +396,13 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
                     }
 
                     // wait for command to finish
-                    _eventContinue.WaitOne(TimeSpan.FromSeconds(10), true);
+                    if (!_eventContinue.WaitOne(TimeSpan.FromSeconds(10), true))
+                    {
+                        // After a cancel the end has been reported already.
+                        if (_bKeepExecuting)
+                            EndMeasTbs((int)ClrError.Timeout, null);
+                        return;
+                    }
 
                     // see if it succeeded
                     if (_nCurCmd < 0)
@@ -430,7 +436,13 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
                     }
 
                     // wait for command to finish
-                    _eventContinue.WaitOne(TimeSpan.FromSeconds(10), true);
+                    if (!_eventContinue.WaitOne(TimeSpan.FromSeconds(10), true))
+                    {
+                        // After a cancel the end has been reported already.
+                        if (_bKeepExecuting)
+                            EndMeasTbs((int)ClrError.Timeout, null);
+                        return;
+                    }
 
                     if (_nCurCmd < 0)
                     {
