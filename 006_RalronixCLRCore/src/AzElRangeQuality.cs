@@ -54,7 +54,7 @@ namespace Ralronix.CLR.Core
 		{
 			// The R format keeps full double precision, so parsing the text back yields the same
 			// values; fields are comma separated in Range, Az, El, Quality order.
-			return string.Format("{0:R},{1:R},{2:R},{3:R}",Range,Az,El,Quality);
+			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:R},{1:R},{2:R},{3:R}",Range,Az,El,Quality);
 		}
 
 		/// <summary>
