@@ -638,7 +638,7 @@ namespace Ralronix.CLR.Core
           dDXdbeta[k] = (-1) * sinBeta * cosGamma * pVecNomLoc[k].X - sinBeta * sinGamma * pVecNomLoc[k].Y - cosBeta * pVecNomLoc[k].Z;
           dDXdgamma[k] = (-1) * cosBeta * sinGamma * pVecNomLoc[k].X + cosBeta * cosGamma * pVecNomLoc[k].Y;
           //
-          dDYdalpha[k] = (sinAlpha * sinGamma + cosAlpha * sinBeta * cosGamma) * pVecNomLoc[k].X + ((-1) * sinAlpha * cosGamma + cosAlpha * sinBeta * sinGamma) * pVecNomLoc[k].Y + cosAlpha * pVecNomLoc[k].Z;
+          dDYdalpha[k] = (sinAlpha * sinGamma + cosAlpha * sinBeta * cosGamma) * pVecNomLoc[k].X + ((-1) * sinAlpha * cosGamma + cosAlpha * sinBeta * sinGamma) * pVecNomLoc[k].Y + cosAlpha * cosBeta * pVecNomLoc[k].Z;
           dDYdbeta[k] = sinAlpha * cosBeta * cosGamma * pVecNomLoc[k].X + sinAlpha * cosBeta * sinGamma * pVecNomLoc[k].Y - sinAlpha * sinBeta * pVecNomLoc[k].Z;
           dDYdgamma[k] = ((-1) * cosAlpha * cosGamma - sinAlpha * sinBeta * sinGamma) * pVecNomLoc[k].X + ((-1) * cosAlpha * sinGamma + sinAlpha * sinBeta * cosGamma) * pVecNomLoc[k].Y;
           //
