@@ -576,7 +576,14 @@ namespace Ralronix.CLR.Core
                     {
                         ikk += CalculateFCKIB(pVecCKKKB, pT, nCountBallsFBB, nCountBalls, pCompOut, 1); // CK
                     }
-                    ikk += CalculateFFCaxy123(pFS_Fs, iFrontBalls, iFiducialBalls, iCKIB, pT, pCompOut, 1, 1);
+                    if (iIB == 1)
+                    {
+                        ikk += CalculateFFCaxy123(pFS_Fs, iFrontBalls, iFiducialBalls, iCKIB, pT, pCompOut, 1, 1);
+                    }
+                    else
+                    {
+                        ikk += CalculateFFC6axy123(pFS_Fs, iFrontBalls, iFiducialBalls, iCKIB, pT, pCompOut, 1);
+                    }
                     ikk += Calculate_d2(pVecOut, pVec_d2, pT, pCompOut, 1);
                     if (nFBB_CK == 2)
                     {
@@ -592,7 +599,7 @@ namespace Ralronix.CLR.Core
                 // Only a fully converged final pass is committed. The non-update classifications
                 // then push the confidence flags back onto the input readings before the final
                 // validation.
-                if (ikk != 0) break; /* zero ako su svi dobro kalibrisani*/
+                if (ikk != 0) { iRet = ikk; break; } /* zero ako su svi dobro kalibrisani*/
                 pMap.CopyFrom(pT);
                 ClassifyFSBS(pVecIn, ref pFS_Fs, ref pFS_bs, false);
                 ClassifyPairs(pVecIn, ref pVec_AB, pCompOut.m_n1_x0y0, pCompOut.m_n2_x0y0, 0);
