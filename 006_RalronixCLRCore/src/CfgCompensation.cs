@@ -134,11 +134,14 @@ namespace Ralronix.CLR.Core
                 stcParams.MeanQualityThreshold = SafeParseDouble(this["Self test constants", "MirrorQualityThreshold"]);
                 stcParams.RefArmQualityThreshold = SafeParseDouble(this["Self test constants", "RefArmQualityThreshold"]);
                 stcParams.OffsetDeltaThreshold = SafeParseDouble(this["Self test constants", "MirrorOffsetThreshold"]);
-                // Unlike the fields above, the fiber list is sliced directly and not guarded. It
-                // must hold at least one comma: with none, IndexOf returns -1, the length passed
-                // to Substring is -2, and the call throws.
+                // Unlike the fields above, the fiber list is sliced directly and not guarded. With
+                // no comma, the list holds one entry, which ends at the closing quote.
                 string strFiberLengths = this["Hardware", "FiberLengths"];
                 int nFirstComma = strFiberLengths.IndexOf(',');
+                if (nFirstComma < 0)
+                {
+                    nFirstComma = strFiberLengths.Length - 1;
+                }
                 // Start index 1 skips the opening quote that the FiberLengths setter writes. For
                 // example, "\"12.500000000, 3.000000000\"" has its first comma at index 13, so
                 // Substring(1, 12) gives "12.500000000".
