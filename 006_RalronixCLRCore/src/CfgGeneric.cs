@@ -47,8 +47,8 @@ namespace Ralronix.CLR.Core
                     return;
                 }
             }
-            // Without a // comment CfgObj cuts the value at its first space; a quoted list such as
-            // "1.0, 2.0" is joined back here.
+            // Without a // comment CfgObj cuts the value at its first space outside quotes and list
+            // separators; a quoted value left open there is joined back here.
             if (strValue.StartsWith("\"") && !strValue.EndsWith("\"") && !strComment.StartsWith("//"))
             {
                 strValue = strValue + " " + strComment;

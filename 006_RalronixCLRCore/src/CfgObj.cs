@@ -110,8 +110,18 @@ namespace Ralronix.CLR.Core
 				}
 				else
 				{
-					//or as a fallback, treat anything after a space as a comment.
-					nSlashLoc = strVal.IndexOf(" ", 0);
+					//or as a fallback, treat anything after a space (outside quotes and list separators) as a comment.
+					int nStart = 0;
+					if (strVal.StartsWith("\""))
+					{
+						int nQuote = strVal.IndexOf('"', 1);
+						nStart = (nQuote >= 0) ? nQuote : 0;
+					}
+					nSlashLoc = strVal.IndexOf(" ", nStart);
+					while (nSlashLoc > 0 && strVal[nSlashLoc - 1] == ',')
+					{
+						nSlashLoc = strVal.IndexOf(" ", nSlashLoc + 1);
+					}
 					if (nSlashLoc >= 0)
 					{
 						strComment = strVal.Substring(nSlashLoc);
@@ -167,8 +177,7 @@ namespace Ralronix.CLR.Core
 				AddError(String.Format("Unknown category/name {0}/{1} encountered", strSection, strEntry));
 				return;
 			}
-			// Only string, float, int and bool are read back; double, double[] and int[] written
-			// by ToString match an entry here but are never set.
+			// Each type written by ToString is read back here.
 			Type t = info.PropType;
 			if (t == typeof(string))
 			{
@@ -187,6 +196,18 @@ namespace Ralronix.CLR.Core
 			else if (t == typeof(bool))
 			{
 				info.SetValue(this, ParseBool(strValue));
+			}
+			else if (t == typeof(double))
+			{
+				info.SetValue(this, double.Parse(strValue, CultureInfo.InvariantCulture));
+			}
+			else if (t == typeof(double[]))
+			{
+				info.SetValue(this, ParseDoubleArray(strValue));
+			}
+			else if (t == typeof(int[]))
+			{
+				info.SetValue(this, ParseIntArray(strValue));
 			}
 
 		}
@@ -334,6 +355,26 @@ namespace Ralronix.CLR.Core
 				return str.Substring(1, str.Length - 2);
 			}
 			return str;
+		}
+		private double[] ParseDoubleArray(string str)
+		{
+			string[] parts = (str.Length == 0) ? new string[0] : str.Split(',');
+			double[] vals = new double[parts.Length];
+			for (int i = 0; i < parts.Length; i++)
+			{
+				vals[i] = double.Parse(parts[i].Trim(), CultureInfo.InvariantCulture);
+			}
+			return vals;
+		}
+		private int[] ParseIntArray(string str)
+		{
+			string[] parts = (str.Length == 0) ? new string[0] : str.Split(',');
+			int[] vals = new int[parts.Length];
+			for (int i = 0; i < parts.Length; i++)
+			{
+				vals[i] = int.Parse(parts[i].Trim(), CultureInfo.InvariantCulture);
+			}
+			return vals;
 		}
 
 		public List<CfgEntryInfo> GetEntries()
