@@ -799,6 +799,7 @@ namespace Ralronix.CLR.Core
             }
             catch (Exception e)
             {
+                throw;
             }
         }
 
