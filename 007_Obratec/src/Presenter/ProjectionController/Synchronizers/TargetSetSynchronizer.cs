@@ -109,7 +109,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			ArrayList bindingSyncs = new ArrayList();
 			LaserTargetSyncEventHandlers oldHandlers;
 
-			foreach(LaserTargetSync laserTargetSync in this._targetSyncs)
+			foreach(LaserTargetSync laserTargetSync in new ArrayList(this._targetSyncs))
 			{
 				if((Obratec.CoreLaser.Targets.TargetTypes.Origin | Obratec.CoreLaser.Targets.TargetTypes.Reference | Obratec.CoreLaser.Targets.TargetTypes.Control) == (types & (Obratec.CoreLaser.Targets.TargetTypes.Origin | Obratec.CoreLaser.Targets.TargetTypes.Reference | Obratec.CoreLaser.Targets.TargetTypes.Control)))
 				{	// We have origin, reference, and control types so just add them to the list...
@@ -212,8 +212,9 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 						this._modelTargets.Remove(oldHandlers.Model);
 
 						ILaserTarget[] newTargets = new ILaserTarget[this._targetSyncs.Count];
-						Array.Copy(this._clTargets, 0, newTargets, 0, (this._targetSyncs.Count < oldHandlers.Model.Index) ? this._targetSyncs.Count : oldHandlers.Model.Index-1);
-						Array.Copy(this._clTargets, (this._targetSyncs.Count < oldHandlers.Model.Index) ? this._targetSyncs.Count : oldHandlers.Model.Index, newTargets, oldHandlers.Model.Index, this._targetSyncs.Count - oldHandlers.Model.Index);
+						int nBefore = (this._targetSyncs.Count < oldHandlers.Model.Index) ? this._targetSyncs.Count : oldHandlers.Model.Index;
+						Array.Copy(this._clTargets, 0, newTargets, 0, nBefore);
+						Array.Copy(this._clTargets, nBefore+1, newTargets, nBefore, this._targetSyncs.Count - nBefore);
 						this._clTargets = newTargets;
 
 						if(this._targetSyncs.Count == 0)
