@@ -71,6 +71,10 @@ namespace MiraTro
 
 		protected override void Dispose(bool disposing)
 		{
+			if (disposing)
+			{
+				ReleaseTrackingCursor();
+			}
 			if(disposing && components != null)
 			{
 				components.Dispose();
@@ -287,7 +291,7 @@ namespace MiraTro
 		private bool GuideNextTarget()
 		{
 			// Targets are indexed by currentTargetIndex, which must stay below Targets.Count.
-			if (laser.Targets.Count <= 0)
+			if (laser.Targets.Count <= currentTargetIndex)
 			{
 				return false;
 			}
@@ -473,6 +477,11 @@ namespace MiraTro
 							MessageBox.Show(this, "No response from Yes/No/Retry menu, canceling.");
 							break;
 					}
+					if (retry)
+					{
+						break;
+					}
+					ReleaseTrackingCursor();
 
 					// After the fourth accepted target the index wraps to 0 and calibration
 					// starts.
@@ -515,20 +524,7 @@ namespace MiraTro
 
 			// The previous cursor is hidden, unhooked and disposed before a new one is made.
 			// Errors are ignored so the new cursor is still attempted.
-			if (tkCursor != null)
-			{
-				try
-				{
-					tkCursor.Displaying = false;
-					tkCursor.Dropped -= Obratec.DataBinding.EventHandlerShim.Create(new EventHandler(OnTrackingCursorDropped));
-					if (tkCursor is IDisposable)
-					{
-						((IDisposable)tkCursor).Dispose();
-					}
-					tkCursor = null;
-				}
-				catch (Exception) {}
-			}
+			ReleaseTrackingCursor();
 			try
 			{
 				tkCursor = ((ParallelProjector)tkTarget.Laser).GetDirectCursor();
@@ -546,6 +542,24 @@ namespace MiraTro
 				tkCursor.Dropped += Obratec.DataBinding.EventHandlerShim.Create(new EventHandler(OnTrackingCursorDropped));
 			}
 			catch (Exception) {}
+		}
+
+		private void ReleaseTrackingCursor()
+		{
+			if (tkCursor != null)
+			{
+				try
+				{
+					tkCursor.Displaying = false;
+					tkCursor.Dropped -= Obratec.DataBinding.EventHandlerShim.Create(new EventHandler(OnTrackingCursorDropped));
+					if (tkCursor is IDisposable)
+					{
+						((IDisposable)tkCursor).Dispose();
+					}
+					tkCursor = null;
+				}
+				catch (Exception) {}
+			}
 		}
 
 		/// <summary>
@@ -783,7 +797,7 @@ namespace MiraTro
 		}
 		private void UpdateTargetIndex()
 		{
-			if (laser.Targets.Count <= 0)
+			if (laser.Targets.Count <= currentTargetIndex)
 			{
 				return;
 			}
