@@ -69,6 +69,7 @@ namespace MiraTro
         private ArrayList ProjSets = new ArrayList();
         private LaserManager manager;
         private bool alreadyConnected = false;
+        private ArrayList allProjectorLeases = new ArrayList();
 
         /// <summary>
         /// Always returns true, even when ConnectLaserManager fails.
@@ -481,7 +482,7 @@ namespace MiraTro
             ILaser2D[] laser2Dleases = leases.ToArray(typeof(ILaser2D)) as ILaser2D[];
             for (int i = 0; i < laser2Dleases.Length; i++)
             {
-                laser2Dleases[i].CreateLocalObject(typeof(Laser3D), laser2Dleases[i]);
+                allProjectorLeases.Add(laser2Dleases[i].CreateLocalObject(typeof(Laser3D), laser2Dleases[i]));
             }
             return true;
         }
@@ -501,9 +502,10 @@ namespace MiraTro
             {
                 double ID = 0;
                 // context name should be the ID number.
-                if (set.name.Length > 0)
+                string idText = set.name.Trim('[', ']');
+                if (idText.Length > 0)
                 {
-                    ID = Convert.ToDouble(set.name);
+                    double.TryParse(idText, out ID);
                 }
                 FireDisplayContextListChangedEvent(ID);
             }
@@ -1199,7 +1201,7 @@ namespace MiraTro
 
             ProjectorSet projectorSet;
             int index = -1;
-            bool found = IdentifyDisplayContext(projectors, numProjectors, ref index);
+            bool found = IdentifyDisplayContext(projectors, arrProjectors.Count, ref index);
             if (found)
                 projectorSet = ProjSets[index] as ProjectorSet;
             else return false;
@@ -1745,6 +1747,15 @@ namespace MiraTro
                     set.Dispose();
                 }
                 ProjSets.Clear();
+                for (int i = allProjectorLeases.Count - 1; i >= 0; i--)
+                {
+                    IDisposable leaseDisposer = allProjectorLeases[i] as IDisposable;
+                    if (leaseDisposer != null)
+                        leaseDisposer.Dispose();
+                }
+                allProjectorLeases.Clear();
+                if (manager == null)
+                    return;
                 // Unhooked before the drivers close, so the availability updates they cause do not
                 // reach this class.
                 manager.PropertyChanged -= manager_PropertyChanged;
