@@ -62,6 +62,16 @@ namespace Controller.Tests
         }
 
         [Fact]
+        public void GpgWithoutInputStillFinishesWithTheError()
+        {
+            List<TargetOutputGeometry> progress = new List<TargetOutputGeometry>(), finished = new List<TargetOutputGeometry>();
+
+            Assert.ThrowsAny<Exception>(() => Run(Create("ExampleGPG"), progress, finished));
+
+            Assert.NotEqual(ClrError.NoError, Assert.Single(finished).Error);
+        }
+
+        [Fact]
         public void P2PTurnsPointPairsIntoVectors()
         {
             ITarget target = Create("ExampleP2P");

@@ -44,6 +44,7 @@ namespace Core.Tests
             stc.MirrorOffset += 0.5;
             cfg.SelfTestConstants = stc;
             cfg.StandardTemperature = 21.5;
+            cfg.CfgName = "Head 2";
 
             string strOut = cfg.ToString();
             Assert.Contains("// mbar", strOut);
@@ -54,7 +55,11 @@ namespace Core.Tests
             Assert.Equal(21.5, cfg2.StandardTemperature);
             Assert.Equal(1013.25, cfg2.StandardPressure);
             Assert.Equal("True", cfg2["CirclePointingModel", "Enable"]);
-            Assert.Equal(cfg.CfgName, cfg2.CfgName);
+            Assert.Equal("Head 2", cfg2.CfgName);
+
+            // A single fiber length is written without a comma.
+            cfg2.FiberLengths = new double[] { 12.5 };
+            Assert.Equal(12.5, cfg2.SelfTestConstants.RefArmNominal);
         }
 
         [Fact]

@@ -55,6 +55,22 @@ namespace MiraTro.Tests
         }
 
         [Fact]
+        public void ShutDownGivesBackTheLeasesOfAllAvailableProjectors()
+        {
+            // Before a connection there is nothing to shut down.
+            new ProjectionInteractor().ShutDown();
+
+            ParallelProjector projector = (ParallelProjector)ConnectAndSetUp().Laser2D;
+            int nLeases = projector.Instances;
+            Assert.True(pi.LeaseAllAvailableProjectors());
+            Assert.Equal(nLeases + 1, projector.Instances);
+
+            pi.ShutDown();
+
+            Assert.Equal(nLeases - 1, projector.Instances);
+        }
+
+        [Fact]
         public void ContextIsMadeAndSetUp()
         {
             int statusCount = -1;

@@ -60,4 +60,28 @@ public class SynchronizerTests
 		Assert.Equal(TargetState.Located, target.State);
 		sync.Dispose();
 	}
+
+	[Fact]
+	public void TargetTypesOfATargetSetChangeWhileItsTargetsAreRelinked()
+	{
+		// From origin, control and reference targets, each change of types converts one target.
+		foreach(TargetTypes change in new TargetTypes[] { TargetTypes.Origin | TargetTypes.Reference, TargetTypes.Origin | TargetTypes.Control, TargetTypes.Origin })
+		{
+			Obratec.Application.LaserEdge.ToolPerspective.LaserTargetSet targets = new Obratec.Application.LaserEdge.ToolPerspective.LaserTargetSet();
+			TargetTypes[] types = { TargetTypes.Origin, TargetTypes.Control, TargetTypes.Reference };
+			for(int i = 0; i < types.Length; i++)
+			{
+				LaserTarget target = new LaserTarget(new ToolTarget("T" + i, 10 * i, 0, 0));
+				target.TargetTypes = types[i];
+				targets.Add(target);
+			}
+			LaserProjector projector = new LaserProjector("17");
+			TargetSetSynchronizer sync = new TargetSetSynchronizer(targets, projector, projector.Targets, null);
+
+			sync.TargetTypes = change;
+
+			Assert.Equal(change, sync.TargetTypes);
+			sync.Dispose();
+		}
+	}
 }

@@ -111,7 +111,8 @@ namespace UI.Tests
         public void PreferencesAreSavedAndReadBack()
         {
             Ui.Drive<PreferencesForm>(() => _fx.UI.ShowPreferencesModal(),
-                frm => Ui.Type(frm, "txtGeneralTimeout", "17") && Ui.Type(frm, "txtSelfTestInterval", "42"),
+                // A blank auto-connect timeout keeps its old value; the rest is saved.
+                frm => Ui.Type(frm, "txtGeneralTimeout", "17") && Ui.Type(frm, "txtSelfTestInterval", "42") && Ui.Type(frm, "txtAutoConnectTimeout", ""),
                 frm => Ui.Click(frm, "btnOK"));
 
             Preferences prefs = new Preferences();
