@@ -231,9 +231,9 @@ namespace Ralronix.CLR.Controller
 				int nEndTid = _controller.EndGroup();
 				if (_tid > 0) _tid = nEndTid;
 			}
-			// Only negative ids are reported here as errors; a zero id fires no done event from
-			// this method.
-			if (_tid < 0)
+			// A zero or negative id is reported as the completion here, after the handlers are
+			// detached.
+			if (_tid <= 0)
 			{
 				controller.OnScanData -= controller_OnMeasuredUserScan;
 				controller.OnGroupDone -= controller_OnGroupDone;

@@ -210,10 +210,9 @@ namespace Ralronix.CLR.Controller
                 if (_tid > 0) _tid = nEndTid;
             }
 
-            // A negative id is an error code, either from StartGroup or from a scan line that
-            // failed. Zero stops the loop without ending here, so completion is left to the
-            // group-done or stop events.
-            if (_tid < 0)
+            // A zero or negative id, from StartGroup or from a scan line that failed, is reported
+            // as the completion here.
+            if (_tid <= 0)
             {
                 // The handlers are removed here because no group-done event will arrive to remove
                 // them. Removing a new delegate works because delegates for the same method and
