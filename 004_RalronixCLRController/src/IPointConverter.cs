@@ -2,7 +2,7 @@ using ArcSecond.Gemini.MathLibCS;
 
 namespace Ralronix.CLR.Controller
 {
-    // IPointConverter stands in Point3DConverter.2.cs, beside MovePositionActionData.
+    // IPointConverter stands in MovePositionActionData.cs, beside MovePositionActionData.
     /// <summary>
     /// Carries a vector for conversion of a result.
     /// </summary>
