@@ -117,7 +117,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             double dAzDif = Math.Abs(p1.Az - p2.Az);
             // Az is treated as radians here, as in QuickCalEvaluateAxAy. A gap of more than 1
             // radian between the two halves means the second half was taken on the opposite face.
-            bool bFrontsite = dAzDif > 1;
+            bool bBothFaces = dAzDif > 1;
             foreach (var view in ParentData.Measurements.InnerViews)
                 foreach (var iterMeas in view.Targets.Measurements)
                 {
@@ -125,7 +125,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                     // When the data was taken on both faces, every measurement not flagged
                     // FrontSite is flipped and its Point rebuilt from the flipped AER. This keeps
                     // all inner measurements on one face before they go into the fits.
-                    if (bFrontsite && !dfmAdd.FrontSite)
+                    if (bBothFaces && !dfmAdd.FrontSite)
                     {
                         dfmAdd.AER = dfmAdd.AER.Flip();
                         dfmAdd.Point = dfmAdd.AER.ToAsiPoint3D();
@@ -876,9 +876,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             double dMmDif;
 
             // Copy (half) the measurements for evaluation
-            CalDriveFileMeasurement[] calibratedMeas;
-            CalDriveFileMeasurement[] dfResult = new CalDriveFileMeasurement[nNumMeas];
-            calibratedMeas = dfResult;
+            CalDriveFileMeasurement[] calibratedMeas = new CalDriveFileMeasurement[nNumMeas];
             for (i = 0; i < nNumMeas; i++)
             {
                 calibratedMeas[i] = new CalDriveFileMeasurement(df.Measurements[i]);
@@ -988,7 +986,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 dZ = pVecMeas[i].Z - pVecNomTr[i].Z;
                 dRMS += (dX * dX + dY * dY + dZ * dZ) * pDWeight[i];
             }
-            return dRMS = Math.Sqrt(Math.Abs(dRMS / dW));
+            return Math.Sqrt(Math.Abs(dRMS / dW));
         }
 
         /// <summary>

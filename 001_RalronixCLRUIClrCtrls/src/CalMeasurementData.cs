@@ -287,18 +287,18 @@ namespace Ralronix.CLR.UI.ClrCtrls
             List<CalDriveFileMeasurement> listCalDriveFileMeasurements = new List<CalDriveFileMeasurement>();
 
             List<string[]> listFields = ReadFieldLines(sr);
-            foreach (string[] strttls in listFields)
+            foreach (string[] astrFields in listFields)
             {
                 int nView = -1;
                 int nTarget = -1;
-                if (strttls.Length == NUM_ANGLE_CAL_INNERVIEWS &&
-                    int.TryParse(strttls[0], out nView) && int.TryParse(strttls[1], out nTarget) &&
+                if (astrFields.Length == NUM_ANGLE_CAL_INNERVIEWS &&
+                    int.TryParse(astrFields[0], out nView) && int.TryParse(astrFields[1], out nTarget) &&
                     nView <= listFields.Count)
                 {
                     if (nView > 0)
                     {
                         CalDriveFileMeasurement cdfm = new CalDriveFileMeasurement();
-                        cdfm.ParseFromRawData(strttls);
+                        cdfm.ParseFromRawData(astrFields);
                         cdfm.MeasurementComplete = true;
 
                         // Missing inner views up to nView are created read-only and get no drive
@@ -317,7 +317,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                     else
                     {
                         CalDriveFileMeasurement cdfm = new CalDriveFileMeasurement();
-                        cdfm.ParseFromRawData(strttls);
+                        cdfm.ParseFromRawData(astrFields);
                         cdfm.MeasurementComplete = true;
                         listCalDriveFileMeasurements.Add(cdfm);
                     }
@@ -373,16 +373,16 @@ namespace Ralronix.CLR.UI.ClrCtrls
             FBBViews.Clear();
 
             List<string[]> listFields = ReadFieldLines(sr);
-            foreach (string[] strttls in listFields)
+            foreach (string[] astrFields in listFields)
             {
                 int nView = -1;
                 int nTarget = -1;
-                if (strttls.Length == NUM_ANGLE_CAL_INNERVIEWS &&
-                    int.TryParse(strttls[0], out nView) && int.TryParse(strttls[1], out nTarget) &&
+                if (astrFields.Length == NUM_ANGLE_CAL_INNERVIEWS &&
+                    int.TryParse(astrFields[0], out nView) && int.TryParse(astrFields[1], out nTarget) &&
                     nView >= 1 && nView <= listFields.Count)
                 {
                     CalDriveFileMeasurement cdfm = new CalDriveFileMeasurement();
-                    cdfm.ParseFromRawData(strttls);
+                    cdfm.ParseFromRawData(astrFields);
                     cdfm.MeasurementComplete = true;
 
                     while (nView > this.FBBViews.Count)

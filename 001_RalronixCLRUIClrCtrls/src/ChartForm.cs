@@ -63,8 +63,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
         {
             // Looks up the resource with the stripped ID. A name with no entry yields the
             // missing-entry placeholder, never null.
-            string ret = ClrUI.GetLocalStr(ChartNameToStrID(str));
-            return ret;
+            return ClrUI.GetLocalStr(ChartNameToStrID(str));
         }
 
         #region FindChart stuff
@@ -105,8 +104,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                     EnumWindows(new ChartForm.EnumWindowsCallBack(FindChartNamedHelper), 0);
                     if (s_hwndFound != 0)
                     {
-                        ChartForm f = Control.FromHandle(new IntPtr(s_hwndFound)) as ChartForm;
-                        return f;
+                        return Control.FromHandle(new IntPtr(s_hwndFound)) as ChartForm;
                     }
                 }
             }
@@ -125,7 +123,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
             System.Text.StringBuilder sb = new System.Text.StringBuilder(256);
             // The buffer holds 256 characters including the terminator, so longer titles are cut
             // and can never match.
-            GetWindowText((Int32)hwnd, sb, sb.Capacity);
+            GetWindowText(hwnd, sb, sb.Capacity);
             if (sb.ToString() == s_strNameSearching)
             {
                 s_hwndFound = hwnd;

@@ -264,14 +264,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
         /// <returns></returns>
         public bool IsChartShown(string strName)
         {
-            if (_dictChartForms.ContainsKey(strName) == true)
-            {
-                return true;
-            }
-            else
-            {
-                return false;
-            }
+            return _dictChartForms.ContainsKey(strName);
         }
 
         public void HideChart(string strName)

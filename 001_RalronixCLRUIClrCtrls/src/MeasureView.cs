@@ -51,7 +51,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
         protected bool _bUserCancel = true;
         protected bool _bTimedOut = false;
         protected bool _bContinue = true;
-        protected ClrError _err = (ClrError)ClrError.NoError;
+        protected ClrError _err = ClrError.NoError;
         protected string _strLastError = "";
         public event EventHandler<MeasureViewStatusEventArgs> OnStatus;
 
@@ -327,7 +327,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 if ((!_measData.ParentData.Settings.DataCollectionSkipTrihedral ||
                     _nCurMeasurement >= 3))
                 {
-                    _err = (ClrError)ClrError.TrackerHardware;
+                    _err = ClrError.TrackerHardware;
                     _bContinue = false;
                 }
             }
@@ -389,7 +389,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                                 int nRetVal = _measData.ParentData.Calculations.QuickCalEvaluateAxAy(_df, true);
                                 if (nRetVal != 0)
                                 {
-                                    _err = (ClrError)ClrError.TrackerHardware;
+                                    _err = ClrError.TrackerHardware;
                                     FireStatus(String.Format(GetLocalStr("EvalAxAyFailed"), nRetVal), 
                                         MeasureViewStatusEventArgs.PriorityCode.Error, false);
                                     _bContinue = false;
@@ -401,7 +401,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                     }
                     else
                     {
-                        _err = (ClrError)ClrError.SmallConfidence;
+                        _err = ClrError.SmallConfidence;
                         _bContinue = false;
                     }
                 }
@@ -441,7 +441,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                                 new double[] { 1, 1, 1 }, 3, _df.Transform, _measData.ParentData.Calculations.Mapper);
                             if (retVal != 0)
                             {
-                                _err = (ClrError)ClrError.TrackerHardware;
+                                _err = ClrError.TrackerHardware;
                                 FireStatus(String.Format(GetLocalStr("TransformCalculationFailed"), retVal), MeasureViewStatusEventArgs.PriorityCode.Error, false);
                                 _bContinue = false;
                             }
@@ -534,7 +534,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                     _bTimedOut = !_eventProceed.WaitOne(_controller.Session.Prefs.GeneralTimeout, true);
                     if (_bTimedOut)
                     {
-                        _err = (ClrError)ClrError.TimeOut;
+                        _err = ClrError.TimeOut;
                     }
                 }
             }

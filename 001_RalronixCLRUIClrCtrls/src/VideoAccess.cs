@@ -137,7 +137,6 @@ namespace Ralronix.CLR.UI.ClrCtrls
         public bool InitializeVideo(ClrController controller)
         {
             bool success = false;
-            _controller = null;
             _controller = controller;
             if(_controller != null)
             {
@@ -317,8 +316,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 {
                     string strCamModel = _cfgGeneric[null, "CameraModel"];
                     int camModel = 0;
-                    bool success = false;
-                    success = int.TryParse(strCamModel, out camModel);
+                    bool success = int.TryParse(strCamModel, out camModel);
                     if (success)
                     {
                         _cameraModel = camModel;
@@ -337,8 +335,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 {
                     string strCPMEnabled = _cfgGeneric["CirclePointingModel", "Enable"];
                     bool cpmEnabled = false;
-                    bool success = false;
-                    success = bool.TryParse(strCPMEnabled, out cpmEnabled);
+                    bool success = bool.TryParse(strCPMEnabled, out cpmEnabled);
                     if (success)
                     {
                         _cpmEnabled = cpmEnabled;
@@ -593,7 +590,6 @@ namespace Ralronix.CLR.UI.ClrCtrls
         private void OnTaskComplete(object source, TaskCompleteArgs e)
         {
             _timer.Stop();
-            int complete = e.CurrentTask;
             // The step advances by one regardless of e.CurrentTask.
             _currentTask++;
             PerformTasks();

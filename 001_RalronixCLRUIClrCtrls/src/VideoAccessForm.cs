@@ -109,8 +109,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
         }
         private bool LoadCameraConfiguration()
         {
-            bool result = false;
-            return result;
+            return false;
         }
         /// <summary>
         /// This constructor makes no subscriptions and leaves _controller null, which is why the
