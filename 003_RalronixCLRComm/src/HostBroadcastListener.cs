@@ -120,7 +120,7 @@ namespace Ralronix.CLR.Comm {
             }
             
             IPEndPoint  ipmask = new IPEndPoint(IPAddress.Any, 0 /* any port */);
-            EndPoint senderMask = (EndPoint) ipmask;;
+            EndPoint senderMask = ipmask;
             // The buffer holds 184 bytes, but a datagram is handled only when at least 180 bytes
             // are waiting and at least 180 are received; a larger datagram does not fit in this
             // buffer.
@@ -133,8 +133,8 @@ namespace Ralronix.CLR.Comm {
                     while (!_bStop) {
                         for (int i = 0; i < aSocks.Length; i++) {
                             // if an entire packet has been recevied
-                            if( aSocks[i].Available >= 180 &&
-                                aSocks[i].ReceiveFrom(buffIn, ref senderMask) >= 180) {
+                            if( aSocks[i].Available >= ClrHost.c_nPacketSize &&
+                                aSocks[i].ReceiveFrom(buffIn, ref senderMask) >= ClrHost.c_nPacketSize) {
                                 // update list and fire any necessary events
                                 ClrHost hst = new ClrHost(buffIn);
                                 // The host address is taken from the sender of the datagram, not
@@ -172,7 +172,7 @@ namespace Ralronix.CLR.Comm {
             // Locked because PruneList runs on a timer thread and changes the same list.
             lock(_listHosts) {
                 for(int i = 0; i < _listHosts.Count; i++) {
-                    MClrHostEntry th = _listHosts[i] as MClrHostEntry;
+                    MClrHostEntry th = _listHosts[i];
                     // A host is identified by address and port together, so two talkers on one
                     // address stay separate entries.
                     if( hst.IPAddr.Equals(th.IPAddr) &&

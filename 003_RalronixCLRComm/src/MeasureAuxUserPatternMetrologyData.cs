@@ -30,7 +30,7 @@ namespace Ralronix.CLR.Comm
                 if( Points == null )
                     return 0;
                 else
-                    return (int) (3 * Points.Length * sizeof(double));
+                    return (3 * Points.Length * sizeof(double));
             }
         }
 
@@ -60,7 +60,7 @@ namespace Ralronix.CLR.Comm
         {
             // Integer division drops a trailing partial point, so 100 bytes give 4 points; fewer
             // than 24 bytes leave Points untouched.
-            int nLength = (int) nSize / (3 * sizeof(double));
+            int nLength = nSize / (3 * sizeof(double));
             if( nLength > 0)
             {
                 Points = new ArcSecond.Gemini.MathLibCS.AzElRange[nLength];

@@ -697,7 +697,7 @@ namespace Ralronix.CLR.Comm{
             }
 
             // Make sure we're listening, add a call to our handler.
-            this.OnReceivedTransaction += OnReceivedTransactionForBlockedCall; ;
+            this.OnReceivedTransaction += OnReceivedTransactionForBlockedCall;
 
             DateTime t = DateTime.Now; // time is of the essence, we need to return at nTimeout ms or earlier
             TimeSpan ts;
@@ -720,7 +720,7 @@ namespace Ralronix.CLR.Comm{
             }
 
             // Always reset and return
-            OnReceivedTransaction -= OnReceivedTransactionForBlockedCall; ;
+            OnReceivedTransaction -= OnReceivedTransactionForBlockedCall;
             _nTxnIdWaiting = -1;
             ClrTransaction txnRt = _txnBlockedReply;
             _txnBlockedReply = null;

@@ -18,7 +18,7 @@ namespace Ralronix.CLR.Comm
         public TransactionParser()
         {
             // assume main buffer size of 144 at first
-            _txnBuffer  = new byte[144];
+            _txnBuffer  = new byte[ClrTransaction.c_nHeaderSize];
         }
 
         public Stream Stream 
@@ -55,15 +55,15 @@ namespace Ralronix.CLR.Comm
 		        if (_state == State.ReadingTxn) 
                 {
                     // reading transaction
-                    int bytesRead = _stm.Read(_txnBuffer, _nBufferPos, 144 - _nBufferPos);
+                    int bytesRead = _stm.Read(_txnBuffer, _nBufferPos, ClrTransaction.c_nHeaderSize - _nBufferPos);
                     _nBufferPos += bytesRead;
-                    if (_nBufferPos == 144) 
+                    if (_nBufferPos == ClrTransaction.c_nHeaderSize) 
                     {
                         // if we've read them all, either move to aux or fire transaction
                         BytePeeker peeker = new BytePeeker(_txnBuffer);
-                        _nAuxByteCount = peeker.PeekInt(136);
+                        _nAuxByteCount = peeker.PeekInt(ClrTransaction.c_nOffsetAuxSize);
 
-                        if (_nAuxByteCount < 0 || _nAuxByteCount > int.MaxValue - 144)
+                        if (_nAuxByteCount < 0 || _nAuxByteCount > int.MaxValue - ClrTransaction.c_nHeaderSize)
                         {
                             throw new InvalidDataException(string.Format("Invalid auxiliary byte count {0} in transaction header.", _nAuxByteCount));
                         }
@@ -76,10 +76,10 @@ namespace Ralronix.CLR.Comm
                         else 
                         {
                             // make sure our buffer is big enough for the aux buffer
-                            if (_txnBuffer.Length < _nAuxByteCount + 144) 
+                            if (_txnBuffer.Length < _nAuxByteCount + ClrTransaction.c_nHeaderSize) 
                             {
-                                byte[] newBuf = new byte[_nAuxByteCount + 144];
-                                Array.Copy(_txnBuffer, newBuf, 144);
+                                byte[] newBuf = new byte[_nAuxByteCount + ClrTransaction.c_nHeaderSize];
+                                Array.Copy(_txnBuffer, newBuf, ClrTransaction.c_nHeaderSize);
                                 _txnBuffer = newBuf;
                             }
                             _state = State.ReadingAux;
@@ -89,9 +89,9 @@ namespace Ralronix.CLR.Comm
 
                 if (_state == State.ReadingAux) 
                 {
-                    int bytesRead = _stm.Read(_txnBuffer, _nBufferPos, _nAuxByteCount + 144 - _nBufferPos);
+                    int bytesRead = _stm.Read(_txnBuffer, _nBufferPos, _nAuxByteCount + ClrTransaction.c_nHeaderSize - _nBufferPos);
                     _nBufferPos += bytesRead;
-                    if (_nBufferPos == _nAuxByteCount + 144) 
+                    if (_nBufferPos == _nAuxByteCount + ClrTransaction.c_nHeaderSize) 
                     {
                         // need to fire the transaction
                         FireTxn();

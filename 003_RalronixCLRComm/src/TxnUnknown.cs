@@ -19,10 +19,10 @@ namespace Ralronix.CLR.Comm
 
 		public TxnUnknown( byte[] byteMain, byte[] byteAux, int nAuxSize)
 		{
-            _arrMain = new byte[128];
+            _arrMain = new byte[ClrTransaction.c_nMainSize];
             // byteMain must hold at least 128 bytes, and byteAux at least nAuxSize bytes when
             // nAuxSize is positive.
-            Array.Copy(byteMain, _arrMain, 128);
+            Array.Copy(byteMain, _arrMain, ClrTransaction.c_nMainSize);
             if(nAuxSize > 0)
             {
                 _arrAux = new byte[nAuxSize];
@@ -40,7 +40,7 @@ namespace Ralronix.CLR.Comm
             {
                 // Any non-null array that is not exactly 128 bytes is rejected, so the fixed main
                 // size is kept.
-                if( value != null && value.Length != 128)
+                if( value != null && value.Length != ClrTransaction.c_nMainSize)
                     throw new Exception("MainData size mismatch");
 
                 if( value == null)
@@ -74,7 +74,7 @@ namespace Ralronix.CLR.Comm
             if( _arrMain != null)
                 bp.PackBytes(_arrMain);
             else
-                bp.PackZeros(128);
+                bp.PackZeros(ClrTransaction.c_nMainSize);
 		}
         /// <summary>
         /// Pack only valid for configuration structures with a single
@@ -105,7 +105,7 @@ namespace Ralronix.CLR.Comm
 		/// </summary>
 		public override void UnpackMainData(ByteUnpacker bu)
 		{
-            _arrMain = bu.UnpackBytes(128);
+            _arrMain = bu.UnpackBytes(ClrTransaction.c_nMainSize);
 		}
 
 		/// <summary>
