@@ -61,8 +61,7 @@ namespace Ralronix.CLR.Controller
 
         public virtual AsiPoint3DCollection GetMeasurementPoints()
         {
-            AsiPoint3DCollection ap = new AsiPoint3DCollection();
-            return (ap);
+            return new AsiPoint3DCollection();
         }
     }
 
@@ -91,7 +90,7 @@ namespace Ralronix.CLR.Controller
             }
             set
             {
-                this._transform = (AsiABGTransformationMatrix)value;
+                this._transform = value;
             }
         }
 

@@ -332,7 +332,7 @@ namespace Ralronix.CLR.Controller
             // Each bin spans data.Length / nBins samples and the last bin also takes the
             // remainder; e.g. 103 samples in 4 bins gives bins starting at 0, 25, 50 and 75, the
             // last covering 75..102.
-            int nFirstMaxNdx = data.Length / nBins;
+            int nBinSize = data.Length / nBins;
 
             // The peak buffers are static and shared by every call, resized only when the bin
             // count changes, so concurrent calls would overwrite each other's bins.
@@ -344,8 +344,8 @@ namespace Ralronix.CLR.Controller
 
             for (int nMaxNdx = 0; nMaxNdx < nBins; nMaxNdx++)
             {
-                int nStartNdx = nMaxNdx * nFirstMaxNdx;
-                int nEndNdx = nMaxNdx == nBins - 1 ? data.Length : (nMaxNdx + 1) * nFirstMaxNdx;
+                int nStartNdx = nMaxNdx * nBinSize;
+                int nEndNdx = nMaxNdx == nBins - 1 ? data.Length : (nMaxNdx + 1) * nBinSize;
 
                 _arrMaxs[nMaxNdx] = data[nStartNdx];
                 _arrMaxNdx[nMaxNdx] = nStartNdx;
@@ -728,7 +728,7 @@ namespace Ralronix.CLR.Controller
             {
                 // Odd-indexed points sit at -Coverage and even ones at +Coverage, so consecutive
                 // segments zig-zag across the line, each segment spanning 2 * Coverage sideways.
-                bool bFlip = i % 2 == 0 ? false : true;
+                bool bFlip = i % 2 != 0;
                 double xVal = i * rSpacing;
 
                 double yVal = _rCoverage;

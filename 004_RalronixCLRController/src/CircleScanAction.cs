@@ -392,7 +392,7 @@ namespace Ralronix.CLR.Controller
 				// Endpoints alternate outside (even i) and inside (odd i) the design radius by
 				// Coverage, so each line crosses the edge. With radius 10 and coverage 2, radii
 				// alternate 12 and 8.
-				bool w = ((i % 2) == 0 ? false : true);
+				bool w = ((i % 2) != 0);
 				double xp = Math.Cos(i*r) * (_rR + (w ? -_rCoverage : _rCoverage));
 				double yp = Math.Sin (i*r) * (_rR + (w ? -_rCoverage : _rCoverage));
 				AsiPoint3D p = new AsiPoint3D (xp, yp, 0);

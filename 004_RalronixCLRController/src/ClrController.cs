@@ -455,7 +455,7 @@ namespace Ralronix.CLR.Controller
 
 					// Send SNR statistics for the IR power distribution
 					// to any listener with interest
-					if (OnSNRUpdate != null && txnClrChart.Transaction.Title=="IR Power (P-U)")
+					if (OnSNRUpdate != null && txnClrChart.Transaction.Title==SNRCalculator.CHART_NAME_FFT)
 						OnSNRUpdate(this, SNRCalculator.CalcSNR(txnClrChart.Transaction.Y, txnClrChart.Transaction.XLabel, _sess.Prefs.NumSNRBins));
 				}
 				break;
@@ -698,7 +698,7 @@ namespace Ralronix.CLR.Controller
 			ClrTransaction<TxnClrPosition> txnClrPosition = new ClrTransaction<TxnClrPosition>(ClrCode.Autofocus);
 			// Autofocus uses a fixed set of compensation flags instead of the session preferences
 			// used by the other commands.
-			txnClrPosition.Transaction.Compensation =  Compensation.ScannerFractionality | Compensation.GravitationalDeflection; ;
+			txnClrPosition.Transaction.Compensation =  Compensation.ScannerFractionality | Compensation.GravitationalDeflection;
 			return _sess.SendTxn(txnClrPosition);
 		}
 
@@ -1373,7 +1373,7 @@ namespace Ralronix.CLR.Controller
 			txnClrMeasure.Transaction.Init();
 			txnClrMeasure.Transaction.TargetType = TargetType.UserPatternMetrology;
 			txnClrMeasure.Transaction.Compensation = _sess.Prefs.Compensations;
-			txnClrMeasure.Transaction.InputParms.Stacking = (int)nStacking;
+			txnClrMeasure.Transaction.InputParms.Stacking = nStacking;
 			txnClrMeasure.Transaction.InputParms.PointsPerSegment = nPointsPerSegment;
 			txnClrMeasure.Transaction.InputParms.ShortSegmentLength = rShortSegmentLength;
 			txnClrMeasure.Transaction.AuxData.Points = pts;
@@ -1417,7 +1417,7 @@ namespace Ralronix.CLR.Controller
 			// The tape parameters are narrowed to float, so values past float precision are
 			// rounded before sending.
 			txnClrMeasure.Transaction.InputParms.Tolerance = (float)rTolerance;
-			txnClrMeasure.Transaction.InputParms.Stacking = (int)nStacking;
+			txnClrMeasure.Transaction.InputParms.Stacking = nStacking;
 			txnClrMeasure.Transaction.InputParms.TapeWidth = (float)rTapeWidth;
 			txnClrMeasure.Transaction.InputParms.TapeThickness = (float)rTapeThickness;
 			txnClrMeasure.Transaction.InputParms.MaxSpacing = (float)rMaxSpacing;

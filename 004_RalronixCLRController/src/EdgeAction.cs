@@ -38,7 +38,7 @@ namespace Ralronix.CLR.Controller
         public double Radius
         {
             get { return _rRadius; }
-            set { _rRadius = (double)value; }
+            set { _rRadius = value; }
         }
 
         [Description("The first azimuth value"), Category("Location")]
@@ -46,7 +46,7 @@ namespace Ralronix.CLR.Controller
         public double Azimuth1
         {
             get { return _rAzimuth1; }
-            set { _rAzimuth1 = (double)value; }
+            set { _rAzimuth1 = value; }
         }
 
         [Description("The first elevation value"), Category("Location")]
@@ -54,7 +54,7 @@ namespace Ralronix.CLR.Controller
         public double Elevation1
         {
             get { return _rElevation1; }
-            set { _rElevation1 = (double)value; }
+            set { _rElevation1 = value; }
         }
 
         [Description("The first range value"), Category("Location")]
@@ -62,7 +62,7 @@ namespace Ralronix.CLR.Controller
         public double Range1
         {
             get { return _rRange1; }
-            set { _rRange1 = (double)value; }
+            set { _rRange1 = value; }
         }
 
         [Description("The second azimuth value"), Category("Location")]
@@ -70,7 +70,7 @@ namespace Ralronix.CLR.Controller
         public double Azimuth2
         {
             get { return _rAzimuth2; }
-            set { _rAzimuth2 = (double)value; }
+            set { _rAzimuth2 = value; }
         }
 
         [Description("The second elevation value"), Category("Location")]
@@ -78,7 +78,7 @@ namespace Ralronix.CLR.Controller
         public double Elevation2
         {
             get { return _rElevation2; }
-            set { _rElevation2 = (double)value; }
+            set { _rElevation2 = value; }
         }
 
         [Description("The second range value"), Category("Location")]
@@ -86,7 +86,7 @@ namespace Ralronix.CLR.Controller
         public double Range2
         {
             get { return _rRange2; }
-            set { _rRange2 = (double)value; }
+            set { _rRange2 = value; }
         }
 
         public override void Execute(ClrController controller)

@@ -189,9 +189,7 @@ namespace Ralronix.CLR.Controller
                 bRes = true;
                 try
                 {
-                    double sslen = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[4]));
-
-                    _rShortSegmentLength = sslen;
+                    _rShortSegmentLength = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[4]));
 
                     _sLabel = substrs[1];
                     _nStacking = Convert.ToInt32(substrs[2]);
@@ -210,13 +208,13 @@ namespace Ralronix.CLR.Controller
                         // has at least 11 parts; only parts 1 to 3 are read.
                         if (substr.Length >= 11 && substr[0] == "SCAN POINT")
                         {
-                            double rng = Convert.ToDouble(substr[1]);
-                            double azm = Convert.ToDouble(substr[2]);
-                            double elv = Convert.ToDouble(substr[3]);
+                            double az = Convert.ToDouble(substr[1]);
+                            double el = Convert.ToDouble(substr[2]);
+                            double range = Convert.ToDouble(substr[3]);
                             AzElRange aerPoint = new AzElRange();
-                            aerPoint.Az = DisplayFormat.TheInstance.UserUnitsToAngularUnits(rng);
-                            aerPoint.El = DisplayFormat.TheInstance.UserUnitsToAngularUnits(azm);
-                            aerPoint.Range = DisplayFormat.TheInstance.UserUnitsToLinearUnits(elv);
+                            aerPoint.Az = DisplayFormat.TheInstance.UserUnitsToAngularUnits(az);
+                            aerPoint.El = DisplayFormat.TheInstance.UserUnitsToAngularUnits(el);
+                            aerPoint.Range = DisplayFormat.TheInstance.UserUnitsToLinearUnits(range);
                             _scanPoints.Add(aerPoint);
                         }
                         else

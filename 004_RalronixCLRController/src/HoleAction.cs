@@ -296,29 +296,29 @@ namespace Ralronix.CLR.Controller
                 bRes = true;
                 try
                 {
-                    double rng = Convert.ToDouble(substrs[2]);
-                    double azm = Convert.ToDouble(substrs[3]);
-                    double elv = Convert.ToDouble(substrs[4]);
+                    double az = Convert.ToDouble(substrs[2]);
+                    double el = Convert.ToDouble(substrs[3]);
+                    double range = Convert.ToDouble(substrs[4]);
 
-                    _rAzimuth1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(rng);
-                    _rElevation1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(azm);
-                    _rRange1 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(elv);
+                    _rAzimuth1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(az);
+                    _rElevation1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(el);
+                    _rRange1 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(range);
 
-                    rng = Convert.ToDouble(substrs[5]);
-                    azm = Convert.ToDouble(substrs[6]);
-                    elv = Convert.ToDouble(substrs[7]);
+                    az = Convert.ToDouble(substrs[5]);
+                    el = Convert.ToDouble(substrs[6]);
+                    range = Convert.ToDouble(substrs[7]);
 
-                    _rAzimuth2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(rng);
-                    _rElevation2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(azm);
-                    _rRange2 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(elv);
+                    _rAzimuth2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(az);
+                    _rElevation2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(el);
+                    _rRange2 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(range);
 
-                    rng = Convert.ToDouble(substrs[8]);
-                    azm = Convert.ToDouble(substrs[9]);
-                    elv = Convert.ToDouble(substrs[10]);
+                    az = Convert.ToDouble(substrs[8]);
+                    el = Convert.ToDouble(substrs[9]);
+                    range = Convert.ToDouble(substrs[10]);
 
-                    _rAzimuth3 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(rng);
-                    _rElevation3 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(azm);
-                    _rRange3 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(elv);
+                    _rAzimuth3 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(az);
+                    _rElevation3 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(el);
+                    _rRange3 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(range);
 
                     // The radius is given in user length units and stored in instrument linear
                     // units.

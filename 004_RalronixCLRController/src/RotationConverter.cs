@@ -81,25 +81,22 @@ namespace Ralronix.CLR.Controller
                     {
                         // The typed value is converted from display units back to internal units
                         // before being stored as the angle.
-                        double val = df.UserUnitsToAngularUnits(d);
-                        rotMat.Rx = val;
+                        rotMat.Rx = df.UserUnitsToAngularUnits(d);
                         ck.ConverterMatrix = df.CoordinateSystem.Matrix.Multiply(rotMat);
-                        return ((AsiRotationMatrix)rotMat).Rx;
+                        return rotMat.Rx;
                     }
                     else if (context.PropertyDescriptor.Name == "Ry")
                     {
-                        double val = df.UserUnitsToAngularUnits(d);
-                        rotMat.Ry = val;
+                        rotMat.Ry = df.UserUnitsToAngularUnits(d);
                         ck.ConverterMatrix = df.CoordinateSystem.Matrix.Multiply(rotMat);
-                        return ((AsiRotationMatrix)rotMat).Ry;
+                        return rotMat.Ry;
                         
                     }
                     else if (context.PropertyDescriptor.Name == "Rz")
                     {
-                        double val = df.UserUnitsToAngularUnits(d);
-                        rotMat.Rz = val;
+                        rotMat.Rz = df.UserUnitsToAngularUnits(d);
                         ck.ConverterMatrix = df.CoordinateSystem.Matrix.Multiply(rotMat);
-                        return ((AsiRotationMatrix)rotMat).Rz;
+                        return rotMat.Rz;
                        
                     }
                 }

@@ -226,7 +226,7 @@ namespace Ralronix.CLR.Controller
         public double AzPlnNormal
         {
             get { return _sectCut.PlaneNormal.Az; }
-            set { _sectCut.PlaneNormal.Az = (double)value; }
+            set { _sectCut.PlaneNormal.Az = value; }
         }
 
         [Description("The elevation plane normal value"), Category("PlaneNormal")]
@@ -234,7 +234,7 @@ namespace Ralronix.CLR.Controller
         public double ElPlnNormal
         {
             get { return _sectCut.PlaneNormal.El; }
-            set { _sectCut.PlaneNormal.El = (double)value; }
+            set { _sectCut.PlaneNormal.El = value; }
         }
 
         [Description("The range plane normal value"), Category("PlaneNormal")]
@@ -242,7 +242,7 @@ namespace Ralronix.CLR.Controller
         public double RangePlnNormal
         {
             get { return _sectCut.PlaneNormal.Range; }
-            set { _sectCut.PlaneNormal.Range = (double)value; }
+            set { _sectCut.PlaneNormal.Range = value; }
         }
         
         [Description("The azimuth plane point value"), Category("PlanePoint")]
@@ -250,7 +250,7 @@ namespace Ralronix.CLR.Controller
         public double AzPlnPoint
         {
             get { return _sectCut.PlanePoint.Az; }
-            set { _sectCut.PlanePoint.Az = (double)value; }
+            set { _sectCut.PlanePoint.Az = value; }
         }
 
         [Description("The elevation plane point value"), Category("PlanePoint")]
@@ -258,7 +258,7 @@ namespace Ralronix.CLR.Controller
         public double ElPlnPoint
         {
             get { return _sectCut.PlanePoint.El; }
-            set { _sectCut.PlanePoint.El = (double)value; }
+            set { _sectCut.PlanePoint.El = value; }
         }
 
         [Description("The range plane point value"), Category("PlanePoint")]
@@ -266,7 +266,7 @@ namespace Ralronix.CLR.Controller
         public double RangePlnPoint
         {
             get { return _sectCut.PlanePoint.Range; }
-            set { _sectCut.PlanePoint.Range = (double)value; }
+            set { _sectCut.PlanePoint.Range = value; }
         }
         
         [Description("The azimuth scan start value"), Category("ScanStart")]
@@ -274,7 +274,7 @@ namespace Ralronix.CLR.Controller
         public double AzScanStart
         {
             get { return _sectCut.ScanStart.Az; }
-            set { _sectCut.ScanStart.Az = (double)value; }
+            set { _sectCut.ScanStart.Az = value; }
         }
 
         [Description("The elevation scan start value"), Category("ScanStart")]
@@ -282,7 +282,7 @@ namespace Ralronix.CLR.Controller
         public double ElScanStart
         {
             get { return _sectCut.ScanStart.El; }
-            set { _sectCut.ScanStart.El = (double)value; }
+            set { _sectCut.ScanStart.El = value; }
         }
 
         [Description("The range scan start value"), Category("ScanStart")]
@@ -290,7 +290,7 @@ namespace Ralronix.CLR.Controller
         public double RangeScanStart
         {
             get { return _sectCut.ScanStart.Range; }
-            set { _sectCut.ScanStart.Range = (double)value; }
+            set { _sectCut.ScanStart.Range = value; }
         }
         
         [Description("The azimuth scan end value"), Category("ScanEnd")]
@@ -298,7 +298,7 @@ namespace Ralronix.CLR.Controller
         public double AzScanEnd
         {
             get { return _sectCut.ScanEnd.Az; }
-            set { _sectCut.ScanEnd.Az = (double)value; }
+            set { _sectCut.ScanEnd.Az = value; }
         }
 
         [Description("The elevation scan end value"), Category("ScanEnd")]
@@ -306,7 +306,7 @@ namespace Ralronix.CLR.Controller
         public double ElScanEnd
         {
             get { return _sectCut.ScanEnd.El; }
-            set { _sectCut.ScanEnd.El = (double)value; }
+            set { _sectCut.ScanEnd.El = value; }
         }
 
         [Description("The range scan end value"), Category("ScanEnd")]
@@ -314,7 +314,7 @@ namespace Ralronix.CLR.Controller
         public double RangeScanEnd
         {
             get { return _sectCut.ScanEnd.Range; }
-            set { _sectCut.ScanEnd.Range = (double)value; }
+            set { _sectCut.ScanEnd.Range = value; }
         }
 
         /// <summary>
@@ -324,7 +324,7 @@ namespace Ralronix.CLR.Controller
         public double QualityTreshold
         {
             get { return _sectCut.QualityThreshold; }
-            set { _sectCut.QualityThreshold = (double)value; }
+            set { _sectCut.QualityThreshold = value; }
         }
     
         [Description("Reserved"), Category("Parameters")]
@@ -368,7 +368,7 @@ namespace Ralronix.CLR.Controller
         public int MaxPointsToMeasure
         {
             get { return _sectCut.MaxPointsToMeasure; }
-            set { _sectCut.MaxPointsToMeasure = (int)value; }
+            set { _sectCut.MaxPointsToMeasure = value; }
         }
         #endregion
     }

@@ -55,7 +55,7 @@ namespace Ralronix.CLR.Controller
         /// -10000 marks "no error recorded yet"; SetPosition checks for it so a restore failure
         /// does not overwrite an earlier error.
         /// </summary>
-        ClrError _err = (ClrError)(-10000);
+        ClrError _err = ClrError.NONE;
         AzElRange _aer = null;
         AsiMedianStat _statMirrorRange = new AsiMedianStat();
         AsiMedianStat _statMirrorQuality = new AsiMedianStat();
@@ -385,7 +385,7 @@ namespace Ralronix.CLR.Controller
                 _nIDWaiting = _controller.SetPosition(_aer.Range, _aer.Az, _aer.El);
                 if (_nIDWaiting < 0)
                 {
-                    if (_err == (ClrError)(-10000))
+                    if (_err == ClrError.NONE)
                         _err = (ClrError)_nIDWaiting;
                     return false;
                 }

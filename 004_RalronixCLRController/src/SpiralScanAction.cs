@@ -190,10 +190,10 @@ namespace Ralronix.CLR.Controller
         /// </summary>
         public override bool SetParameters(string[] substrs)
         {
-            bool b1 = false;
+            bool bRet = false;
             if (substrs.Length >= 10)
             {
-                b1 = true;
+                bRet = true;
                 // All fields are parsed before any is assigned, so a failure leaves every setting
                 // unchanged.
                 try
@@ -220,10 +220,10 @@ namespace Ralronix.CLR.Controller
                 }
                 catch (Exception)
                 {
-                    b1 = false;
+                    bRet = false;
                 }
             }
-            return b1;
+            return bRet;
         }
     }
 }

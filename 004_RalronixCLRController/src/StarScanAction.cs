@@ -254,22 +254,22 @@ namespace Ralronix.CLR.Controller
             if (e.Success == false || e.Txn == null || e.Txn.ScanData == null) return;
 
             // Holds only this batch's points, for the progress event.
-            MList<AzElRangeQuality> ized = new MList<AzElRangeQuality>();
+            MList<AzElRangeQuality> batchPoints = new MList<AzElRangeQuality>();
 
             foreach (AzElRangeVectorQuality arvq in e.Txn.ScanData)
             {
                 // The comparison is strict, so a point exactly at the required quality is dropped.
                 if (arvq.Quality > _rRequiredQuality)
                 {
-                    AzElRangeQuality arq = new AzElRangeQuality(((AzElRangeVector)arvq).Point, arvq.Quality);
+                    AzElRangeQuality arq = new AzElRangeQuality(arvq.Point, arvq.Quality);
 
                     _actionPoints.Add(arq);
 
-                    ized.Add(arq);
+                    batchPoints.Add(arq);
                 }
             }
 
-            ScanActionData data = new ScanActionData(Label, ized, e.Error.ErrorCode, e.Error.ErrorString);
+            ScanActionData data = new ScanActionData(Label, batchPoints, e.Error.ErrorCode, e.Error.ErrorString);
 
             FireEventProgress(data);
         }

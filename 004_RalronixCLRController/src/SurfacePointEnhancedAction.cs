@@ -152,10 +152,10 @@ namespace Ralronix.CLR.Controller
         /// </summary>
         public override bool SetParameters(string[] substrs)
         {
-            bool b1 = false;
+            bool bRet = false;
             if (substrs.Length >= 8)
             {
-                b1 = true;
+                bRet = true;
                 // On any conversion failure the method returns false. Fields assigned before the
                 // failure keep their new values.
                 try
@@ -179,10 +179,10 @@ namespace Ralronix.CLR.Controller
                 }
                 catch (Exception)
                 {
-                    b1 = false;
+                    bRet = false;
                 }
             }
-            return b1;
+            return bRet;
         }
     }
 }

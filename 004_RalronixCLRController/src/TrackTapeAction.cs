@@ -319,42 +319,42 @@ namespace Ralronix.CLR.Controller
 		/// </summary>
 		public override bool SetParameters(string[] substrs)
 		{
-			bool xb = false;
+			bool bRet = false;
 			// Fewer than 23 fields leaves every setting as it was and returns false.
 			if (substrs.Length >= 23)
 			{
-				xb = true;
+				bRet = true;
 				// A parse failure returns false, but fields assigned before the bad value keep
 				// their new values.
 				try
 				{
-					_sLabel = (string)substrs[1];
+					_sLabel = substrs[1];
 					// Each triple is az, el and range: off tape 2-4, on tape 5-7, start 8-10, end
 					// 11-13.
-					double x1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[2]));
-					double x2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[3]));
-					double x3 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[4]));					
-					this._aerOffTape.Az = x1;
-					this._aerOffTape.El = x2;
-					this._aerOffTape.Range = x3;
-					x1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[5]));
-					x2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[6]));
-					x3 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[7]));					
-					this._aerOnTape.Az = x1;
-					this._aerOnTape.El = x2;
-					this._aerOnTape.Range = x3;
-					x1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[8]));
-					x2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[9]));
-					x3 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[10]));					
-					this._aerStart.Az = x1;
-					this._aerStart.El = x2;
-					this._aerStart.Range = x3;
-					x1 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[11]));
-					x2 = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[12]));
-					x3 = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[13]));					
-					this._aerEnd.Az = x1;
-					this._aerEnd.El = x2;
-					this._aerEnd.Range = x3;
+					double az = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[2]));
+					double el = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[3]));
+					double rng = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[4]));					
+					this._aerOffTape.Az = az;
+					this._aerOffTape.El = el;
+					this._aerOffTape.Range = rng;
+					az = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[5]));
+					el = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[6]));
+					rng = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[7]));					
+					this._aerOnTape.Az = az;
+					this._aerOnTape.El = el;
+					this._aerOnTape.Range = rng;
+					az = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[8]));
+					el = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[9]));
+					rng = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[10]));					
+					this._aerStart.Az = az;
+					this._aerStart.El = el;
+					this._aerStart.Range = rng;
+					az = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[11]));
+					el = DisplayFormat.TheInstance.UserUnitsToAngularUnits(Convert.ToDouble(substrs[12]));
+					rng = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[13]));					
+					this._aerEnd.Az = az;
+					this._aerEnd.El = el;
+					this._aerEnd.Range = rng;
 					this._rTolerance = DisplayFormat.TheInstance.UserUnitsToLinearUnits(Convert.ToDouble(substrs[14]));
 					// Stacking and the B-spline count are plain integers with no unit conversion.
 					this._nStacking = Convert.ToInt32(substrs[15]);
@@ -368,10 +368,10 @@ namespace Ralronix.CLR.Controller
 				}
 				catch(Exception)
 				{
-					xb=false;
+					bRet=false;
 				}
 			}
-			return xb;
+			return bRet;
 		}
 	}
 

@@ -77,7 +77,7 @@ namespace Ralronix.CLR.Controller
 				xscan.Focus =0;
 				xscan.FocusValue =0;
 			}
-			else if(metrology == true)
+			else
 			{
 				// PVI parameters are copied only for metrology scans; otherwise xscan keeps its
 				// own PVIParams.
@@ -313,7 +313,7 @@ namespace Ralronix.CLR.Controller
 				
 			// Angle between the two endpoint vectors. If either range is zero the divisor is zero
 			// and the result is NaN.
-			double thetaRad = (double) Math.Acos( dotProduct / Math.Sqrt(dist1*dist2));
+			double thetaRad = Math.Acos( dotProduct / Math.Sqrt(dist1*dist2));
 			// Example: a 1.0 line with spacing 0.3 gives Ceiling(3.33) = 4 points.
 			int numPoints = (int) Math.Ceiling(  distComp / pointSpacing);
 

@@ -545,7 +545,7 @@ namespace Ralronix.CLR.PlugIns.ToolingBallTargetPlugIn
                 else if (e.Txn.Quality < 50)
                 {
                     // low quality measure
-                    _nCurCmd = -100 + (int)e.Txn.Quality;
+                    _nCurCmd = (int)ClrError.BadDataQuality + (int)e.Txn.Quality;
                 }
                 else
                 {
