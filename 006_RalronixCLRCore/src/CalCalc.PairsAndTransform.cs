@@ -342,7 +342,7 @@ namespace Ralronix.CLR.Core
       double[,] dBasisMatrixNom = new double[3, 3];
       double[,] dBasisMatrixMeas = new double[3, 3];
       double[,] dMtrx = new double[3, 3];
-      double aa, xy, normal;
+      double aa, xy, dRms;
       double dRMS_Best = (double)1000;
 
       AsiABGTransformationMatrix cTrans_Best = new AsiABGTransformationMatrix();
@@ -444,10 +444,10 @@ namespace Ralronix.CLR.Core
 
                   // Every weighted point is scored, not only the triplet, so the chosen triplet is
                   // the one that fits the whole set best.
-                  normal = RMS_Transform(pVecMeas, pVecNomTr, pdWeight, nCountMeas);
-                  if (normal < dRMS_Best)
+                  dRms = RMS_Transform(pVecMeas, pVecNomTr, pdWeight, nCountMeas);
+                  if (dRms < dRMS_Best)
                   {
-                    dRMS_Best = normal;
+                    dRMS_Best = dRms;
                     cTrans_Best.SetTransform(pParms);
                     // Success is granted only if the best-so-far triplet had non-degenerate bases
                     // on both sides; a better but degenerate triplet still replaces cTrans_Best
@@ -481,7 +481,7 @@ namespace Ralronix.CLR.Core
           pVecNomTr[m].AER = AzElRange.FromPoint(pVecNomTr[m].Point);
         }
 
-        normal = RMS_Transform(pVecMeas, pVecNomTr, pdWeight, nCountMeas);
+        dRms = RMS_Transform(pVecMeas, pVecNomTr, pdWeight, nCountMeas);
       }
 
       // Return codes: 4 for fewer than three weighted points, 5 for no valid basis, 3 for too few
@@ -559,7 +559,7 @@ namespace Ralronix.CLR.Core
 
       double rmsCur;
       double dx_aggre = (double)10000, dx_rot_aggre = (double)10000;
-      double DX_AGGRE = (double)(0.000001), DX_ROT_AGGRE = (double)(0.000001);
+      double DX_AGGRE = 0.000001, DX_ROT_AGGRE = 0.000001;
       double rmsPre;
       AsiABGTransformationMatrix pPrecTrans = new AsiABGTransformationMatrix();
 
@@ -765,7 +765,7 @@ namespace Ralronix.CLR.Core
 
         rmsLocVal += (xx * xx + yy * yy + zz * zz) * pDWeight[k];
       }
-      return rmsLocVal = Math.Sqrt(Math.Abs(rmsLocVal / dw));
+      return Math.Sqrt(Math.Abs(rmsLocVal / dw));
     }
     //================
 

@@ -1003,7 +1003,7 @@ namespace Ralronix.CLR.Core
             int items = pVec.Length;
             int i, l;
             int iii = 0, k = 0; /* iii - number of shiny balls (25 for a 5ball calibration)*/
-            int challenged;
+            int nMatched;
             // Az/El pairing tolerance is 1 degree.
             double dDdal = D2R * 1.0;
             double dFlip = 0.01;
@@ -1015,7 +1015,7 @@ namespace Ralronix.CLR.Core
                 {
                     if (pVec[i].FrontSite == true && pVec[i].TargetType == TargetType.TGT_TOOLING_BALL_SHINY)
                     {
-                        challenged = 0;
+                        nMatched = 0;
                         fs.Add(new CalDriveFileMeasurement(pVec[i]));
                         // The search starts at k, the index after the last matched back reading.
                         // Each back reading is therefore used at most once, and pairs keep the
@@ -1033,14 +1033,14 @@ namespace Ralronix.CLR.Core
                             {
                                 bs.Add(new CalDriveFileMeasurement(pVec[l]));
                                 k = l + 1;
-                                challenged = 1;
+                                nMatched = 1;
                                 break;
                             }
                         }
                         // A front reading with no back partner is copied into the back list so
                         // both lists stay the same length and index-aligned. Confidence 18 is set
                         // both there and on the input reading.
-                        if (challenged == 0)
+                        if (nMatched == 0)
                         {
                             bs.Add(new CalDriveFileMeasurement(pVec[i]));
                             bs[iii].Confidence = 18;

@@ -21,7 +21,7 @@ namespace Ralronix.CLR.Core
         public static DiagnosticLog Instance = new DiagnosticLog();
 
         private bool _bInitialized = false;
-        private LogOutput _bOutputType = LogOutput.None;
+        private LogOutput _outputType = LogOutput.None;
         private string _strSpecifiedPathFile = "";
         private readonly string c_strRootPathFile = "c:\\log.txt";
 
@@ -50,16 +50,16 @@ namespace Ralronix.CLR.Core
             }
 
             // With no output configured, every call returns here and no file I/O happens.
-            if (_bOutputType == LogOutput.None)
+            if (_outputType == LogOutput.None)
             {
                 return;
             }
 
-            if ((_bOutputType & LogOutput.SpecifiedPath) != LogOutput.None)
+            if ((_outputType & LogOutput.SpecifiedPath) != LogOutput.None)
             {
                 LogTo(_strSpecifiedPathFile, str);
             }
-            if ((_bOutputType & LogOutput.RootPath) != LogOutput.None)
+            if ((_outputType & LogOutput.RootPath) != LogOutput.None)
             {
                 LogTo(c_strRootPathFile, str);
             }
@@ -88,7 +88,7 @@ namespace Ralronix.CLR.Core
         private void Initialize()
         {
             _strSpecifiedPathFile = "";
-            _bOutputType = LogOutput.None;
+            _outputType = LogOutput.None;
             _bInitialized = true;
 
             try
@@ -101,7 +101,7 @@ namespace Ralronix.CLR.Core
                     // LogOutput must be a DWORD; a string value is ignored and output stays None.
                     if (objVal != null && objVal is int)
                     {
-                        _bOutputType = (LogOutput)objVal;
+                        _outputType = (LogOutput)objVal;
                     }
                     objVal = rk.GetValue("LogOutputDirectory");
                     if (objVal != null && objVal is string)
@@ -112,11 +112,11 @@ namespace Ralronix.CLR.Core
                     {
                         // Without a directory value, the specified-path flag is cleared, and only
                         // the root path can still be used.
-                        _bOutputType &= ~LogOutput.SpecifiedPath;
+                        _outputType &= ~LogOutput.SpecifiedPath;
                     }
 
                 }
-                if ((_bOutputType & LogOutput.SpecifiedPath) != LogOutput.None)
+                if ((_outputType & LogOutput.SpecifiedPath) != LogOutput.None)
                 {
                     if (!Directory.Exists(_strSpecifiedPathFile))
                     {
@@ -140,7 +140,7 @@ namespace Ralronix.CLR.Core
                 // If the directory or file cannot be created, only the specified-path output is
                 // turned off; root-path logging stays as set.
                 _strSpecifiedPathFile = "";
-                _bOutputType &= ~LogOutput.SpecifiedPath;
+                _outputType &= ~LogOutput.SpecifiedPath;
             }
         }
     }

@@ -453,7 +453,7 @@ namespace Ralronix.CLR.Core
         /// </summary>
         public List<string> Targets_DllLoadList
         {
-            get { return (List<string>) _listDllTargetsToLoad; }
+            get { return _listDllTargetsToLoad; }
         }
         public int BeamSteeringKeyRepeatRate
         {
@@ -555,8 +555,7 @@ namespace Ralronix.CLR.Core
                 _nGeneralTimeout = GetRegValueInt(rk, "GeneralTimeout", 25000);
                 _rDefaultToolingBallRadius = GetRegValueDouble(rk, "DefaultToolingBallRadius", 0.00635);
                 _nDefaultStacking = GetRegValueInt(rk, "DefaultStacking", 4);
-                // 1027 is the stored default for the compensation flags.
-                _compensation = (Compensation) GetRegValueInt(rk, "Compensation", 1027);
+                _compensation = (Compensation) GetRegValueInt(rk, "Compensation", (int)Compensation.COMPENSATION_ALL);
                 _bDoFlipTestAfterHoming = GetRegValueBool(rk, "DoFlipTestAfterHoming", false);
                 _bAutoConnect = GetRegValueBool(rk, "AutoConnect", false);
                 _nAutoConnectTimeout = GetRegValueInt(rk, "AutoConnectTimeout", 15000);

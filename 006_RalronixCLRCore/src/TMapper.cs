@@ -109,7 +109,7 @@ namespace Ralronix.CLR.Core
         /// Written as the Version attribute by XmlSerialize. Raise it when the attribute set
         /// changes so stored XML can be told apart.
         /// </summary>
-        private const int c_nVerNum = (int)(1);
+        private const int c_nVerNum = 1;
 
 
         /// <summary>
