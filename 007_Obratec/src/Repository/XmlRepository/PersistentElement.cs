@@ -91,7 +91,6 @@ namespace Obratec.Repository.XmlRepository
 				{
 					this._fieldInfo.SetValue(this._parent, value);
 				}
-				else return;
 			}
 		}
 		

@@ -89,7 +89,7 @@ namespace Obratec.Application.LaserEdge.Tool
 		[Browsable(false)]
 		public virtual ICoord3D Location
 		{
-			get{ return((ICoord3D)_location);}
+			get{ return(_location);}
 			set{ _location = new Coord3D(value.X,value.Y,value.Z);}
 		}
 		

@@ -109,7 +109,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 				if (_targetData.GalvoLocation == null)
 					return(null);
 			
-				return((ICoord2D)_targetData.GalvoLocation);
+				return(_targetData.GalvoLocation);
 			}
 		}	
 		

@@ -123,10 +123,7 @@ namespace Obratec.Application.LaserEdge.ToolPerspective
 			}
 			get
 			{ 
-				if(_galvoLocation == null)
-					return(null);
-				else
-					return(_galvoLocation);
+				return(_galvoLocation);
 			}
 		}
 

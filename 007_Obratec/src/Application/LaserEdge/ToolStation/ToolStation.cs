@@ -54,7 +54,7 @@ namespace Obratec.Application.LaserEdge.ToolStation
 		/// <summary>
 		/// Gets or sets a tool perspective object using its index number.
 		/// </summary>
-		public ToolPerspective this[int index] { get { return base[index] as ToolPerspective; } set { base[index] = (IBindingSource) value; } }
+		public ToolPerspective this[int index] { get { return base[index] as ToolPerspective; } set { base[index] = value; } }
 
 		#endregion	
 		#region Properties - Overriden

@@ -139,12 +139,12 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 						Array.Copy(this._clTargets, oldHandlers.Model.Index, newTargets, oldHandlers.Model.Index+1, this._targetSyncs.Count - oldHandlers.Model.Index);
 						this._clTargets = newTargets;
 
-						LaserTargetSyncEventHandlers disposeHandlers = (LaserTargetSyncEventHandlers) this.AddChild(new LaserTargetSyncEventHandlers(this.DisplayContext, newTarget, this._clTargets[oldHandlers.Model.Index]));
-						this._targetSyncs.Insert(j++, disposeHandlers);
-						this.AddView(disposeHandlers.View);
+						LaserTargetSyncEventHandlers newHandlers = (LaserTargetSyncEventHandlers) this.AddChild(new LaserTargetSyncEventHandlers(this.DisplayContext, newTarget, this._clTargets[oldHandlers.Model.Index]));
+						this._targetSyncs.Insert(j++, newHandlers);
+						this.AddView(newHandlers.View);
 
 						j = oldHandlers.Model.Index;
-						clTargets.Add(disposeHandlers.View);
+						clTargets.Add(newHandlers.View);
 					}
 					else
 					{
@@ -173,16 +173,16 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 						Array.Copy(this._clTargets, oldHandlers.Model.Index, newTargets, oldHandlers.Model.Index+1, this._targetSyncs.Count - oldHandlers.Model.Index);
 						this._clTargets = newTargets;
 
-						LaserTargetSyncEventHandlers disposeHandlers = (LaserTargetSyncEventHandlers) this.AddChild(new LaserTargetSyncEventHandlers(this.DisplayContext, newTarget, this._clTargets[oldHandlers.Model.Index]));
+						LaserTargetSyncEventHandlers newHandlers = (LaserTargetSyncEventHandlers) this.AddChild(new LaserTargetSyncEventHandlers(this.DisplayContext, newTarget, this._clTargets[oldHandlers.Model.Index]));
 						for(int index = 0; index < this._targetSyncs.Count; index++)
 						{
 							if(this.BindingSyncs.Contains(this._targetSyncs[index])) continue;
 
-							this._targetSyncs.Insert(index, disposeHandlers);
-							this.AddView(disposeHandlers.View);
+							this._targetSyncs.Insert(index, newHandlers);
+							this.AddView(newHandlers.View);
 
 							index = oldHandlers.Model.Index;
-							clTargets.Add(disposeHandlers.View);
+							clTargets.Add(newHandlers.View);
 							break;
 						}
 					}
@@ -227,11 +227,11 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 							ILaserTarget[] newerTargets = new ILaserTarget[this._targetSyncs.Count+1];
 							newerTargets[0] = newTarget.ControlTarget;
 							this._clTargets = newerTargets;
-							LaserTargetSyncEventHandlers disposeHandlers = (LaserTargetSyncEventHandlers) this.AddChild(new LaserTargetSyncEventHandlers(this.DisplayContext, newTarget, this._clTargets[0]));
-							this._targetSyncs.Insert(0, disposeHandlers);
-							this.AddView(disposeHandlers.View);
+							LaserTargetSyncEventHandlers newHandlers = (LaserTargetSyncEventHandlers) this.AddChild(new LaserTargetSyncEventHandlers(this.DisplayContext, newTarget, this._clTargets[0]));
+							this._targetSyncs.Insert(0, newHandlers);
+							this.AddView(newHandlers.View);
 
-							clTargets.Add(disposeHandlers.View);
+							clTargets.Add(newHandlers.View);
 						}
 						else
 						{
@@ -252,7 +252,7 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 				}
 			}
 
-			if(((TargetTypes) types & TargetTypes.Control) == TargetTypes.Control)
+			if((types & TargetTypes.Control) == TargetTypes.Control)
 			{
 				LaserTarget newTarget = null;
 				int jump = 0;

@@ -95,8 +95,8 @@ namespace Obratec.Presenter.ProjectionController.Synchronizers
 			this._toolPerspectiveSyncs = new ArrayList();
 			foreach (ToolPerspective toolPerspective in this.ToolStation)
 			{
-				ToolPerspectiveSynchronizer newPerspective = new ToolPerspectiveSynchronizer(toolPerspective, (LaserProjector) this.LaserManager.ResourceObject(toolPerspective.LaserProjector.FullName));
-				this._toolPerspectiveSyncs.Add(newPerspective);
+				ToolPerspectiveSynchronizer perspectiveSync = new ToolPerspectiveSynchronizer(toolPerspective, (LaserProjector) this.LaserManager.ResourceObject(toolPerspective.LaserProjector.FullName));
+				this._toolPerspectiveSyncs.Add(perspectiveSync);
 			}
 
 			Thread.Sleep(0);
