@@ -303,7 +303,7 @@ namespace MiraTro
 				// a fixed starting point.
 				if (target.GalvoLocation.Magnitude < 100)
 				{
-					target.GalvoLocation = target.GalvoLocation = new Obratec.Coordinates.Coord2D((16384),(16384));
+					target.GalvoLocation = new Obratec.Coordinates.Coord2D((16384),(16384));
 				}
 
 				statusLabel.Text = "Locating Target...";

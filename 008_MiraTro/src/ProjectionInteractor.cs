@@ -366,7 +366,7 @@ namespace MiraTro
                         if (MessageBox.Show(string.Format("Leasing Laser {0} failed.\nDo you want to try again?", str),
                             "Laser Lease Error", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                         {
-                            if (MessageBox.Show(string.Format("Do you want to continue?", str),
+                            if (MessageBox.Show("Do you want to continue?",
                                 "Laser Lease Error", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                                 return false;
                             continue;
@@ -574,9 +574,7 @@ namespace MiraTro
                 return false;
 
             ProjectorSet projectorSet = ProjSets[index] as ProjectorSet;
-            bool success = projectorSet.GetParameterSets(ref projParams);
-
-            return success;
+            return projectorSet.GetParameterSets(ref projParams);
         }
 
         public bool SetParameterSets(string[] projectorsInContext, int numProjectorsInContext, vtProjectorParams[] projParams)
@@ -1296,7 +1294,7 @@ namespace MiraTro
                 {
                     foreach (IPolygon3D poly in o)
                     {
-                        retPolys[finalIndex] = poly as IPolygon3D;
+                        retPolys[finalIndex] = poly;
                         finalIndex++;
                     }
                 }
@@ -1598,7 +1596,7 @@ namespace MiraTro
                 clipperArray[i] = clipper;
             }
 
-            ILaser3D laser3d = projectorSet[projectorToSet] as ILaser3D;
+            ILaser3D laser3d = projectorSet[projectorToSet];
             laser3d.AddManualClippers(clipperArray, true);
             return true;
         }
