@@ -155,6 +155,15 @@ namespace Controller.Tests
                 Assert.Equal(4.0, p.Point.ToAsiPoint3D().Z, 9);
         }
 
+        /// <summary>Executes the action on the stand-in and waits for its completion.</summary>
+        private ActionData Complete(Ralronix.CLR.Controller.Action action)
+        {
+            List<ActionDataEventArgs> done = new List<ActionDataEventArgs>();
+            action.OnActionComplete += delegate(object s, ActionDataEventArgs e) { lock (done) done.Add(e); };
+            action.Execute(_ctl);
+            return Wait.For(done, e => true).Data;
+        }
+
         [Fact]
         public void LineScanActionCompletesOnTheGroupDoneOfItsEndGroup()
         {
@@ -165,11 +174,8 @@ namespace Controller.Tests
             action.Coverage = 0.05;
             action.PointSpacing = 0.002;
             action.LineCount = 2;
-            List<ActionDataEventArgs> done = new List<ActionDataEventArgs>();
-            action.OnActionComplete += delegate(object s, ActionDataEventArgs e) { lock (done) done.Add(e); };
 
-            action.Execute(_ctl);
-            ScanActionData r = (ScanActionData)Wait.For(done, e => true).Data;
+            ScanActionData r = (ScanActionData)Complete(action);
 
             Assert.Equal(ClrError.NoError, r.ErrorCode);
             Assert.NotEmpty(r.ScanData);
@@ -184,11 +190,8 @@ namespace Controller.Tests
             Assert.Equal(ClrError.NoError, _ctl.SetPositionBlock(ball.Range, ball.Az, ball.El));
             ToolingBallAction action = new ToolingBallAction();
             action.Radius = 0.00635;
-            List<ActionDataEventArgs> done = new List<ActionDataEventArgs>();
-            action.OnActionComplete += delegate(object s, ActionDataEventArgs e) { lock (done) done.Add(e); };
 
-            action.Execute(_ctl);
-            SphereActionData r = (SphereActionData)Wait.For(done, e => true).Data;
+            SphereActionData r = (SphereActionData)Complete(action);
 
             Assert.Equal(ClrError.NoError, r.ErrorCode);
             Assert.Equal("ToolingBall", r.Label);
@@ -205,11 +208,8 @@ namespace Controller.Tests
             MovePositionAction action = new MovePositionAction();
             action.Range = 5.0;
             action.Elevation = 120 * Math.PI / 180;
-            List<ActionDataEventArgs> done = new List<ActionDataEventArgs>();
-            action.OnActionComplete += delegate(object s, ActionDataEventArgs e) { lock (done) done.Add(e); };
 
-            action.Execute(_ctl);
-            MovePositionActionData r = (MovePositionActionData)Wait.For(done, e => true).Data;
+            MovePositionActionData r = (MovePositionActionData)Complete(action);
 
             Assert.Equal(ClrError.INVALIDARG, r.ErrorCode);
             Assert.Contains("outside the scanner's travel", r.ErrorString);
