@@ -152,17 +152,7 @@ namespace Ralronix.CLR.Controller
                 controller.OnStop -= new EventHandler<ClrEventArgs>(controller_OnStop);
                 ClrError err = ((ClrError)_tid);
                 _tid = 0;
-                AzElRangeQuality pt = new AzElRangeQuality();
-                ActionData data = null;
-                if (_bRodMeasurement)
-                {
-                    data = new LineActionData(Label, pt, new AzElRange(), err, ClrController.ErrorLookup(err));
-                }
-                else
-                {
-                    data = new PointActionData(Label, pt, err, ClrController.ErrorLookup(err));
-                }
-                this.FireEventDone(data);
+                this.FireEventDone(EmptyResult(err, ClrController.ErrorLookup(err)));
             }
         }
 
@@ -178,6 +168,14 @@ namespace Ralronix.CLR.Controller
                 _controller.OnStop -= new EventHandler<ClrEventArgs>(controller_OnStop);
             }
             _tid = 0;
+            this.FireEventDone(EmptyResult(e.Error.ErrorCode, e.Error.ErrorString));
+        }
+
+        /// <summary>
+        /// The result of an action that ends without a reply: empty points and the error.
+        /// </summary>
+        private ActionData EmptyResult(ClrError err, string strError)
+        {
             AzElRangeQuality pt = new AzElRangeQuality();
             ActionData data = null;
             // A rod result holds two points, the edge and the second point that gives its
@@ -185,13 +183,13 @@ namespace Ralronix.CLR.Controller
             if (_bRodMeasurement)
             {
                 AzElRange pt2 = new AzElRange();
-                data = new LineActionData(Label, pt, pt2, e.Error.ErrorCode, e.Error.ErrorString);
+                data = new LineActionData(Label, pt, pt2, err, strError);
             }
             else
             {
-                data = new PointActionData(Label, pt, e.Error.ErrorCode, e.Error.ErrorString);
+                data = new PointActionData(Label, pt, err, strError);
             }
-            this.FireEventDone(data);
+            return data;
         }
 
         private void controller_OnMeasuredEdgeSearch(object sender, ClrEventArgsTxn<TxnClrMeasure> e)
