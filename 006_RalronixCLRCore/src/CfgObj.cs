@@ -199,15 +199,15 @@ namespace Ralronix.CLR.Core
 			}
 			else if (t == typeof(double))
 			{
-				info.SetValue(this, double.Parse(strValue, CultureInfo.InvariantCulture));
+				info.SetValue(this, ParseDouble(strValue));
 			}
 			else if (t == typeof(double[]))
 			{
-				info.SetValue(this, ParseDoubleArray(strValue));
+				info.SetValue(this, ParseArray<double>(strValue, ParseDouble));
 			}
 			else if (t == typeof(int[]))
 			{
-				info.SetValue(this, ParseIntArray(strValue));
+				info.SetValue(this, ParseArray<int>(strValue, ParseInt));
 			}
 
 		}
@@ -356,25 +356,15 @@ namespace Ralronix.CLR.Core
 			}
 			return str;
 		}
-		private double[] ParseDoubleArray(string str)
+		private double ParseDouble(string str)
 		{
-			string[] parts = (str.Length == 0) ? new string[0] : str.Split(',');
-			double[] vals = new double[parts.Length];
-			for (int i = 0; i < parts.Length; i++)
-			{
-				vals[i] = double.Parse(parts[i].Trim(), CultureInfo.InvariantCulture);
-			}
-			return vals;
+			return double.Parse(str, CultureInfo.InvariantCulture);
 		}
-		private int[] ParseIntArray(string str)
+		private T[] ParseArray<T>(string str, Converter<string, T> parse)
 		{
+			// The comma separated list that OutputEntry writes for an array.
 			string[] parts = (str.Length == 0) ? new string[0] : str.Split(',');
-			int[] vals = new int[parts.Length];
-			for (int i = 0; i < parts.Length; i++)
-			{
-				vals[i] = int.Parse(parts[i].Trim(), CultureInfo.InvariantCulture);
-			}
-			return vals;
+			return Array.ConvertAll(parts, part => parse(part.Trim()));
 		}
 
 		public List<CfgEntryInfo> GetEntries()
