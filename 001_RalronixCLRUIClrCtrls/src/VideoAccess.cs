@@ -148,11 +148,7 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 TaskComplete += new TaskCompleteHandler(OnTaskComplete);
 
                 KillTimer();
-                _timer = new System.Timers.Timer();
-                _timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTaskTimeout);
-                // If the reply to a step does not arrive within 7000 ms, OnTaskTimeout reissues
-                // the same request. The timer is started in PerformTasks, not here.
-                _timer.Interval = 7000;
+                CreateTimer();
             }
             return success;
         }
@@ -509,17 +505,22 @@ namespace Ralronix.CLR.UI.ClrCtrls
             // background thread, so StartVideoSteam returns without waiting for replies.
             _currentTask = _getCameraConfig;
             if (_timer == null)
-            {
-                _timer = new System.Timers.Timer();
-                _timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTaskTimeout);
-                _timer.Interval = 7000;
-            }
+                CreateTimer();
             _threadInitializationTasks = new Thread(PerformTasks);
             _threadInitializationTasks.IsBackground = true;
             _threadInitializationTasks.Start();
             return (int)Comm.ClrErrors.Success;
         }
         private Thread _threadInitializationTasks;
+
+        private void CreateTimer()
+        {
+            _timer = new System.Timers.Timer();
+            _timer.Elapsed += new System.Timers.ElapsedEventHandler(OnTaskTimeout);
+            // If the reply to a step does not arrive within 7000 ms, OnTaskTimeout reissues
+            // the same request. The timer is started in PerformTasks, not here.
+            _timer.Interval = 7000;
+        }
 
         private System.Timers.Timer _timer;
         private int _retryCount;
