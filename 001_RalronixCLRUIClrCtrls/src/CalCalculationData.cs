@@ -69,19 +69,17 @@ namespace Ralronix.CLR.UI.ClrCtrls
                 if (line.Length == 0)
                     continue;
 
-                // Original files use <tab> as delimiter
+                // Original files use <tab> as delimiter, the written ones a colon
                 string[] strs = line.Split('\t');
                 if (strs.Length == 1)
-                {
                     strs = line.Split(':');
-                    if (strs.Length != 2)
-                        continue;
+                if (strs.Length != 2)
+                    continue;
 
-                    double d;
-                    if (!double.TryParse(strs[1], out d))
-                        continue;
-                    dictVarValue.Add(strs[0].ToLower(), d);
-                }
+                double d;
+                if (!double.TryParse(strs[1], out d))
+                    continue;
+                dictVarValue.Add(strs[0].ToLower(), d);
             }
             if (Mapper == null)
                 Mapper = new TMapper();

@@ -70,7 +70,6 @@ namespace Ralronix.CLR.UI.ClrCtrls
 
         ~VideoAccessForm()
         {
-            KeyboardHookClr.Instance.Enabled = false;
             KeyboardHookClr.Instance.OnKeyboardEvent -= OnKeyboardEvent;
             if (_controller != null)
                 _controller.OnConfiguration -= OnConfiguration;

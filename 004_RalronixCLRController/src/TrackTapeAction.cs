@@ -26,10 +26,7 @@ namespace Ralronix.CLR.Controller
 		private double _rTapeWidth = .010;
 		private double _rTapeThickness = .0001;
 		private double _rMaxSpacing = .02;
-		/// <summary>
-		/// Unlike the other spacing defaults this one is 2, which is larger than the 0.02 maximum.
-		/// </summary>
-		private double _rMinSpacing =2;
+		private double _rMinSpacing = .002;
 		private double _rMaxChordHeight = .001;
 		private int _nNumBsplinePoint;
 		private double _rMinIntersectionAngle = Math.PI*.25;

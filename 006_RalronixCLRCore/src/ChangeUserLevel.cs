@@ -3,14 +3,17 @@ using System;
 namespace Ralronix.CLR.Core
 {
     /// <summary>
-    /// Checks a password against stored SHA-256 hashes before allowing a move to a higher user
-    /// level.
+    /// Checks a password against stored salted PBKDF2 (HMAC-SHA-256) hashes before allowing a move
+    /// to a higher user level.
     /// </summary>
     public class ChangeUserLevel
     {
-        // SHA-256 hashes of the upper-cased passwords
+        // PBKDF2 hashes of the upper-cased passwords, each with its own salt
+        private const int c_nHashIterations = 100000;
         private static byte[] s_hshAdvancedPwd = new byte[32];
+        private static byte[] s_saltAdvancedPwd = new byte[16];
         private static byte[] s_hshServicePwd = new byte[32];
+        private static byte[] s_saltServicePwd = new byte[16];
 
         /// <summary>
         /// Basic never needs a password; Advanced and Service pass only on an exact hash match. Any
@@ -21,19 +24,19 @@ namespace Ralronix.CLR.Core
         {
             // Upper-casing before hashing makes the password check case-insensitive, so "abc" and
             // "ABC" give the same hash.
-            byte[] hshPassword = ComputeHash(strPassword.ToUpper());
+            string strUpperPwd = strPassword.ToUpper();
 
             if( lvlDesired == UserLevel.Basic )
             {
                 return true;
             }
             
-            if( (lvlDesired == UserLevel.Advanced) && HashesEqual(s_hshAdvancedPwd, hshPassword) )
+            if( (lvlDesired == UserLevel.Advanced) && HashesEqual(s_hshAdvancedPwd, ComputeHash(strUpperPwd, s_saltAdvancedPwd)) )
             {
                 return true;
             }
             
-            if( (lvlDesired == UserLevel.Service) && HashesEqual(s_hshServicePwd, hshPassword)  )
+            if( (lvlDesired == UserLevel.Service) && HashesEqual(s_hshServicePwd, ComputeHash(strUpperPwd, s_saltServicePwd))  )
             {
                 return true;
             }
@@ -74,12 +77,11 @@ namespace Ralronix.CLR.Core
 
         /// <summary>
         /// The string is encoded through a StreamWriter with its default encoding (UTF-8) before
-        /// hashing, so the stored hashes must come from the same encoding of the upper-cased text.
+        /// hashing, so the stored hashes must come from the same encoding of the upper-cased text,
+        /// the same salt and the same iteration count.
         /// </summary>
-        private static byte[] ComputeHash( string strPwd )
+        private static byte[] ComputeHash( string strPwd, byte[] salt )
         {
-            System.Security.Cryptography.SHA256CryptoServiceProvider sha = new System.Security.Cryptography.SHA256CryptoServiceProvider();
-        
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
             System.IO.StreamWriter writer = new System.IO.StreamWriter(ms);
             writer.Write(strPwd);
@@ -91,7 +93,7 @@ namespace Ralronix.CLR.Core
             ms.Seek(0, System.IO.SeekOrigin.Begin);
             byte[] bData = new byte[nDataLen];
             ms.Read( bData, 0, nDataLen );
-            byte[] hash = sha.ComputeHash(bData);
+            byte[] hash = new System.Security.Cryptography.Rfc2898DeriveBytes(bData, salt, c_nHashIterations, System.Security.Cryptography.HashAlgorithmName.SHA256).GetBytes(32);
 
             return hash;
         }

@@ -613,6 +613,7 @@ namespace MiraTro
 			this.Text = "Projecting 2D Menu";
 			this.TopMost = true;
 			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.Projected2DMenuForm_KeyDown);
+			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Projected2DMenuForm_FormClosed);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 		}
@@ -694,6 +695,16 @@ namespace MiraTro
 		void cancelButton_Click(object sender, EventArgs e)
 		{
 			ClearAndClose(false);
+		}
+
+		void Projected2DMenuForm_FormClosed(object sender, FormClosedEventArgs e)
+		{
+			// The close box releases the menu as Cancel does; the buttons have released it already.
+			if( activeMenu != null ){
+				activeMenu.Selected -= new EventHandler(this.OnMenuSelected);
+				activeMenu.Dispose();
+				activeMenu = null;
+			}
 		}
 
 		void Projected2DMenuForm_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using MiraTro;
 using Obratec.Coordinates;
 using Obratec.CoreLaser.Lasers.ParallelProjectors;
+using Obratec.CoreLaser.Projection.Projection2D.Controls;
 using Obratec.CoreLaser.Projection.Projection3D;
 using Xunit;
 
@@ -281,6 +282,33 @@ namespace MiraTro.Tests
             }
             File.Delete(file);
             Assert.Equal("Reject", selection);
+        }
+
+        [Fact]
+        public void MenuDialogClosedByItsCloseBoxLetsGoOfTheMenu()
+        {
+            Menu2D menu = new Menu2D();
+            Projected2DMenuForm shown = null;
+            string choice = null;
+            using (Timer timer = new Timer())
+            {
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms)
+                        if (f is Projected2DMenuForm && f.Visible)
+                        {
+                            shown = (Projected2DMenuForm)f;
+                            f.Close();
+                            break;
+                        }
+                };
+                timer.Start();
+                Assert.False(new ProjectorSet(pi).Project2DMenu(menu, "Choices", ref choice));
+            }
+            // A choice made at the projector afterwards no longer reaches the closed dialog.
+            menu.Select("Accept");
+            Assert.Equal("", shown.selection);
         }
 
         /// <summary>Loads six calibration targets; the search box covers the field, so each is found from the wizard's start.</summary>

@@ -296,6 +296,15 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void ParameterFilesAreReadWithTabOrColonBetweenNameAndValue()
+        {
+            CalibrationData data = new CalibrationData();
+            data.Calculations.LoadParameters(new StreamReader(new MemoryStream(Encoding.ASCII.GetBytes("a1\t1.5E-04\n a2: -1E-04\n"))));
+            Assert.Equal(1.5e-4, data.Calculations.Mapper.dA1);
+            Assert.Equal(-1e-4, data.Calculations.Mapper.dA2);
+        }
+
+        [Fact]
         public void FullCalibrationMeasuresTheInnerViewsAndTheOuterPairs()
         {
             string strParams = Path.Combine(_fx.Dir, "full-params.txt");

@@ -175,6 +175,23 @@ namespace UI.Tests
         }
 
         [Fact]
+        public void AFinalizedVideoFormLeavesTheKeyboardHookOn()
+        {
+            Ui.Run(() => KeyboardHookClr.Instance.Enabled = true);
+            try
+            {
+                Ui.Run(() => { for (int i = 0; i < 4; i++) new VideoAccessForm(); });
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Assert.True(KeyboardHookClr.Instance.Enabled);
+            }
+            finally
+            {
+                Ui.Run(() => KeyboardHookClr.Instance.Enabled = false);
+            }
+        }
+
+        [Fact]
         public void FocusLimitsAreReadAndSet()
         {
             _fx.Connect();
